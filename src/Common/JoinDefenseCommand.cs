@@ -1,0 +1,6 @@
+namespace TorleLix.Common;
+
+/// <summary>
+/// Join a current group defense
+/// </summary>
+public sealed record JoinDefenseCommand() : Command("GroupReadyDefense","");

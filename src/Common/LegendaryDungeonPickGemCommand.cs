@@ -1,0 +1,12 @@
+namespace TorleLix.Common;
+
+/// <summary>
+/// Chooses a Gem of Fate during the Legendary Dungeon.
+/// </summary>
+public sealed record LegendaryDungeonPickGemCommand : Command
+{
+    /// <summary>
+    /// The type of Gem of Fate chosen.
+    /// </summary>
+    public required GemOfFateType GemType { get; init; }
+}

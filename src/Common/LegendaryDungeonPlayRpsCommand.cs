@@ -1,0 +1,12 @@
+namespace TorleLix.Common;
+
+/// <summary>
+/// Plays a round of Rock-Paper-Scissors during the Legendary Dungeon.
+/// </summary>
+public sealed record LegendaryDungeonPlayRpsCommand : Command
+{
+    /// <summary>
+    /// The choice to play in Rock-Paper-Scissors
+    /// </summary>
+    public required RPSChoice Choice { get; init; }
+}

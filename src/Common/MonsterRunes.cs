@@ -1,0 +1,13 @@
+namespace TorleLix.Common
+{
+
+    /// <summary>
+    /// Elemental attack bonus and per-element resistances that a monster carries.
+    /// </summary>
+    public class MonsterRunes
+    {
+        public int Damage;
+        public Element DamageType;
+        public EnumMap<Element, int> Resistences = new EnumMap<Element, int>();
+    }
+}

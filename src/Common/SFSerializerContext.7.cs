@@ -1,0 +1,5 @@
+using System.Text.Json.Serialization;
+
+namespace TorleLix.Common;
+
+internal partial class SFSerializerContext : JsonSerializerContext;
