@@ -47,7 +47,7 @@ public sealed class BotStatusService
         if (status is null)
             return null;
 
-        // Compares against the stored version before line 528 overwrites it. Swapping the two
+        // Compares against the stored version before the assignment below overwrites it. Swapping the two
         // steps would hide every notice.
         if (ShouldShowNotice(status.Notice, GlobalSettings.Settings.AppVersion, status.AppVersion))
             _showNotice(status.Notice);
@@ -66,9 +66,9 @@ public sealed class BotStatusService
         }
 
         if (status.UserAgent is not null)
-            Settings.Default.LastUserAgent = status.UserAgent;
+            Properties.Settings.Default.LastUserAgent = status.UserAgent;
         // Settings are saved on every successful refresh, even without a new user agent.
-        Settings.Default.Save();
+        Properties.Settings.Default.Save();
         return status;
     }
     /// <summary>

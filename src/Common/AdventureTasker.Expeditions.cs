@@ -84,7 +84,7 @@ public sealed partial class AdventureTasker
         // or not the fight succeeded.
         if (Settings.UseManequin)
             Account.Taskers.Item.SwapToBonusEquipment();
-        var response = Account.Send(new ExpeditionPickEncounterCommand(Index: 1));
+        var response = Account.Send(new ExpeditionPickEncounterCommand(1));
         if (Settings.UseManequin)
             Account.Taskers.Item.SwapToBattleEquipment();
         return response;
@@ -97,7 +97,7 @@ public sealed partial class AdventureTasker
     {
         // The finished stage is collected by picking encounter 1, the same command as any other
         // pick.
-        var response = Account.Send(new ExpeditionPickEncounterCommand(Index: 1));
+        var response = Account.Send(new ExpeditionPickEncounterCommand(1));
         if (response.Error != null)
         {
             ErrorFmt(Resources.LogExpeditionFinishFailed, response.Error);
@@ -168,6 +168,16 @@ public sealed partial class AdventureTasker
             return;
         }
 
+        // If no slot can be freed, the inventory handling decides, before any beer is bought.
+        // Under Ignore the expedition starts anyway with a full bag.
+        if (Bag.MakeFreeSlot() == null && Settings.TavernInventoryFull != InventoryFullHandling.Ignore)
+        {
+            HandleFullInventory();
+            return;
+        }
+        if (Bag.IsFull)
+            Info(Resources.LogExpeditionStartItemFull);
+
         var (picked, position) = BestExpedition(candidates);
         var neededAlu = picked.AluSec / 60.0;
         if (!BuyBeerIfNecessary(neededAlu))
@@ -177,16 +187,6 @@ public sealed partial class AdventureTasker
             WarnFmt(Resources.LogAdventureAluShort, Math.Round(neededAlu), Account.ALU);
             return;
         }
-
-        // If no slot can be freed, the inventory handling decides. Under Ignore the expedition
-        // starts anyway with a full bag.
-        if (Bag.MakeFreeSlot() == null && Settings.TavernInventoryFull != InventoryFullHandling.Ignore)
-        {
-            HandleFullInventory();
-            return;
-        }
-        if (Bag.IsFull)
-            Info(Resources.LogExpeditionStartItemFull);
 
         var name = new ExpeditionLocalized(picked.Target).ToString();
         InfoFmt(Resources.LogExpeditionStarting, name);
@@ -479,7 +479,7 @@ public sealed partial class AdventureTasker
             Resources.LogTavernEntering
         };
         list.AddRange(expeditions.Index().Select(offer => string.Format(Resources.LogExpeditionOffer,
-            offer.Index, new ExpeditionLocalized(offer.Item.Target), sectomin(offer.Item.AluSec, false),
+            offer.Index + 1, new ExpeditionLocalized(offer.Item.Target), sectomin(offer.Item.AluSec, false),
             offer.Item.Location1.ToLocalizedString(), offer.Item.Location2.ToLocalizedString())));
         Info(string.Join(Environment.NewLine, list));
     }

@@ -433,6 +433,8 @@ namespace TorleLix.Common
       var response = Account.Send(new StartQuestCommand(quest.Index));
       if (response.Error != null)
         ErrorFmt(Resources.LogQuestStartFailed, response.Error);
+      else
+        Tavern.ChosenQuest = quest;
       return response;
     }
 

@@ -238,7 +238,7 @@ namespace TorleLix.Common
         return MaxWorkHours;
       }
       return CalculateWorkHours(
-          DateTime.Now.TimeOfDay,
+          Account.Server.CurrentTime.TimeOfDay,
           Settings.TownWatchWindow,
           Settings.TownWatchHours,
           Settings.TavernQuestStart,

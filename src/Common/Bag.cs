@@ -173,7 +173,7 @@ namespace TorleLix.Common {
 				if (item.Position.EquipPosition() is null) {
 					continue;
 				}
-				if (item.Class == CompanionClass.None) {
+				if (item.Class == ClassType.All) {
 					if (!this.Settings.WashItemsNoClass) {
 						continue;
 					}

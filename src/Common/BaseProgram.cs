@@ -118,6 +118,18 @@ public abstract class BaseProgram
                 }
             });
 
+            // The maker's notice and news are refreshed hourly; a failed refresh waits for the next.
+            BotStatusService botStatus = new(TorleLixApi.Resources);
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    try { await botStatus.RefreshAsync(); }
+                    catch (Exception e) { Log.GeneralLog.Warn("Bot status refresh failed", LogSource.Core, e); }
+                    await Task.Delay(TimeSpan.FromHours(1));
+                }
+            });
+
             UpdateStatus(Resources.StartupBase,Resources.StartupRemote, 30);
             Log.GeneralLog.writeLog("Start ServiceImplementation..", LogWeight.UnderTrace, LogSource.Core);
             Remote.ServiceImplementation.Start();

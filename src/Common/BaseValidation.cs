@@ -51,7 +51,7 @@ namespace TorleLix.Common
 
 		#region Constructors (2) 
 
-		public NumberValidationAttribute(double min, double max, int precision)
+		public NumberValidationAttribute(double min, double max, int precision = 0)
 			: this(min, max, precision, 0) { }
 
 		public NumberValidationAttribute(double min, double max, int precision, double defaultValue,

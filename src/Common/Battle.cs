@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using AdaptiveExpressions;
-using TorleLix.Account;
 
 namespace TorleLix.Common;
 
@@ -14,7 +13,7 @@ public sealed class Battle
 
     public FightDetails? CurrentFight;
 
-    public Battle(Account.Account player, Monster.Monster monster, bool withCompanions)
+    public Battle(Account player, Monster monster, bool withCompanions)
     {
         // Team order is the player, then the warrior, mage and scout companions. Later fighters
         // enter only after earlier ones fall.

@@ -1,6 +1,5 @@
 namespace TorleLix.Common;
 
-using Logging;
 using Properties;
 using System.Text;
 

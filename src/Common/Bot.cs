@@ -39,6 +39,15 @@ public class Bot
         Guild.load();
         // alle 45 Minuten Stats updaten
         StatsTimer = new(45 * 60 * 1000);
+        // The stored progress is the baseline of the daily progress mail.
+        StatsTimer.Elapsed += (_, _) =>
+        {
+            foreach (Account acc in ThreadSafeAccounts.Where(a => a.IsLoggedIn && a.IsLoaded))
+            {
+                try { Utilities.DatabaseManager.SaveProgress(acc); }
+                catch (Exception e) { Log.GeneralLog.Warn("Could not save progress", LogSource.Database, e); }
+            }
+        };
         StatsTimer.Start();
         // Handle Loading / Readyness on main thread, allowing the gui to update.
         BaseProgram.Instance.ProcessMessageLoop();
@@ -236,7 +245,7 @@ public class Bot
                 ThreadManager.NewThread(delegate()
                 {
                     acc.login();
-                }, "Login for Account: " + acc.Identifier, isTemporary: true)?.Start();
+                }, "Login for Account: " + acc.Identifier)?.Start();
             }
         }
     }
@@ -281,7 +290,7 @@ public class Bot
                     {
                         Thread.Sleep(1000);
                     }
-                }, "Login for Account: " + acc.Identifier, isTemporary: false, runOnDedicatedThread: true).Start();
+                }, "Login for Account: " + acc.Identifier).Start();
             }
         }
     }
@@ -358,7 +367,7 @@ public class Bot
         {
             // log in silently.
             Thread.Sleep(GlobalSettings.Settings.LoginWaitTime);
-            ThreadManager.NewThread(delegate { acc.start(); }, "startAccountDirectly", isTemporary: false).Start();
+            ThreadManager.NewThread(delegate() { acc.start(); }, "startAccountDirectly").Start();
         }
     }
 

@@ -1,4 +1,3 @@
-using TorleLix.Common.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -169,6 +168,9 @@ public sealed class UpgradeOffer
 public sealed class WorldBossTasker : Tasker
 {
     private Account ans;
+
+    public WorldBossTasker(Account acc) : base(acc, LogSource.WorldBoss) => ans = acc;
+
     public DateTime NextWorldBossCheck { get; private set; }
     public void DoWorldBoss()
     {
@@ -304,6 +306,7 @@ public sealed class WorldBossTasker : Tasker
                             worldBoss = this.ans.WorldBoss.Event;
                             if (worldBoss is null)
                                 return;
+                            availableCatalysts = worldBoss.Catalysts > 10 ? worldBoss.Catalysts - 10 : 0;
                             // If the catapult is gone or already broken after a purchase, the
                             // whole pass ends.
                             if (worldBoss.Catapult is { Breaks: var newBreaks } && newBreaks > now)
@@ -465,7 +468,7 @@ public sealed class WorldBossTasker : Tasker
             RewardType.Souls => (ulong)Math.Max(0, (long?)this.ans.Underworld?.Resources[UnderworldResourceType.Souls]?.Saved ?? 0),
             RewardType.Metal => (ulong)Math.Max(0, this.ans.Blacksmith?.Metal ?? 0),
             RewardType.Arcane => (ulong)Math.Max(0, this.ans.Blacksmith?.Arcane ?? 0),
-            _ => 0,
+            _ => 0UL,
         };
         if (availableMainResources < adjustedMainPrice)
             return false;

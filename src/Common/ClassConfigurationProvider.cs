@@ -34,10 +34,14 @@ public static class ClassConfigurationProvider
     private static Dictionary<ClassType, ClassConfiguration> ClassConfiguration { get; } = GetClassConfiguration();
 
     /// <summary>
-    /// Public entry point. Despite its getter-style name it is a plain method, so callers pass the
-    /// class on every call.
+    /// Public entry point, indexed by class: <c>Config[classType]</c>.
     /// </summary>
-    public static ClassConfiguration get_Config(ClassType classType) => Get(classType);
+    public static ConfigIndex Config => default;
+
+    public readonly struct ConfigIndex
+    {
+        public ClassConfiguration this[ClassType classType] => Get(classType);
+    }
     
     /// <summary>
     /// Main attributes are Strength for Warrior, BattleMage, Berserker, Paladin and BloodWeaver,

@@ -81,6 +81,7 @@ public static class FortressBuildingTypeExtensions {
 public sealed class FortressResource : GameElement {
     public readonly Fortress Fortress;
     public readonly FortressResourceType ItemType;
+    public FortressResource(FortressResourceType type, Fortress fortress) : base("FortressResource", fortress.Account) => (ItemType, Fortress) = (type, fortress);
     public long Saved { get; set; } // Resources in storage
     public long MaxSave { get; set; } // Max resources in storage
     public long MaxSaveNext { get; set; } // Max resources in storage in the next level
@@ -107,7 +108,7 @@ public sealed class FortressResource : GameElement {
         // This divisor is production per second: PerHour 7200 gives 2, so 1000 missing units take
         // 500 seconds.
         var remainingHours = PerHour / 60.0 / 60.0;
-        return TimeSpan.FromSeconds(remaining / remainingHours).Subtract(Fortress.Account.Server.TimeDiff);
+        return TimeSpan.FromSeconds(remaining / remainingHours);
     }
 
     public Response? Gather() {

@@ -8,6 +8,19 @@ namespace TorleLix.Common;
 
 public sealed class Dungeon : GameElement, IDungeon, IOpponentCollectionBase
 {
+    /// <summary>
+    /// Takes the monsters and the level count from the shared dungeon resource; without it the
+    /// dungeon has no monsters and counts its monsters as levels.
+    /// </summary>
+    public Dungeon(Account acc, DungeonType type) : base("Dungeon", acc, LogSource.Dungeon)
+    {
+        Acc = acc;
+        Type = type;
+        var info = DungeonCollection.DungeonGlobalInfos.Value.GetValueOrDefault(type);
+        Monsters = (info.PossibleMonsters ?? []).AsReadOnly();
+        MaximumProgress = info.MaximumLevel > 0 ? info.MaximumLevel : Monsters.Count;
+    }
+
     public bool IsUnlocked { get; set; }
 
     private Account Acc;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using TorleLix.Api;
-using TorleLix.Api.Scrape;
 
 namespace TorleLix.Common;
 
@@ -14,6 +13,17 @@ public class DungeonCollection : GameElement
 {
     // Backing dictionary for quick access by type
     private readonly Lazy<ReadOnlyDictionary<DungeonType, Dungeon>> AccountDungeons;
+
+    /// <summary>
+    /// Holds one dungeon for every type but None and the pet dungeons, which have their own class.
+    /// </summary>
+    public DungeonCollection(Account acc) : base("DungeonCollection", acc, LogSource.Dungeon)
+    {
+        AccountDungeons = new(() => Enum.GetValues<DungeonType>()
+            .Where(t => t != DungeonType.None && !t.IsPetDungeon())
+            .ToDictionary(t => t, t => new Dungeon(acc, t))
+            .AsReadOnly());
+    }
     
     /// <summary>
     /// Built on first access.

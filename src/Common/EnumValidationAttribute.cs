@@ -15,12 +15,12 @@ public class EnumValidationAttribute : BaseValidationAttribute
     {
     }
 
-    public EnumValidationAttribute(Type enumType, int defaultValue) : this(enumType, defaultValue,
+    public EnumValidationAttribute(Type enumType, object defaultValue) : this(enumType, defaultValue,
         enumType.GetCustomAttribute<FlagsAttribute>() != null)
     {
     }
 
-    public EnumValidationAttribute(Type enumType, int defaultValue, bool allowMultipleMentions)
+    public EnumValidationAttribute(Type enumType, object defaultValue, bool allowMultipleMentions)
     {
         if (!enumType.IsEnum)
         {

@@ -87,7 +87,7 @@ public sealed class Equipment : IEnumerable<(ItemEquipPos Pos, Item? Item)>
 
     public int TotalRuneBonus(RuneType typ, bool applyLimit = true)
     {
-        var runeTypes = typ is RuneType.FireResistance or RuneType.ElementalResistance
+        var runeTypes = typ is RuneType.FireResistance or RuneType.LightningResistance
             or RuneType.ColdResistence
             ? new[] { RuneType.TotalResistence, typ }
             : new[] { typ };

@@ -6,6 +6,8 @@ namespace TorleLix.Common;
 /// </summary>
 public sealed record ExpeditionPickEncounterCommand : Command
 {
+    public ExpeditionPickEncounterCommand(int position) => Position = position;
+
     public int Position { get; init; }
 
     public void Deconstruct(out int Position)
@@ -16,6 +18,8 @@ public sealed record ExpeditionPickEncounterCommand : Command
 
 public sealed record ExpeditionPickRewardCommand : Command
 {
+    public ExpeditionPickRewardCommand(int position) => Position = position;
+
     public int Position { get; init; }
 
     public void Deconstruct(out int Position)
@@ -26,6 +30,8 @@ public sealed record ExpeditionPickRewardCommand : Command
 
 public sealed record ExpeditionStartCommand : Command
 {
+    public ExpeditionStartCommand(int position) => Position = position;
+
     public int Position { get; init; }
 
     public void Deconstruct(out int Position)
@@ -34,11 +40,10 @@ public sealed record ExpeditionStartCommand : Command
     }
 }
 
-/// <summary>
-/// Typ keeps the enum's default unless set in an initializer.
-/// </summary>
 public sealed record ExpeditionSkipWaitCommand : Command
 {
+    public ExpeditionSkipWaitCommand(SkipType typ) => Typ = typ;
+
     public SkipType Typ { get; init; }
 
     public void Deconstruct(out SkipType Typ)

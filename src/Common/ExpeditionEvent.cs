@@ -45,7 +45,7 @@ public sealed class ExpeditionsEvent : BaseClass
         }
         else
         {
-            Account.Log.writeLog($"Bad expedition event times: {expeditionevent}. Size: {split.Count}", LogWeight.Error);
+            Account.Log.writeLog($"Bad expedition event times: {expeditionevent}. Size: {split.Count}", LogWeight.Error, LogSource.Tavern);
         }
     }
 
@@ -60,7 +60,7 @@ public sealed class ExpeditionsEvent : BaseClass
         {
             if (splitexpeditions.Count % 8 != 0)
             {
-                Account.Log.writeLog($"Available expeditions have weird size: {expeditions}. Size: {splitexpeditions.Count}", LogWeight.Warn);
+                Account.Log.writeLog($"Available expeditions have weird size: {expeditions}. Size: {splitexpeditions.Count}", LogWeight.Warn, LogSource.Tavern);
             }
 
             var availableExpeditions = new List<AvailableExpedition>();
@@ -73,7 +73,7 @@ public sealed class ExpeditionsEvent : BaseClass
 
                 if (availableList.Count < 8)
                 {
-                    Account.Log.writeLog($"Invalid available expedition: {availableList}", LogWeight.Warn);
+                    Account.Log.writeLog($"Invalid available expedition: {string.Join("/", availableList)}", LogWeight.Warn, LogSource.Tavern);
                     continue;
                 }
 
@@ -82,19 +82,19 @@ public sealed class ExpeditionsEvent : BaseClass
                 _ = Enum.TryParse(Convert.ToInt32(availableList[0]).ToString(), out ExpeditionThing target);
                 if (!Enum.IsDefined(typeof(ExpeditionThing), Convert.ToInt32(availableList[0])))
                 {
-                    Account.Log.writeLog("Invalid expedition thing: " + availableList[0], LogWeight.Warn);
+                    Account.Log.writeLog("Invalid expedition thing: " + availableList[0], LogWeight.Warn, LogSource.Tavern);
                 }
 
                 _ = Enum.TryParse(Convert.ToInt32(availableList[4]).ToString(), out QuestLocation location1);
                 if (!Enum.IsDefined(typeof(QuestLocation), Convert.ToInt32(availableList[4])))
                 {
-                    Account.Log.writeLog("Invalid expedition location 1: " + availableList[4], LogWeight.Warn);
+                    Account.Log.writeLog("Invalid expedition location 1: " + availableList[4], LogWeight.Warn, LogSource.Tavern);
                 }
 
                 _ = Enum.TryParse(Convert.ToInt32(availableList[5]).ToString(), out QuestLocation location2);
                 if (!Enum.IsDefined(typeof(QuestLocation), Convert.ToInt32(availableList[5])))
                 {
-                    Account.Log.writeLog("Invalid expedition location 3: " + availableList[5], LogWeight.Warn);
+                    Account.Log.writeLog("Invalid expedition location 2: " + availableList[5], LogWeight.Warn, LogSource.Tavern);
                 }
 
                 // Special is cast without a range check, so an unlisted number is stored as it is.
@@ -128,7 +128,7 @@ public sealed class ExpeditionsEvent : BaseClass
         }
         else
         {
-            Account.Log.writeLog($"Empty expeditionhalftime response: {expeditionhalftime}. Size: {split.Count}", LogWeight.Error);
+            Account.Log.writeLog($"Empty expeditionhalftime response: {expeditionhalftime}. Size: {split.Count}", LogWeight.Error, LogSource.Tavern);
         }
     }
 
@@ -143,7 +143,7 @@ public sealed class ExpeditionsEvent : BaseClass
         }
         else
         {
-            Account.Log.writeLog($"Short expeditionmonster response: {expeditionmonster}. Size: {split.Count}", LogWeight.Error);
+            Account.Log.writeLog($"Short expeditionmonster response: {expeditionmonster}. Size: {split.Count}", LogWeight.Error, LogSource.Tavern);
         }
     }
 
@@ -166,7 +166,7 @@ public sealed class ExpeditionsEvent : BaseClass
             }
             else
             {
-                Account.Log.writeLog("Invalid expedition target: " + split[3], LogWeight.Warn);
+                Account.Log.writeLog("Invalid expedition target: " + split[3], LogWeight.Warn, LogSource.Tavern);
             }
 
             active.TargetCurrent = Convert.ToInt32(split[7]);
@@ -186,7 +186,7 @@ public sealed class ExpeditionsEvent : BaseClass
                 }
                 else
                 {
-                    Account.Log.writeLog($"Invalid expedition item: {item}", LogWeight.Warn);
+                    Account.Log.writeLog($"Invalid expedition item: {item}", LogWeight.Warn, LogSource.Tavern);
                     return ExpeditionThing.Unknown;
                 }
             })];
@@ -208,12 +208,12 @@ public sealed class ExpeditionsEvent : BaseClass
             foreach (var encounter in active.Encounters)
             {
                 // This loop reads Items, so Items must be filled earlier in this method.
-                // Encounters come from the last updateCrossRoad call. Each call to updateState
-                // adds the bonus again to the same encounter objects.
+                // Encounters come from the last updateCrossRoad call; each gets the bonus once.
                 var possibleBounty = encounter.Type.RequiredBounty();
-                if (possibleBounty.HasValue && active.Items != null && active.Items.Any(a => a == possibleBounty.Value))
+                if (!encounter.BountyApplied && possibleBounty.HasValue && active.Items != null && active.Items.Any(a => a == possibleBounty.Value))
                 {
                     encounter.Heroism += 10;
+                    encounter.BountyApplied = true;
                 }
             }
 
@@ -223,7 +223,7 @@ public sealed class ExpeditionsEvent : BaseClass
         }
         else
         {
-            Account.Log.writeLog($"Short expedition state: {expeditionstate}. Size: {split.Count}", LogWeight.Error);
+            Account.Log.writeLog($"Short expedition state: {expeditionstate}. Size: {split.Count}", LogWeight.Error, LogSource.Tavern);
         }
     }
 
@@ -235,7 +235,7 @@ public sealed class ExpeditionsEvent : BaseClass
 
         if (splitCrossRoads.Count % 2 != 0)
         {
-            Account.Log.writeLog("weird encounters: " + expeditioncrossroad, LogWeight.Warn);
+            Account.Log.writeLog("weird encounters: " + expeditioncrossroad, LogWeight.Warn, LogSource.Tavern);
         }
 
         var exp = _Active ?? (_Active = new Expedition());
@@ -248,7 +248,7 @@ public sealed class ExpeditionsEvent : BaseClass
             // logged above.
             if (encounter.Count != 2)
             {
-                Account.Log.writeLog("Short encounters: " + expeditioncrossroad, LogWeight.Warn);
+                Account.Log.writeLog("Short encounters: " + expeditioncrossroad, LogWeight.Warn, LogSource.Tavern);
                 continue;
             }
 
@@ -256,7 +256,7 @@ public sealed class ExpeditionsEvent : BaseClass
             ExpeditionThing type;
             if (!Enum.IsDefined(typeof(ExpeditionThing), rawType))
             {
-                Account.Log.writeLog($"Invalid encounter on crossroad: {rawType}", LogWeight.Warn);
+                Account.Log.writeLog($"Invalid encounter on crossroad: {rawType}", LogWeight.Warn, LogSource.Tavern);
                 // Undefined encounter types are kept as Unknown so that the encounter count still
                 // matches the reply.
                 type = ExpeditionThing.Unknown;
@@ -390,6 +390,7 @@ public sealed class ExpeditionEncounter
 {
     public ExpeditionThing Type { get; set; }
     public int Heroism { get; set; }
+    public bool BountyApplied { get; set; }
 }
 
 /// <summary>

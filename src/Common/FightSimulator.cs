@@ -1,5 +1,4 @@
 using TorleLix.Common.FightContexts;
-using ClassType = TorleLix.Common.Enumerations.ClassType;
 
 namespace TorleLix.Common;
 

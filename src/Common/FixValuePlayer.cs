@@ -97,7 +97,7 @@ public sealed class FixValuePlayer : IFighter
     public long getLife(double? pPotionFactor = null, double? pPetFactor = null)
     {
         return (long)(getStamina(pPotionFactor.GetValueOrDefault(), pPetFactor.GetValueOrDefault())
-                      * this.GetClass().LifeMultiplier()
+                      * ClassConfigurationProvider.Config[GetClass()].HealthMultiplier
                       * (this.getLevel() + 1)
                       * (1 + this.getPortalDamageModifier() / 100.0d));
     }
@@ -150,9 +150,9 @@ public sealed class FixValuePlayer : IFighter
             this.getLuck(pPotionFactor.Luck, pPetFactor.Luck));
     }
 
-    Enchantment? IFighter.GetEnchantments()
+    Enchantment IFighter.GetEnchantments()
     {
-        return Enchantment;
+        return Enchantment ?? default;
     }
 
     public bool getCanSimulateFight()
@@ -167,7 +167,7 @@ public sealed class FixValuePlayer : IFighter
     public void addStamina(int stamina)
     {
         Stamina += stamina;
-        double newLife = stamina * this.GetClass().LifeMultiplier() * (this.getLevel() + 1);
+        double newLife = stamina * ClassConfigurationProvider.Config[GetClass()].HealthMultiplier * (this.getLevel() + 1);
         Life += (int)newLife;
     }
 
@@ -184,7 +184,7 @@ public sealed class FixValuePlayer : IFighter
                 "Armor", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 100 },
-                    { ClassType.WarMage, 20 },
+                    { ClassType.BattleMage, 20 },
                     { ClassType.Mage, 20 },
                     { ClassType.Scout, 60 },
                     { ClassType.DemonHunter, 60 },
@@ -201,7 +201,7 @@ public sealed class FixValuePlayer : IFighter
                 "Life", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 100 },
-                    { ClassType.WarMage, 100 },
+                    { ClassType.BattleMage, 100 },
                     { ClassType.Mage, 40 },
                     { ClassType.Scout, 80 },
                     { ClassType.DemonHunter, 80 },
@@ -218,7 +218,7 @@ public sealed class FixValuePlayer : IFighter
                 "MinDamage", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 45 },
-                    { ClassType.WarMage, 45 },
+                    { ClassType.BattleMage, 45 },
                     { ClassType.Mage, 100 },
                     { ClassType.Scout, 55 },
                     { ClassType.DemonHunter, 55 },
@@ -235,7 +235,7 @@ public sealed class FixValuePlayer : IFighter
                 "PortalDamageModifier", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 100 },
-                    { ClassType.WarMage, 100 },
+                    { ClassType.BattleMage, 100 },
                     { ClassType.Mage, 100 },
                     { ClassType.Scout, 100 },
                     { ClassType.DemonHunter, 100 },
@@ -252,7 +252,7 @@ public sealed class FixValuePlayer : IFighter
                 "MaxDamage", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 45 },
-                    { ClassType.WarMage, 45 },
+                    { ClassType.BattleMage, 45 },
                     { ClassType.Mage, 100 },
                     { ClassType.Scout, 55 },
                     { ClassType.DemonHunter, 55 },
@@ -269,7 +269,7 @@ public sealed class FixValuePlayer : IFighter
                 "Dexterity", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 100 },
-                    { ClassType.WarMage, 100 },
+                    { ClassType.BattleMage, 100 },
                     { ClassType.Mage, 100 },
                     { ClassType.Scout, 100 },
                     { ClassType.DemonHunter, 100 },
@@ -286,7 +286,7 @@ public sealed class FixValuePlayer : IFighter
                 "Intelligence", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 100 },
-                    { ClassType.WarMage, 100 },
+                    { ClassType.BattleMage, 100 },
                     { ClassType.Mage, 100 },
                     { ClassType.Scout, 100 },
                     { ClassType.DemonHunter, 100 },
@@ -303,7 +303,7 @@ public sealed class FixValuePlayer : IFighter
                 "Luck", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 100 },
-                    { ClassType.WarMage, 100 },
+                    { ClassType.BattleMage, 100 },
                     { ClassType.Mage, 100 },
                     { ClassType.Scout, 100 },
                     { ClassType.DemonHunter, 100 },
@@ -320,7 +320,7 @@ public sealed class FixValuePlayer : IFighter
                 "Strength", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 100 },
-                    { ClassType.WarMage, 100 },
+                    { ClassType.BattleMage, 100 },
                     { ClassType.Mage, 100 },
                     { ClassType.Scout, 100 },
                     { ClassType.DemonHunter, 100 },
@@ -337,7 +337,7 @@ public sealed class FixValuePlayer : IFighter
                 "Stamina", new Dictionary<ClassType, double>
                 {
                     { ClassType.Warrior, 100 },
-                    { ClassType.WarMage, 100 },
+                    { ClassType.BattleMage, 100 },
                     { ClassType.Mage, 100 },
                     { ClassType.Scout, 100 },
                     { ClassType.DemonHunter, 100 },
@@ -422,13 +422,13 @@ public sealed class FixValuePlayer : IFighter
         // pair of groups is different, so at most one swap applies to any conversion.
         if (isConversionBetweenTypes(
                 new List<ClassType> { ClassType.Mage, ClassType.Druid, ClassType.Bard },
-                new List<ClassType> { ClassType.Warrior, ClassType.WarMage, ClassType.Berserker }))
+                new List<ClassType> { ClassType.Warrior, ClassType.BattleMage, ClassType.Berserker }))
         {
             (temp.Strength, temp.Intelligence) = (temp.Intelligence, temp.Strength);
         }
 
         if (isConversionBetweenTypes(
-                new List<ClassType> { ClassType.Warrior, ClassType.WarMage, ClassType.Berserker },
+                new List<ClassType> { ClassType.Warrior, ClassType.BattleMage, ClassType.Berserker },
                 new List<ClassType> { ClassType.Scout, ClassType.Assassin }))
         {
             (temp.Strength, temp.Dexterity) = (temp.Dexterity, temp.Strength);

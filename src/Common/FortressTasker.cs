@@ -1,16 +1,11 @@
 using System;
 using System.Linq;
-using TorleLix.Common.Command;
-using TorleLix.Common.Command.Forts;
-using TorleLix.Common.Command.Messages;
-using TorleLix.Common.Command.Player;
-using TorleLix.Common.Structs;
 using TorleLix.Properties;
 using static TorleLix.Common.Settings;
 
 namespace TorleLix.Common;
 
-public sealed class FortressTasker(Account adc) : Tasker(adc)
+public sealed class FortressTasker(Account adc) : Tasker(adc, LogSource.Account)
 {
     private Fortress Fortress => adc.Fortress;
 
@@ -219,7 +214,7 @@ public sealed class FortressTasker(Account adc) : Tasker(adc)
             if (relations.Any(a => attemptingSoldiers * Soldiers.TrainingCosts[a.CostsType] > loot[a.CostsType]))
                 return null;
             if (Settings.FortressAttacksMinResourcesEnable &&
-                relations.Any(a => a.MinResourcesSetting / 100d <
+                relations.Any(a => a.MinResourcesSetting / 100d >
                                    (double)loot[a.CostsType] /
                                    Fortress.Resources[a.ResourceType].MaxSave)
                )

@@ -1,6 +1,3 @@
-using TorleLix.Common.Command;
-using TorleLix.Common.Command.Forts;
-using TorleLix.Common.Structs;
 using TorleLix.Properties;
 
 namespace TorleLix.Common;

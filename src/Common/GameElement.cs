@@ -52,7 +52,7 @@ public abstract class GameElement : BaseClass
     protected void Debug(string entryLazy, LogSource? source = null, Exception ex = null,
         bool suppressReporting = false)
     {
-        Account.Log.Debug(entryLazy, _logSource, ex, suppressReporting);
+        Account.Log.Debug(entryLazy, source ?? _logSource, ex, suppressReporting);
     }
 
     protected void DebugFmt(string format, params object[] args)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using TorleLix.Updater;
 using TorleLix.Utilities;
 
 namespace TorleLix.Common;
@@ -28,10 +27,7 @@ public class GameServerInformationProvider
                 {
                     try
                     {
-                        _serverInformation = new ServerInformation(
-                            TorleLixUpdater.Instance
-                                .updateResource<List<GameServerInformation>>(RemoteResource.SFConfig,
-                                    ParseServerList).Result);
+                        _serverInformation = ServerList.GetServerInformation();
                     }
                     catch (Exception e)
                     {
@@ -57,7 +53,7 @@ public class GameServerInformationProvider
     /// This returns null when the "servers" property is missing or when any parse error occurs. One
     /// bad entry drops the whole list, not just that server.
     /// </summary>
-    internal static List<GameServerInformation>? ParseServerList(string sfgameConfig)
+    internal static List<Utilities.GameServerInformation>? ParseServerList(string sfgameConfig)
     {
         try
         {
@@ -68,7 +64,7 @@ public class GameServerInformationProvider
             if (!root.TryGetProperty("servers", out JsonElement serversElement)) return null;
 
             List<ServerCountry> enums = Enum.GetValues<ServerCountry>().ToList();
-            var result = new List<GameServerInformation>();
+            var result = new List<Utilities.GameServerInformation>();
             // Iterate over each server object in the "servers" array
             foreach (JsonElement serverElement in serversElement.EnumerateArray())
             {
@@ -78,7 +74,7 @@ public class GameServerInformationProvider
                 ServerCountry country = enums.FirstOrDefault(s => s.GetCountryCode() == countryCode);
                 // "md", "m" and "t" are optional. They fall back to an empty string,
                 // default(DateTime) and ServerType.Normal.
-                result.Add(new GameServerInformation(serverElement.GetProperty("i").GetInt32(),
+                result.Add(new Utilities.GameServerInformation(serverElement.GetProperty("i").GetInt32(),
                     serverElement.GetProperty("d").GetString(), country,
                     serverElement.TryGetProperty("md", out var md) ? md.GetString() ?? string.Empty : string.Empty,
                     serverElement.TryGetProperty("m", out var m) && m.TryGetDateTime(out var m2) ? m2 : default,

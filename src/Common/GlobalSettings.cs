@@ -5,9 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using ConsoleHelper;
-using TorleLix.Common.Driver;
-using TorleLix.NativeBrowser;
 using TorleLix.Updater;
 
 namespace TorleLix.Common;
@@ -581,10 +578,10 @@ public class GlobalSettings : SettingBase
     [TimeSpanValidation(0, int.MaxValue, 0)]
     public TimeSpan NotifyInterval
     {
-        // Read with the invariant "c" format and written as hh:mm:ss, so 22:30 is stored as
-        // "22:30:00".
+        // Read and written with the invariant "c" format, so 22:30 is stored as "22:30:00" and
+        // a day and a half as "1.12:00:00".
         get{ return TimeSpan.ParseExact(GetValue(BLOCK, _propertyKeyMap["NotifyInterval"]),"c", CultureInfo.InvariantCulture); }
-        set{ changeValue(BLOCK, _propertyKeyMap["NotifyInterval"], value.ToString(@"hh\:mm\:ss"));}
+        set{ changeValue(BLOCK, _propertyKeyMap["NotifyInterval"], value.ToString("c"));}
     }
     [Setting("NOTIFY.LEVEL", "", true, true)]
     [EnumValidation(typeof(LogWeight), LogWeight.Fatal)]
@@ -665,7 +662,7 @@ public class GlobalSettings : SettingBase
     public TimeSpan SleepNightStart
     {
         get { return TimeSpan.ParseExact(GetValue(BLOCK, _propertyKeyMap["SleepNightStart"]), "c", CultureInfo.InvariantCulture); }
-        set { changeValue(BLOCK, _propertyKeyMap["SleepNightStart"], value.ToString(@"hh\:mm\:ss")); }
+        set { changeValue(BLOCK, _propertyKeyMap["SleepNightStart"], value.ToString("c")); }
     }
 
     [Setting("SLEEP.NIGHT.MORNING", "", true)]
@@ -673,7 +670,7 @@ public class GlobalSettings : SettingBase
     public TimeSpan SleepNightEnd
     {
         get{ return TimeSpan.ParseExact(GetValue(BLOCK, _propertyKeyMap["SleepNightEnd"]),"c", CultureInfo.InvariantCulture); }
-        set{ changeValue(BLOCK, _propertyKeyMap["SleepNightEnd"], value.ToString(@"hh\:mm\:ss")); }
+        set{ changeValue(BLOCK, _propertyKeyMap["SleepNightEnd"], value.ToString("c")); }
     }
 
     public TimeWindow SleepNightWindow
@@ -764,7 +761,7 @@ public class GlobalSettings : SettingBase
     public TimeSpan ArenaLockOpponentsTime
     {
         get{ return TimeSpan.ParseExact(GetValue(BLOCK, _propertyKeyMap["ArenaLockOpponentsTime"]), "c", CultureInfo.InvariantCulture); }
-        set{ changeValue(BLOCK, _propertyKeyMap["ArenaLockOpponentsTime"], value.ToString(@"hh\:mm\:ss")); }
+        set{ changeValue(BLOCK, _propertyKeyMap["ArenaLockOpponentsTime"], value.ToString("c")); }
     }
 
     public bool GLOBALDEBUG
@@ -860,7 +857,7 @@ public class GlobalSettings : SettingBase
         foreach (PropertyInfo prop in typeof(GlobalSettings).GetProperties())
         {
             if (prop.CanWrite && prop.Name != "Item" // Exclude indexer 
-                    && ! (prop.Name == "GLOBALDEBG" && (string?)prop.GetValue(this, null) == ""))
+                    && ! (prop.Name == "GLOBALDEBUGKEY" && (string?)prop.GetValue(this, null) == ""))
             {
                 prop.GetSetMethod()?.Invoke(this, new object?[] { prop.GetGetMethod()?.Invoke(this, Array.Empty<object>()) });
             }

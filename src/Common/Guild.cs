@@ -420,7 +420,7 @@ public class Guild : BaseClass, INotifyPropertyChanged
 
                 // Only the last two decimal digits count: 111 and 11 both give Both, and 101 gives
                 // Defense. Any other code also maps to Both.
-                member.AttackStatus = values[445 + i] % 100 switch
+                member.AttackStatus = (values[445 + i] % 100) switch
                 {
                     0 => AttackState.None,
                     1 => AttackState.Defense,
@@ -574,7 +574,7 @@ public class Guild : BaseClass, INotifyPropertyChanged
             bool match = true;
             for (int j = 0; j < i; j++)
             {
-                GuildMessage lhs = a[^i + j];
+                GuildMessage lhs = a[a.Count - i + j];
                 GuildMessage rhs = b[j];
                 if (lhs.Equals(rhs, false))
                     continue;

@@ -21,8 +21,8 @@ public class GuildFightResponse : BaseResponse
         YourGuild = acc.Guild!;
         ForeignGuild = other;
         IsMailResponse = mail;
-        YourGuild.update();
-        ForeignGuild.update();
+        YourGuild.UpdateGuild();
+        ForeignGuild.UpdateGuild();
         var numbers = temp.Select(value => SFTools.ConvertToInt32(value, 0, false)).ToArray();
         Win = numbers[0] == 1;
         OldRank = numbers[7];
@@ -31,8 +31,8 @@ public class GuildFightResponse : BaseResponse
         // Names are deduplicated because the same player can appear in several rounds.
         foreach (FightRound round in Rounds)
         {
-            if (!YourPlayer.Contains(round.You.getName())) YourPlayer.Add(round.You.getName());
-            if (!ForeignPlayer.Contains(round.Foe.getName())) ForeignPlayer.Add(round.Foe.getName());
+            if (!YourPlayer.Contains(round.YourName)) YourPlayer.Add(round.YourName);
+            if (!ForeignPlayer.Contains(round.FoeName)) ForeignPlayer.Add(round.FoeName);
         }
 
         var players = YourGuild.Member;
@@ -47,12 +47,12 @@ public class GuildFightResponse : BaseResponse
             .Where(m => !YourPlayer.Contains(m.Name, StringComparer.OrdinalIgnoreCase) &&
                         m.GuildRank != GuildRank.Invited)
             .Select(m => $" {m.Name} ").ToArray();
-        if (lazyPlayer.Length > 0) message += "\n\n" + string.Format(Resources.Kampfverweigerer, lazyPlayer.ToString('/'));
+        if (lazyPlayer.Length > 0) message += "\n\n" + string.Format(Resources.Kampfverweigerer, lazyPlayer.Join('/'));
 
         Text = message;
         // Mail responses only build Text and write to no member log.
         if (IsMailResponse) return;
-        foreach (GuildPlayer player in players)
+        foreach (Account player in players.OfType<Account>())
         {
             player.Log.writeLog(Text, LogWeight.Info, LogSource.Guild);
         }

@@ -15,7 +15,7 @@ public class GuildPortalResponse : BaseResponse
         var monster = (Monster)Account.Guild!.Portal!.CurrentMonster!;
         OldLevel = GuildPortal.Monster.IndexOf(monster) + 1;
         // The foe in every round is replaced with the portal monster.
-        foreach (FightRound round in Rounds) round.Foe = monster;
+        foreach (FightRound round in Rounds) (round.FoeName, round.FoeHealth) = (monster.Name, monster.Health);
         if (Success) NewLevel = OldLevel + 1;
         else NewLevel = OldLevel;
         Account.Log.writeLog(

@@ -86,7 +86,7 @@ public sealed class GuildTasker : Tasker
 				}
 
 				// do it later
-				InfoFmt(Properties.Resources.GuildFightWait, delay.Minutes);
+				InfoFmt(Properties.Resources.GuildFightWait, (int)delay.TotalMinutes);
 
 				return;
 			}
@@ -147,7 +147,7 @@ public sealed class GuildTasker : Tasker
 				}
 
 				// do it later
-				InfoFmt(Properties.Resources.GuildPortalWait, delay.Minutes);
+				InfoFmt(Properties.Resources.GuildPortalWait, (int)delay.TotalMinutes);
 
 				return;
 			}

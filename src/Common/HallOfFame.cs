@@ -130,12 +130,12 @@ public class HallOfFame : BaseClass
 				list.Add ( op );
 			}
 			else
-			if ( _playerRanks.TryAdd ( p.Name, p ) )
+			if ( _playerRanks.TryAdd ( p.Name, op ??= p ) )
 			{
-				list.Add ( p );
-				Player.Add ( p );
+				list.Add ( op );
+				Player.Add ( op );
 
-				BaseProgram.InvokeEvent ( OnNewPlayer, this, new GenericEventArgs <Player> { Value = p } );
+				BaseProgram.InvokeEvent ( OnNewPlayer, this, new GenericEventArgs <Player> { Value = op } );
 			}
 			else
 			{
@@ -211,6 +211,10 @@ public class HallOfFame : BaseClass
 		foreach ( var guild in guilds ?? [ ] )
 		{
 			var g = Guild.GetOrFetchGuildByName ( guild.Name, Server, null );
+			if ( g == null )
+			{
+				continue;
+			}
 
 			g.Rank = guild.Rank;
 			g.Honor = guild.Honor;

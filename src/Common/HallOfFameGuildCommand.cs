@@ -29,6 +29,9 @@ public sealed partial record HallOfFameGuildCommand : Command
     public HallOfFameGuildCommand(int rank, int guildBefore, int guildAfter)
         : this(rank, "", guildBefore, guildAfter) { }
 
+    public HallOfFameGuildCommand(int position, string name, int guildBefore, int guildAfter)
+        => (Position, Name, GuildBefore, GuildAfter) = (position, name, guildBefore, guildAfter);
+
     public void Deconstruct(out int Position, out string Name, out int GuildBefore, out int GuildAfter)
     {
         Position = this.Position;

@@ -199,6 +199,7 @@ namespace TorleLix.Common
                 catch (UnauthorizedAccessException)
                 {
                     fileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "torlelix.de", GlobalFileTitle);
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                     File.Create(fileName).Close();
                 }
                 // A newly created file is saved once after parsing, which also runs the backup

@@ -61,10 +61,10 @@ public sealed class ItemTasker : Tasker
         return equippable;
     }
 
-    private bool BuyItemsFromShop(IEquippable equippable, Shop shop, bool manual)
+    private bool BuyItemsFromShop(IEquippable equippable, Shop? shop, bool manual)
     {
         var boughtAnything = false;
-        foreach ((ShopPosition pos, Item item, double boost) in shop.GetBetterItems(equippable))
+        foreach ((ShopPosition pos, Item item, double boost) in shop?.GetBetterItems(equippable) ?? [])
         {
             if (BuyBetterItem(item, pos, boost, shop))
             {
@@ -77,6 +77,21 @@ public sealed class ItemTasker : Tasker
             }
         }
         return boughtAnything;
+    }
+
+    /// <summary>
+    /// Buys the offer into the bag when it is allowed and affordable; saves for it when the gold is short.
+    /// </summary>
+    private bool BuyBetterItem(Item item, ShopPosition pos, double boost, Shop shop)
+    {
+        if (!IsAllowedToBuy(item, boost))
+            return false;
+        if (item.MushroomPrice <= 0 && !account.CanAfford(item.SellPrice, MoneyUsage.BetterItem))
+        {
+            account.SaveMoney(MoneyUsage.BetterItem, item.SellPrice, $"{item.GetName()}: {item.SellPrice}", item.Position.EquipPosition());
+            return false;
+        }
+        return Bag.MakeFreeSlot() is not null && shop.Buy(pos, false) is not null;
     }
 
     private bool IsAllowedToBuy(Item item, double boost)
@@ -386,7 +401,7 @@ public sealed class ItemTasker : Tasker
         EnumMap<RuneType, int> currentManequinRuneBonuses = new(0);
         foreach (LocalizedEnum<RuneType> runeType in Settings.ManequinRunePrio)
         {
-            currentManequinRuneBonuses[runeType.Value] = manequin.TotalRuneBonus(runeType.Value);
+            currentManequinRuneBonuses[runeType.GetEnum()] = manequin.TotalRuneBonus(runeType.GetEnum());
         }
 
         //Check which bag item to equip

@@ -111,6 +111,11 @@ public sealed class LegendaryDungeonEvent
         // reads, so items, offers, gems and stats survive.
         Active ??= new LegendaryDungeon();
         Active.Update(data);
+        // Healing is counted from the first reply that shows it; any other stage ends it.
+        if (Active.Stage == LegendaryDungeonStage.Healing)
+            SetHealingStart(Active.HealingStart ?? DateTime.Now);
+        else
+            Active.HealingStart = null;
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ internal static class LegendaryDungeonParser
     /// <summary>
     /// Converts the raw DB integer to the enum. Returns -1 for unknown/undefined codes.
     /// </summary>
-    public static T FromInt<T>(long value) where T : struct, Enum
+    public static T FromInt<T>(this long value) where T : struct, Enum
     {
         // Undefined codes become -1 even when T has no -1 member, so callers can receive an
         // undefined value.

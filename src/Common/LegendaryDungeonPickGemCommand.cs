@@ -1,3 +1,5 @@
+using System.Diagnostics.CodeAnalysis;
+
 namespace TorleLix.Common;
 
 /// <summary>
@@ -5,6 +7,9 @@ namespace TorleLix.Common;
 /// </summary>
 public sealed record LegendaryDungeonPickGemCommand : Command
 {
+    [SetsRequiredMembers]
+    public LegendaryDungeonPickGemCommand(GemOfFateType gemType) => GemType = gemType;
+
     /// <summary>
     /// The type of Gem of Fate chosen.
     /// </summary>

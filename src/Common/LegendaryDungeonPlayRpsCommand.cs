@@ -1,3 +1,5 @@
+using System.Diagnostics.CodeAnalysis;
+
 namespace TorleLix.Common;
 
 /// <summary>
@@ -5,6 +7,9 @@ namespace TorleLix.Common;
 /// </summary>
 public sealed record LegendaryDungeonPlayRpsCommand : Command
 {
+    [SetsRequiredMembers]
+    public LegendaryDungeonPlayRpsCommand(RPSChoice choice) => Choice = choice;
+
     /// <summary>
     /// The choice to play in Rock-Paper-Scissors
     /// </summary>

@@ -1,3 +1,5 @@
+using System.Diagnostics.CodeAnalysis;
+
 namespace TorleLix.Common;
 
 /// <summary>
@@ -5,6 +7,9 @@ namespace TorleLix.Common;
 /// </summary>
 public sealed record LegendaryDungeonTakeItemCommand : Command
 {
+    [SetsRequiredMembers]
+    public LegendaryDungeonTakeItemCommand(int itemIdx, BagPosition slot, Item item) => (ItemIdx, Slot, Item) = (itemIdx, slot, item);
+
     /// <summary>
     /// The <see cref="Item.IdentIndex"/> of the item the player wants to take.
     /// </summary>

@@ -12,6 +12,8 @@ public sealed class LegendaryDungeonTasker : Tasker
 {
     private Account account;
 
+    public LegendaryDungeonTasker(Account acc) : base(acc, LogSource.Dungeon) => account = acc;
+
     /// <summary>
     /// Counts consecutive Room-status calls that saw no progress. At 2, EnsureProgress tries the
     /// fallback commands.
@@ -71,7 +73,7 @@ public sealed class LegendaryDungeonTasker : Tasker
                 // With no gem offered, the boss room is left instead of picking one.
                 if (availableGems.Count == 0)
                 {
-                    var leave = new LegendaryDungeonInteractCommand(0x14);
+                    var leave = new LegendaryDungeonForcedContinueCommand();
                     var leaveResponse = this.account.Send(leave);
 
                     if (leaveResponse.IsError)
@@ -156,7 +158,7 @@ public sealed class LegendaryDungeonTasker : Tasker
             case LegendaryDungeonStatus.Room:
                 var oldDungeon = this.Ld.Active;
                 var status = oldDungeon.GetRoomStatus();
-                var encounter = oldDungeon.Encounter;
+                var encounter = oldDungeon.Encounter ?? new RoomEncounter(RoomEncounterType.Unknown, 0);
                 var roomType = oldDungeon.RoomType;
                 // The snapshot is taken before any command is sent, so EnsureProgress compares the
                 // state after InteractWithRoom with the state before it. A snapshot taken
@@ -358,13 +360,13 @@ public sealed class LegendaryDungeonTasker : Tasker
 
                         if (dungeon.ActiveGems.Count >= requiredGems)
                         {
-                            var leave = new LegendaryDungeonForcedContinueCommand();
-                            var leaveResponse = this.account.Send(leave);
+                            var bossLeave = new LegendaryDungeonForcedContinueCommand();
+                            var bossLeaveResponse = this.account.Send(bossLeave);
 
-                            if (leaveResponse.IsError)
+                            if (bossLeaveResponse.IsError)
                             {
                                 this.Error("Could not leave the boss room: " +
-                                    leaveResponse.ErrorString);
+                                    bossLeaveResponse.ErrorString);
                                 this.PauseLegendaryDungeon();
                                 return;
                             }

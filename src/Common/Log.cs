@@ -246,8 +246,9 @@ namespace TorleLix.Common
         public LogEntry writeLog(Exception ex, bool suppressReporting) => writeLog(ex.Message, LogWeight.Error, LogSource.Core, ex, suppressReporting);
 
         /// <summary>
-        /// Writes the in-memory entries in their per-line form, then a footer, and disposes the
-        /// writer. A later save reopens the file with a new header.
+        /// Writes the in-memory entries in their per-line form (a log that writes directly to disk
+        /// has written them already), then a footer, and disposes the writer. A later save reopens
+        /// the file with a new header.
         /// </summary>
         public void CloseLog()
         {
@@ -255,7 +256,7 @@ namespace TorleLix.Common
             {
                 using (_writer)
                 {
-                    saveInternal(MultiLineEntries);
+                    if (!writeDirectlyToDisk) saveInternal(MultiLineEntries);
                     try
                     {
                         _writer.WriteLine("######################### Closed ############################");

@@ -4,7 +4,7 @@ namespace TorleLix.Common
 {
     /// <summary>
     /// Shortcuts that fix the weight. Only writeLog returns the entry, which is null when it falls
-    /// below Minweight.
+    /// below Minweight. A weight left out is Info, a source left out is Core.
     /// </summary>
     public static class LoggerExtensionsWithOptionalParameters
     {
@@ -14,8 +14,8 @@ namespace TorleLix.Common
         public static LogEntry writeLog(
             this ILogger logger,
             string entryLazy,
-            LogWeight weight,
-            LogSource source,
+            LogWeight weight = LogWeight.Info,
+            LogSource source = LogSource.Core,
             Exception ex = null,
             bool suppress = false) => logger.writeLog(entryLazy, weight, source, ex, suppress);
 
@@ -38,7 +38,7 @@ namespace TorleLix.Common
         public static void Error(
             this ILogger logger,
             string logMsg,
-            LogSource source,
+            LogSource source = LogSource.Core,
             Exception ex = null,
             bool suppress = false)
             => logger.writeLog(logMsg, LogWeight.Error, source, ex, suppress);
@@ -46,7 +46,7 @@ namespace TorleLix.Common
         public static void Debug(
             this ILogger logger,
             string logMsg,
-            LogSource source,
+            LogSource source = LogSource.Core,
             Exception ex = null,
             bool suppress = false)
             => logger.writeLog(logMsg, LogWeight.Debug, source, ex, suppress);

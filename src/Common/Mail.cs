@@ -184,7 +184,7 @@ namespace TorleLix.Common
                    Properties.Resources.gewonnen;
 
                 Message = string.Format(Properties.Resources.MailArenaattack, Sender.Name, replace)
-                          + "\n\n" + fightResponse.Reward.GetStandardRewardLogString(includeQuestSkip: false, shortened: true);
+                          + "\n\n" + fightResponse.Reward.GetStandardRewardLogString(showMushrooms: false);
 
                 return;
             }
@@ -285,8 +285,8 @@ namespace TorleLix.Common
             return o is not null
                         && Subject == o.Subject
                         && Date == o.Date
-                        && Sender == o.Sender
-                        && Receiver == o.Receiver;
+                        && Equals(Sender, o.Sender)
+                        && Equals(Receiver, o.Receiver);
         }
 
         public override int GetHashCode()

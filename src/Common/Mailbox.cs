@@ -378,7 +378,7 @@ namespace TorleLix.Common
 		/// <summary>
 		///     Fires the OnMailCountChanged event
 		/// </summary>
-		public void invokeMailCountChanged() => OnMailCountChanged.InvokeEvent(this, new GenericEventArgs<int> { Value = MailCount });
+		public void invokeMailCountChanged() => BaseProgram.InvokeEvent(OnMailCountChanged, this, new GenericEventArgs<int> { Value = MailCount });
 
 		/// <summary>
 		/// Only the page of the given type is replaced. Pages already stored for other types stay

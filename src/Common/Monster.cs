@@ -84,16 +84,16 @@ public class Monster : IFightable
                 _ => RuneType.None
             };
             var dungeonRuneValue = rawMonsterRune.Get("damage", 0);
-            // The entries are read in the order fire, cold, lightning; a null array or entry gives
-            // 0.
+            // The entries are read in the order fire, cold, lightning; a missing array or entry
+            // gives 0.
             var resArray = rawMonsterRune.Get<JsonArray>("res", null);
             monsterRuneBonuses = new DungeonMonsterRuneBonuses()
             {
                 DamageRuneType = dungeonRuneType,
                 DamageBonus = dungeonRuneValue,
-                FireResistance = resArray?[0]?.GetValue<int>() ?? 0,
-                ColdResistance = resArray?[1]?.GetValue<int>() ?? 0,
-                LightningResistance = resArray?[2]?.GetValue<int>() ?? 0,
+                FireResistance = resArray.ElementAtOrDefault(0)?.GetValue<int>() ?? 0,
+                ColdResistance = resArray.ElementAtOrDefault(1)?.GetValue<int>() ?? 0,
+                LightningResistance = resArray.ElementAtOrDefault(2)?.GetValue<int>() ?? 0,
             };
         }
 
@@ -162,7 +162,7 @@ public class DungeonMirrorMonster : Monster
         Constitution = isShadow ? acc.Constitution * 4 : acc.Constitution;
         Luck = acc.Luck;
         Level = isShadow ? 350 : 195;
-        Health = FightSimulator.GetHealth(Class, Constitution, Level);
+        Health = FightSimulator.GetHealth(Class, Constitution, Level, 0, 0, false, false);
         Armor = acc.Armor;
         // RawWeapon is a class, so the mirror shares the account's weapon objects.
         FirstWeapon = acc.FirstWeapon;

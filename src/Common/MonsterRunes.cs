@@ -1,3 +1,5 @@
+using TorleLix.Common.Harp;
+
 namespace TorleLix.Common
 {
 

@@ -4,6 +4,17 @@ using TorleLix.Properties;
 
 namespace TorleLix.Common
 {
+	/// <summary>
+	/// The leasable mounts by their server number, slowest first.
+	/// </summary>
+	public enum Mount
+	{
+		Cow = 1,
+		Horse = 2,
+		Tiger = 3,
+		Dragon = 4
+	}
+
 	public static class MountTypeExtension
 	{
 		/// <summary>

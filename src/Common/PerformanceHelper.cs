@@ -6,20 +6,6 @@ using System.Threading;
 
 namespace TorleLix.Common
 {
-    public class ThreadCancellationTokenSourcePair
-    {
-        public Thread Thread { get; private set; }
-        public CancellationTokenSource CancellationTokenSource { get; private set; }
-        public bool CancellationPossible { get; private set; }
-
-        public ThreadCancellationTokenSourcePair(Thread thread, CancellationTokenSource source = null)
-        {
-            Thread = thread;
-            CancellationTokenSource = source;
-            CancellationPossible = source != null;
-        }
-    }
-
     public static class PerformanceHelper
     {
         public static bool IsDesignerMode => false;

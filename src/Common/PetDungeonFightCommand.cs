@@ -1,10 +1,9 @@
 namespace TorleLix.Common;
 
-/// <summary>
-/// With no constructor, both values keep their defaults unless set in an initializer.
-/// </summary>
 public sealed record PetDungeonFightCommand : Command
 {
+    public PetDungeonFightCommand(int dungeonLevel, Pet pet) => (DungeonLevel, Pet) = (dungeonLevel, pet);
+
     public int DungeonLevel { get; init; }
 
     public Pet Pet { get; init; }

@@ -3,7 +3,7 @@ using TorleLix.Properties;
 
 namespace TorleLix.Common;
 
-public sealed class PetTasker(NetStrings strings, Account account) : Tasker(strings, account)
+public sealed class PetTasker(Account account) : Tasker(account, LogSource.Pet)
 {
     private DateTime NextJuiceCheck;
     private DateTime NextPetArenaCheck;
@@ -19,7 +19,7 @@ public sealed class PetTasker(NetStrings strings, Account account) : Tasker(stri
         NextPetFeedCheck = now.AddMinutesRandom(7, 13); // sec: 420 - 780
 
         // On equal levels, both LowestLevel and HighestLevel pick the pet with the highest Index.
-        var petToFeedFunc = Settings.PetsFeedMode switch
+        Func<IEnumerable<Pet>, Pet?> petToFeedFunc = Settings.PetsFeedMode switch
         {
             PetFeedMode.None => (IEnumerable<Pet> _) => (Pet?)null,
             PetFeedMode.LowestLevel => (IEnumerable<Pet> pets) => pets.MinBy(p => (p.Level, -p.Index)),
@@ -158,7 +158,7 @@ public sealed class PetTasker(NetStrings strings, Account account) : Tasker(stri
         if (habitatToFight is PetClass.None)
         {
             // If no rule picks a habitat, the weakest open habitat is used.
-            habitatToFight = habitats[0].PetElement;
+            habitatToFight = habitats.FirstOrDefault().PetElement;
         }
 
         if (habitatToFight is PetClass.None)

@@ -165,7 +165,12 @@ public class Player : Trackable, IEquippable, IFightable {
         }
     }
 
-    public Portrait Portrait { get; protected set; } = null!;
+    public TorleLix.Commands.CharacterImage? Portrait { get; protected set; }
+
+    /// <summary>
+    /// The server's id of the character.
+    /// </summary>
+    public int PlayerID { get; set; }
 
     public virtual bool IsLoaded {
         get => isLoaded;
@@ -584,6 +589,9 @@ public class Player : Trackable, IEquippable, IFightable {
         PortalLifeBonus = other.PortalLifeBonus;
         PortalDamageBonus = other.PortalDamageBonus;
         Race = other.Race;
+        if (other.Portrait is { } portrait) {
+            if (Portrait is null) Portrait = portrait; else Portrait.Update(portrait);
+        }
         #endregion
         #region Attributes, Items, Damage
 

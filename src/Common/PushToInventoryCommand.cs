@@ -7,4 +7,4 @@ namespace TorleLix.Common;
 /// </summary>
 public sealed record class PushToInventoryCommand(int PosInInventory, BagPosition PosInBackpack, int Target) : Command(
         nameof(PushToInventoryCommand),
-        string.Join("/", PosInInventory + 1, (int)PosInBackpack.Type + 1, 0, (int)PosInBackpack.ItemPosition)) { }
+        string.Join("/", PosInInventory + 1, PosInBackpack.RawIndex + 1, Target)) { }

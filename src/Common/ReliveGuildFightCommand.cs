@@ -7,4 +7,4 @@ namespace TorleLix.Common;
 /// </summary>
 /// <param name="Index">The index of the fight to relive</param>
 /// <param name="OtherGuild">The guild the previous fight was against</param>
-public sealed record class ReliveGuildFightCommand(long Index, Guild OtherGuild) : Command(nameof(ReliveGuildFightCommand), OtherGuild.ID, Index) { }
+public sealed record class ReliveGuildFightCommand(long Index, Guild OtherGuild) : Command(nameof(ReliveGuildFightCommand), OtherGuild.Id, Index) { }

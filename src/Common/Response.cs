@@ -253,7 +253,7 @@ namespace TorleLix.Common
             List<FightRound> rounds = new();
             for (int i = 0; i < Math.Min(fights.Count, fightheaders.Count); i++)
             {
-                int? lastFoeLife = withCompanions && rounds.Count > 0 ? (int)rounds.Last().FoeNewLife : null;
+                long? lastFoeLife = withCompanions && rounds.Count > 0 ? rounds.Last().FoeNewLife : null;
                 string fight = fights[i];
                 string head = fightheaders[i];
                 List<FightRound> res = GetFightRoundsFromFightString(fight, head, lastFoeLife, withCompanions);
@@ -658,7 +658,7 @@ namespace TorleLix.Common
                         ItemEvaluator.EquipItem(companion, item);
                 }
 
-                foreach (var pos in ((ItemType[])Enum.GetValues(typeof(ItemType))).Where(pos => equipment.All(it => it.Position != pos)))
+                foreach (var pos in ((ItemType[])Enum.GetValues(typeof(ItemType))).Where(pos => equipment.All(it => it?.Position != pos)))
                     ItemEvaluator.DeleteItem(companion, pos);
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TorleLix.Properties;
-using TorleLix.Helpers;
 
 namespace TorleLix.Common
 {
@@ -112,7 +111,7 @@ namespace TorleLix.Common
                     return;
                 }
 
-                Response res = alp.Send(new ClaimRewardsMail(mail.MsgId));
+                Response res = alp.Send(new OpenRewardsMail(mail.MsgId));
                 // A failed claim sets the back-off, but the loop still goes on with the remaining
                 // mails in this pass.
                 if (res.IsError)

@@ -9,7 +9,7 @@ namespace TorleLix.Common
         /// become Gem, and 34, 35 and 37 become Equipment. Any other code, including 0 and
         /// negatives, yields Unknown.
         /// </summary>
-        public static RewardType ParseReward(long val) =>
+        public static RewardType ParseReward(this long val) =>
             val switch
             {
                 1 => RewardType.HellevatorPoints,

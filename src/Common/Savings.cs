@@ -17,6 +17,8 @@ namespace TorleLix.Common
 	public class MoneySaverTasker : Tasker
 	{
 		private Account account;
+
+		public MoneySaverTasker(Account acc) : base(acc, LogSource.Account) => account = acc;
 		private readonly EnumMap<MoneyUsage, List<MoneyGoal>> _goals = new();
 		/// <summary>
 		/// This holds the amount each usage had when it was last cleared. It is used only to avoid

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Runtime.ExceptionServices;
 using System.Timers;
-using TorleLix.Common.Api;
 using TorleLix.Exceptions;
 using TorleLix.SSO;
 using TorleLix.Properties;
@@ -479,7 +478,7 @@ public sealed class Server : BaseClass, IComparable<Server>
             {
                 // GuildPollCommand skips the random pause between requests.
                 if (cmd is not GuildPollCommand)
-                    SleepRandom(GlobalSettings.Settings.MaxWaitTime, GlobalSettings.Settings.MinWaitTime);
+                    SleepRandom(GlobalSettings.Settings.MinWaitTime, GlobalSettings.Settings.MaxWaitTime);
 
                 // Checked inside the loop, so an account logged out during a wait stops retrying.
                 // The exception is not caught here.
@@ -493,17 +492,17 @@ public sealed class Server : BaseClass, IComparable<Server>
                 {
                     var parameters = Parameters?.OfType<string>().ToList() ?? [];
 
-                    str = Sender.Send(acc, cmd, parameters).Result;
+                    str = Sender.Send(acc, cmd, parameters).GetAwaiter().GetResult();
                 }
             }
-            catch (System.Net.Sockets.SocketException ex)
+            catch (HttpRequestException ex) when (ex.InnerException is System.Net.Sockets.SocketException)
             {
                 // Socket and web errors retry every 30 seconds with no limit. Any other exception
                 // propagates.
                 WarnAndWait(ex.Message, "Antivirus blocking");
                 continue;
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException or HttpRequestException)
             {
                 WarnAndWait(ex.Message);
                 continue;

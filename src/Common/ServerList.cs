@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using TorleLix.Common.Api;
 using TorleLix.Api;
 using System.Threading;
 using System.Text.Json;

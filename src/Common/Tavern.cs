@@ -1,5 +1,3 @@
-using TorleLix.Core;
-
 namespace TorleLix.Common;
 
 /// <summary>
@@ -122,8 +120,8 @@ public sealed class Tavern : GameElement
         
         for (var i = 0; i < quests.Length; i++)
         {
-            // Quest i occupies data[2+7i] to data[8+7i], e.g. i=1 -> 9..15; the first two values
-            // of each block are not read.
+            // Quest i occupies data[2+7i] to data[8+7i], e.g. i=1 -> 9..15: location, monster id,
+            // length in seconds (negative for a red quest), gold, duration, xp, ALU cost percent.
             var startIndex = 2 + (i * 7);
 
             // The sign is dropped, so a negative raw value still yields a positive length in
@@ -140,9 +138,10 @@ public sealed class Tavern : GameElement
                             duration,
                             aluCostPerc,
                             xp,
-                            new(),
+                            (QuestLocation)data[startIndex],
                             aluSec,
-                            aluGold);
+                            aluGold)
+                        { MonsterId = (int)data[startIndex + 1], RedQuest = data[startIndex + 2] < 0 };
         }
     }
 

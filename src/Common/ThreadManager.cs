@@ -33,7 +33,7 @@ public static class ThreadManager
     ///     The newly created (but not yet started) <see cref="Thread" />, or <c>null</c> if a thread with the same name
     ///     is still alive and no new thread should be created.
     /// </returns>
-    public static Thread NewThread(Action<CancellationToken> act, string name, bool quitIfSameExists, bool quitOtherIfSameExists)
+    public static Thread NewThread(Action<CancellationToken> act, string name, bool quitIfSameExists = false, bool quitOtherIfSameExists = false)
     {
         // An empty name becomes "Thread #n", one past the registry count at that moment, e.g. 3
         // registered -> "Thread #4".

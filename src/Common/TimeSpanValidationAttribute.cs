@@ -22,10 +22,9 @@ public class TimeSpanValidationAttribute : BaseValidationAttribute
     }
 
     /// <summary>
-    /// The hh format shows only the hours component, so days are dropped, e.g. 25 hours displays as
-    /// "01:00:00".
+    /// In the invariant "c" format the setters write, e.g. 25 hours is "1.01:00:00".
     /// </summary>
-    public override string DefaultValue => TimeSpan.FromMilliseconds(_defaultMs).ToString(@"hh\:mm\:ss");
+    public override string DefaultValue => TimeSpan.FromMilliseconds(_defaultMs).ToString("c");
 
     public override string ValidationName => "TimeSpan";
 

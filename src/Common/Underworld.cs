@@ -43,7 +43,7 @@ namespace TorleLix.Common
                 .ToDictionary(types => types, types => new UnderworldUnits(types, this));
 
             Resources = Enum.GetValues<UnderworldResourceType>()
-                .Where(type => type != UnderworldResourceType.NONE)
+                .Where(type => type != UnderworldResourceType.None)
                 .ToDictionary(types => types, types => new UnderworldResource(types, this));
         }
 

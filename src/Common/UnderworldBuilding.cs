@@ -4,10 +4,7 @@ using System;
 using System.Linq;
 using TorleLix;
 using TorleLix.Common;
-using TorleLix.Constants;
 using TorleLix.Properties;
-using MFCom;
-using MFCom.Helper;
 
 #endregion
 
@@ -17,7 +14,8 @@ namespace TorleLix.Common;
 /// One building of the underworld. Its checks read levels, costs and storage from the owning
 /// Underworld, so they reflect the shared state at call time.
 /// </summary>
-public sealed class UnderworldBuilding(UnderworldBuildingType type, Underworld und) : GameElement
+public sealed class UnderworldBuilding(UnderworldBuildingType type, Underworld und)
+    : GameElement("UnderworldBuilding", und.Account, LogSource.Underworld)
 {
 
     #region Fields

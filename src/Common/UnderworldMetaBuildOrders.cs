@@ -1,7 +1,5 @@
 using TorleLix.Common;
-using TorleLix.Constants;
 using TorleLix.Properties;
-using MFCom;
 
 namespace TorleLix.Common;
 

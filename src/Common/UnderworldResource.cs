@@ -1,14 +1,12 @@
 using System;
 using TorleLix;
 using TorleLix.Common;
-using TorleLix.Constants;
 using TorleLix.Properties;
-using MFCom;
-using MFCom.Helper;
 
 namespace TorleLix.Common;
 
-public sealed class UnderworldResource(UnderworldResourceType type, Underworld und) : GameElement
+public sealed class UnderworldResource(UnderworldResourceType type, Underworld und)
+    : GameElement("UnderworldResource", und.Account, LogSource.Underworld)
 {
     #region Fields
 

@@ -12,6 +12,8 @@ namespace TorleLix.Common
     public sealed class UnderworldTasker : Tasker
     {
         private Account account;
+
+        public UnderworldTasker(Account acc) : base(acc, LogSource.Underworld) => account = acc;
         /// <summary>
         /// These times use the local clock, not server time. MinValue lets the first call run at
         /// once.
@@ -268,7 +270,7 @@ namespace TorleLix.Common
             }
 
             BuildingUpgradeRequirements missingRequirement =
-                building.GetMissingUpgradeRequirement(checkTime: true, checkGold: true, checkMushrooms: true);
+                building.GetMissingUpgradeRequirement(includeExpandFinishCheck: true, includeGold: true, includeRes: true);
             if (missingRequirement == BuildingUpgradeRequirements.GoldMissing)
             {
                 // Costs are in hundredths. For example, 12345 becomes 123.45 gold.
@@ -283,7 +285,7 @@ namespace TorleLix.Common
                 // Bulk is what gathering would add, limited by free storage. Example: 500 in
                 // building, MaxSave 2000, Saved 1800 gives bulk 200, so the cost may be at most
                 // 2000.
-                long bulk = Math.Min(souls.CurrentInBuilding, souls.MaxSave - souls.Saved);
+                long bulk = Math.Min((long)souls.CurrentInBuilding, souls.MaxSave - souls.Saved);
                 if (building.UpgradeCosts[CostType.Souls] > souls.Saved + bulk)
                 {
                     // not enough resources saved, and not enough resources ready
@@ -293,7 +295,7 @@ namespace TorleLix.Common
                 souls.Gather();
             }
 
-            if (!building.IsUpgradable(checkMushrooms: false))
+            if (!building.IsUpgradable(includeRes: false))
             {
                 return;
             }

@@ -10,6 +10,9 @@ public sealed class UnderworldUnits : GameElement
     public readonly Underworld Underworld;
     public readonly UnderworldUnitType UnitType;
 
+    public UnderworldUnits(UnderworldUnitType unitType, Underworld underworld)
+        : base("UnderworldUnits", underworld.Account, LogSource.Underworld) => (UnitType, Underworld) = (unitType, underworld);
+
     private int upgradedAmount;
     private int level;
 

@@ -30,7 +30,7 @@ public sealed class UpgradeableFighter
         Potions = new[] { player.Potion1, player.Potion2, player.Potion3 }.Where(a => a is not null).ToList();
 
         // Fighters that are not an Account keep GladiatorLvl at 0.
-        if (player is Account.Account account)
+        if (player is Account account)
         {
             GladiatorLvl = account.Underworld.Buildings[UnderworldBuildingType.GladiatorTrainer].Level;
         }

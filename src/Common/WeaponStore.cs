@@ -7,6 +7,13 @@ namespace TorleLix.Common
     {
         private Account account;
 
+        public WeaponStore(Account acc, List<string> data) : base("WeaponStore", acc, data)
+        {
+            account = acc;
+        }
+
+        protected override bool IsWeaponStore => true;
+
         /// <summary>
         /// Buys only the first mannequin offered. If it is not affordable, money is reserved for it
         /// instead.

@@ -9,6 +9,8 @@ namespace TorleLix.Common;
 public class WebShopTasker : Tasker
 {
     private Account ann;
+
+    public WebShopTasker(Account acc) : base(acc, LogSource.Shop) => ann = acc;
     private static readonly HttpClient httpClient;
     private static DateTime NextMushroomCollectGlobal =
         DateTime.Now.AddMinutesRandom(GlobalSettings.Settings.CollectFreeMushroomMinWait,

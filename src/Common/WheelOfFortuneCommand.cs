@@ -10,6 +10,9 @@ public sealed record WheelOfFortuneEnterCommand() : Command("WheelOfFortuneEnter
 
 public sealed record WheelOfFortuneSpinCommand : Command
 {
+    public WheelOfFortuneSpinCommand(int wheelType, FortunePaymentType payment)
+        : base(nameof(WheelOfFortuneSpinCommand), wheelType, PaymentCode(payment)) => (WheelType, Payment) = (wheelType, payment);
+
     public int WheelType { get; init; }
 
     public FortunePaymentType Payment { get; init; }

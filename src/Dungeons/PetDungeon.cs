@@ -93,7 +93,7 @@ namespace TorleLix.Dungeons
 
             if (response.FightResponse is {} fightResponse)
             {
-                LogFight(fightResponse, pet);
+                LogFight(fightResponse, pet, enemy);
                 if (fightResponse.Reward.Won)
                 {
                     // The report is stored only for wins with the setting enabled; a failure only
@@ -198,9 +198,9 @@ namespace TorleLix.Dungeons
 
         public override string ToString() => $"{Resources.ResourceManager.GetString(Type.ToString())} ({Progress}): {CurrentMonster?.Name}";
 
-        public void LogFight(FightResponse fr, Pet pet)
+        public void LogFight(FightResponse fr, Pet pet, Common.Monster enemy)
         {
-            if (CurrentMonster is not PetDungeonMonster staticPetDungeonMonster)
+            if (enemy is not PetDungeonMonster staticPetDungeonMonster)
             {
                 return;
             }

@@ -39,7 +39,7 @@ public static class ServiceImplementation
 
         if (includeException) _lastFullErrorLog[message] = now;
 
-        GeneralLog.writeLog(message, LogWeight.Error, LogSource.Remoting, includeException ? ex : null, multiLine: true);
+        GeneralLog.writeLog(message, LogWeight.Error, LogSource.Remoting, includeException ? ex : null);
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ public class SfAccountSettings : SettingBase
     }
 
     [Setting("LOGINTYPE", "", true, false)]
-    [NumberValidation(min: 0, max: 3, nrDecimals: 0, step: 1.0)]
+    [NumberValidation(min: 0, max: 3, precision: 0)]
     [Obsolete("We only support SF Accounts")]
     public string LoginType
     {

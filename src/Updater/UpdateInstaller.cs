@@ -159,7 +159,7 @@ public sealed class UpdateInstaller
                 return new UpdatePlan { Action = UpdateInstallAction.VersionMismatch, CurrentVersion = currentVersion, FileVersion = fileVersion };
             }
 
-            return new UpdatePlan { Action = UpdateInstallAction.RestartAsOriginalBinary, CurrentVersion = currentVersion, TargetPath = UpdateFileNames.BaseBinaryName(processPath!) };
+            return new UpdatePlan { Action = UpdateInstallAction.RestartAsOriginalBinary, CurrentVersion = currentVersion, TargetPath = Path.Combine(Path.GetDirectoryName(processPath) ?? "", UpdateFileNames.BaseBinaryName(processPath!)) };
         }
 
         // Starting at the current version means only strictly newer copies can become the target.
@@ -182,6 +182,8 @@ public sealed class UpdateInstaller
             // A name that yields -1 is never marked obsolete.
             if (version > maxVersion)
             {
+                if (updateFile != null)
+                    obsolete.Add(updateFile);
                 maxVersion = version;
                 updateFile = file;
             }

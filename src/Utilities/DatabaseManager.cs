@@ -58,14 +58,15 @@ public static class DatabaseManager
 				db,
 				dbServer,
 				g);
-			// Only the 500 oldest messages, by date then time, come back. AsEnumerable moves the
-			// mapping to the client so the message constructors aren't translated to SQL.
+			// Only the 500 newest messages, by date then time, come back, oldest first. AsEnumerable
+			// moves the mapping to the client so the message constructors aren't translated to SQL.
 			return db.GuildMessages
 				.Where(gm => gm.GuildId == guild.GuildId)
-				.OrderBy(gm => gm.Date)
-				.ThenBy(gm => gm.Time)
+				.OrderByDescending(gm => gm.Date)
+				.ThenByDescending(gm => gm.Time)
 				.Take(500)
 				.AsEnumerable()
+				.Reverse()
 				.Select(
 					(gm) =>
 					{
@@ -84,7 +85,7 @@ public static class DatabaseManager
 							gm.Date,
 							gm.Time,
 							gm.Receiver,
-							gm.MessageType == 2);
+							gm.MessageType == MessageType.RealWhisper);
 					})
 				.ToList();
 		}

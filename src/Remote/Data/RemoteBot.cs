@@ -115,7 +115,7 @@ public class RemoteBot : RemoteBaseClass
                     {
                         Thread.Sleep(1000);
                     }
-                }, "Start for Account: " + acc.Identifier, shouldBeLogedIn: false)!.Start();
+                }, "Start for Account: " + acc.Identifier)!.Start();
             }
         }
     }

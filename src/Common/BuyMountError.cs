@@ -1,0 +1,9 @@
+namespace TorleLix.Common;
+
+public enum BuyMountError
+{
+    None,
+    NotEnoughMushrooms,
+    NotEnoughGold,
+    Other
+}

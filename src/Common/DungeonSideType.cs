@@ -1,0 +1,9 @@
+namespace TorleLix.Common;
+
+public enum DungeonSideType
+{
+    None,
+    Light,
+    Shadow,
+    Class
+}

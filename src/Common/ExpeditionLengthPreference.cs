@@ -1,0 +1,8 @@
+namespace TorleLix.Common;
+
+public enum ExpeditionLengthPreference
+{
+    None,
+    Short,
+    Long
+}

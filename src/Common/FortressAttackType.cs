@@ -1,0 +1,6 @@
+namespace TorleLix.Common;
+
+public enum FortressAttackType
+{
+    Normal, OneSoldier, LessSoldiers, MoreSoldiers
+}

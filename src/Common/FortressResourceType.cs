@@ -1,0 +1,10 @@
+namespace TorleLix.Common;
+
+[Flags]
+public enum FortressResourceType
+{
+    None = 0,
+    Wood = 1,
+    Stone = 2,
+    Experience = 4
+}

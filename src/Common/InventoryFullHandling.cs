@@ -1,0 +1,9 @@
+namespace TorleLix.Common;
+
+public enum InventoryFullHandling
+{
+    Wait,
+    DoCityGuard,
+    DoCityguardIfMirror,
+    Ignore
+}

@@ -1,0 +1,7 @@
+namespace TorleLix.Common;
+
+public enum MailType
+{
+    Message,
+    Combat
+}

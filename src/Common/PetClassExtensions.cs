@@ -1,0 +1,6 @@
+namespace TorleLix.Common;
+
+public static class PetClassExtensions
+{
+    public static string LocalizedName(this PetClass petClass) => petClass.ToLocalizedString();
+}

@@ -1,0 +1,6 @@
+namespace TorleLix.Common;
+
+public enum PetFeedMode
+{
+    None, LowestLevel, HighestLevel, HighestIndex, PriorityList
+}

@@ -1,0 +1,14 @@
+namespace TorleLix.Common;
+
+public enum PreferMode
+{
+    Normal,
+    BetterItem,
+    EpicItem,
+    MonsterforSA,
+    PlayEvents,
+    KeysAndShards,
+    ItemForWitch,
+    RedQuests,
+    MissingPet
+}

@@ -1,0 +1,9 @@
+namespace TorleLix.Common;
+
+public enum RoomStatus
+{
+    Entered,
+    Interacted,
+    Special,
+    Finished
+}

@@ -1,0 +1,9 @@
+namespace TorleLix.Common;
+
+public enum SellStrategy
+{
+    LeastValuable,
+    MostValuable,
+    UnusedBottle,
+    LessValuableBoost
+}

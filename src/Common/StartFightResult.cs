@@ -1,0 +1,7 @@
+namespace TorleLix.Common;
+
+public enum StartFightResult
+{
+    Ok, ERR_NO_PERMISSION, ERR_GUILD_ALREADY_UNDER_ATTACK, ERR_GUILD_FIGHT_TOO_EXPENSIVE, ERR_GUILD_NOT_FOUND,
+    ERR_3000_POINTS, OtherError
+}

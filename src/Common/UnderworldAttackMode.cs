@@ -1,0 +1,6 @@
+namespace TorleLix.Common;
+
+public enum UnderworldAttackMode
+{
+    None, Suggestions, Favorized
+}

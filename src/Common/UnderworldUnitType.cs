@@ -1,0 +1,8 @@
+namespace TorleLix.Common;
+
+public enum UnderworldUnitType
+{
+    Goblin = 1,
+    Troll = 2,
+    Keeper = 3
+}

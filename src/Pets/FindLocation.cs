@@ -1,0 +1,7 @@
+namespace TorleLix.Pets;
+
+/// <summary>Where a pet is found.</summary>
+public enum FindLocation
+{
+    Quest, CharmStore, Toilet, GemMine, WeaponStore
+}

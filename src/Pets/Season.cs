@@ -1,0 +1,6 @@
+namespace TorleLix.Pets;
+
+public enum Season
+{
+    None, Spring, Summer, Autumn, Winter, ChristmasDecember
+}
