@@ -7,4 +7,6 @@ await using var standIn = await StandIn.StartAsync(File.Exists("stubs/ca.pem") ?
 Console.WriteLine($"Stand-in proxy on 127.0.0.1:{standIn.ProxyPort}, CA {standIn.CaFile}");
 var stop = new TaskCompletionSource();
 Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
+using var sigterm = System.Runtime.InteropServices.PosixSignalRegistration.Create(
+    System.Runtime.InteropServices.PosixSignal.SIGTERM, c => { c.Cancel = true; stop.TrySetResult(); });
 await stop.Task;

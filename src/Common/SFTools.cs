@@ -14,7 +14,7 @@ public static class SFTools
     /// The escapes of server texts, defined here once (the stand-in server writes the same):
     /// "$s" is '/', "$a" is '&amp;', "$b" a line break and "$d" a '$'.
     /// </summary>
-    private static readonly (string Escape, string Text)[] TextEscapes =
+    public static readonly (string Escape, string Text)[] TextEscapes =
         [("$s", "/"), ("$a", "&"), ("$b", "\n"), ("$d", "$")];
 
     public static List<string> MakeList(this string data) => data.Split('/').ToList();

@@ -13,15 +13,15 @@ public sealed class SkillTrainer(Account account)
         var main = ClassConfigurationProvider.Config[account.Class].MainAttribute;
         for (var points = 0; points < maxPoints; points++)
         {
-            var skills = account.Skills.getSkillList();
-            var next = new[] { main, Skilltype.Endurance }.Select(t => skills[t]).MinBy(s => s.PriceForNextLevel)!;
-            if (next.PriceForNextLevel <= 0 || spent + next.PriceForNextLevel > maxGold || next.PriceForNextLevel > account.Gold)
+            var next = new[] { main, Skilltype.Endurance }.MinBy(t => account.AttributePrices[t]);
+            var price = account.AttributePrices[next];
+            if (price <= 0 || spent + price > maxGold || price > account.Gold)
                 break;
-            var response = account.Send(new SkillCommand(next.Type, next.BaseValue + 1));
+            var response = account.Send(new SkillCommand(next, account.BaseAttributes[next] + 1));
             if (response.IsError)
                 return new(bought, spent, response);
-            bought[next.Type] = bought.GetValueOrDefault(next.Type) + 1;
-            spent += next.PriceForNextLevel;
+            bought[next] = bought.GetValueOrDefault(next) + 1;
+            spent += price;
         }
         if (log && bought.Count > 0)
             account.Log.Info($"Attributes bought: {string.Join(", ", bought.Select(b => $"{b.Key} +{b.Value}"))} ({spent.Pretty()} gold)", LogSource.Account);

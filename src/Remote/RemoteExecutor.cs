@@ -187,13 +187,13 @@ public class RemoteExecutor
     }
 
     /// <summary>
-    /// Walks the URL from a fresh RemoteRoot. A last segment "name!method" splits into path and
-    /// method: "/accounts/0!start" resolves accounts[0] and then calls Start.
+    /// Walks the URL from a fresh RemoteBot. A last segment "name!method" splits into path and
+    /// method: "/accounts/B!start" resolves the account with block B and then calls Start.
     /// </summary>
     public RemoteExecutor FindTargetObject()
     {
         if (!_authenticated) throw new UnauthorizedAccessException();
-        var root = new RemoteRoot();
+        var root = new RemoteBot();
         RemoteBaseClass lastRemoteObject = root;
         object target = root;
         // Empty entries are removed, so "/" and "" resolve to the root and "a//b" equals "a/b".
@@ -207,6 +207,8 @@ public class RemoteExecutor
                 var last = path.Last();
                 methodName = last.Substring(last.IndexOf('!') + 1);
                 path[path.Length - 1] = last.Substring(0, last.IndexOf('!'));
+                // "/!method" and "/x/!method" call the method on what is left of the path.
+                if (path[^1].Length == 0) path = path[..^1];
             }
 
             for (var index = 0; index < path.Length; index++)

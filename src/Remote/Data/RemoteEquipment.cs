@@ -60,7 +60,7 @@ public class RemoteEquipment : RemoteBaseClass
             var isImprovement = item.CanEqip
                 && ItemEvaluator.IsUsefulFor(account, item, account.Settings, current)
                 && ItemEvaluator.CheckItemBoost(account, item, ComparedType(slot, item)) > 0;
-            return new ItemSerialized(item, outperformsWornRune: outperformsFoundRune, isImprovement: isImprovement)
+            return new ItemSerialized(item, isUpgrade: outperformsFoundRune, isStatUpgrade: isImprovement)
             {
                 EquipSlot = slot,
             };

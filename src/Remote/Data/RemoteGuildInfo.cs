@@ -92,7 +92,7 @@ namespace TorleLix.Remote.Data
             if (prices != null)
                 SkillPrices = prices.ToDictionary(
                     kv => kv.Item1,
-                    kv => new RemoteGuildSkillPrice { Gold = kv.Item2.Item1, Mushrooms = kv.Item2.Item2 });
+                    kv => new RemoteGuildSkillPrice { Gold = kv.Item2.Item1, MaxAffordableIncreases = kv.Item2.Item2 });
             // Always exactly these three buildings, whether or not SkillPrices has them.
             OwnSkillLevels = new Dictionary<GuildBuildingType, long>
             {
@@ -372,7 +372,7 @@ namespace TorleLix.Remote.Data
     }
 
     /// <summary>
-    /// Cost of one donation point for one building. Gold is already in gold, Mushrooms is a count.
+    /// Cost of one donation point for one building. Gold is already in gold, MaxAffordableIncreases is a count.
     /// </summary>
     public class RemoteGuildSkillPrice : RemoteBaseClass
     {
@@ -380,7 +380,7 @@ namespace TorleLix.Remote.Data
         [DataMember(true)]
         public double Gold { get; set; }
         [DataMember(true)]
-        public int Mushrooms { get; set; }
+        public int MaxAffordableIncreases { get; set; }
     }
 
     /// <summary>

@@ -1,0 +1,186 @@
+// Stand-in for the game server (cmd.php): one character's state, kept in memory by GameServer.
+// Plain start values; the commands in GameCommands.cs change them.
+using TorleLix.Common;
+
+namespace TorleLix.Stubs;
+
+/// <summary>A quest on offer in the tavern, as the adventure list carries it.</summary>
+public sealed record GameQuest(int Location, int MonsterId, int Seconds, long Silver, long Duration, long Xp, int AluPercent);
+
+/// <summary>A mail in the character's inbox.</summary>
+public sealed record GameMail(long Id, string From, string Subject, string Text, long Sent)
+{
+    public bool Read { get; set; }
+}
+
+public sealed class GameCharacter
+{
+    public GameCharacter(string name, int playerId)
+    {
+        Name = name;
+        PlayerId = playerId;
+        Equipment[ItemEquipPos.Weapon] = GameItems.Equip(ItemType.Weapon, ClassType.Warrior, 1, 20, 40, 30, 5, 5, 25, 10, 900);
+        Equipment[ItemEquipPos.Helmet] = GameItems.Equip(ItemType.Helmet, ClassType.Warrior, 2, 150, 0, 20, 4, 4, 20, 8, 700);
+        Equipment[ItemEquipPos.Torso] = GameItems.Equip(ItemType.Torso, ClassType.Warrior, 3, 200, 0, 25, 5, 5, 22, 9, 800);
+        Bag.Add(GameItems.Equip(ItemType.Shoes, ClassType.Warrior, 4, 100, 0, 15, 3, 3, 12, 6, 500));
+        Bag.Add(GameItems.Equip(ItemType.Ring, ClassType.All, 5, 0, 0, 6, 6, 6, 6, 6, 300));
+        Bag.Add(GameItems.Equip(ItemType.Hand, ClassType.Mage, 6, 50, 0, 2, 2, 12, 5, 2, 200));
+        for (var i = 0; i < 3; i++) Quests.Add(NewQuest(i));
+        Mails.Add(new GameMail(1, "admin", "Welcome", "Welcome to the game.", Now - 3600));
+        Pets[0] = 10;
+    }
+
+    public static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+    public string Name { get; }
+    public int PlayerId { get; }
+
+    /// <summary>SHA-1 of password and hash constant, when the character was made with a password.</summary>
+    public string? PasswordKey { get; set; }
+
+    /// <summary>The hash and login count of the first login, for a character made by that login.</summary>
+    public (string Hash, string Count)? FirstLogin { get; set; }
+
+    public string? SessionId { get; set; }
+    public string CryptoId { get; set; } = "";
+    public int LoginCount { get; set; } = 1;
+
+    // Character save
+    public int Level { get; set; } = 100;
+    public long Experience { get; set; } = 1000;
+    public long ExperienceForNextLevel { get; set; } = 100000;
+    public long Honor { get; set; } = 500;
+    public int Rank { get; set; } = 1000;
+    public ClassType Class { get; set; } = ClassType.Warrior;
+    public RaceType Race { get; set; } = RaceType.Human;
+    public long[] BaseAttributes { get; } = [300, 100, 100, 300, 100];
+    public long[] BonusAttributes { get; } = [0, 0, 0, 0, 0];
+    public int Mount { get; set; }
+    public long MountEnd { get; set; }
+    public long NextFreeDungeon { get; set; }
+    public long NextFreePetDungeon { get; set; }
+
+    // Resources (gold in silver)
+    public long Silver { get; set; } = 100_000_00;
+    public long Mushrooms { get; set; } = 50;
+    public long LuckyCoins { get; set; } = 10;
+    public long Hourglasses { get; set; } = 5;
+    public long Metal { get; set; } = 1000;
+    public long Arcane { get; set; } = 100;
+
+    // Tavern
+    public double Alu { get; set; } = 100;
+    public int UsedBeer { get; set; }
+    public List<GameQuest> Quests { get; } = [];
+    public int ActiveQuest { get; set; }
+    public string AdventurePreference { get; set; } = "b";
+    public ActionType Action { get; set; } = ActionType.None;
+    public long ActionDetail { get; set; }
+    public long BusyUntil { get; set; }
+    public long WagesPerHourSilver => 10_00L * Level;
+    public int ArenaXp { get; set; } = 20;
+
+    // Items: bag slots (null = empty) and equipment, as item records.
+    public List<long[]?> Bag { get; } = [];
+    public Dictionary<ItemEquipPos, long[]> Equipment { get; } = [];
+    public List<long[]> WeaponShop { get; } = GameItems.Shop(ItemType.Weapon, 6);
+    public List<long[]> CharmShop { get; } = GameItems.Shop(ItemType.Amulet, 6);
+
+    // Toilet
+    public int ToiletLevel { get; set; } = 1;
+    public int ToiletMana { get; set; }
+    public int ToiletManaMax { get; set; } = 100;
+    public int ToiletSacrifices { get; set; } = 1;
+    public bool ToiletUsedToday { get; set; }
+
+    // Dice game
+    public int DiceGamesLeft { get; set; } = 10;
+    public int DiceMaxGames { get; set; } = 10;
+    public long DiceNextFree { get; set; }
+    public int[] Dice { get; set; } = new int[5];
+
+    // Witch and blacksmith
+    public ItemType WitchWanted { get; set; } = ItemType.Ring;
+    public long WitchCollected { get; set; }
+    public long WitchRequired { get; set; } = 100;
+    public long WitchEnchantments { get; set; }
+    public int DismantleLeft { get; set; } = 5;
+
+    // Mail
+    public List<GameMail> Mails { get; } = [];
+
+    // Dungeons: progress of the light and shadow dungeons (-1 locked, else floors done)
+    public int[] LightProgress { get; } = Enumerable.Range(0, 16).Select(i => i < 3 ? 0 : -1).ToArray();
+    public int[] ShadowProgress { get; } = Enumerable.Repeat(-1, 16).ToArray();
+
+    // Fortress: building levels by FortressBuildingType, storage, units (count per FortressUnitType - 1)
+    public int[] FortressLevels { get; } = [5, 5, 5, 5, 3, 2, 1, 1, 1, 1, 1, 1, 0];
+    public int FortressUpgrade { get; set; } // building type + 1, 0 none
+    public long FortressUpgradeFinish { get; set; }
+    public long FortressUpgradeBegan { get; set; }
+    public long GemSearchFinish { get; set; }
+    public long[] FortressSaved { get; } = [1000, 1000];
+    public long[] FortressInBuilding { get; } = [200, 200, 100];
+    public long FortressResourceTime { get; set; } = Now;
+    public int[] FortressUnitCount { get; } = [10, 5, 5];
+    public int[] FortressUnitLevel { get; } = [5, 5, 5];
+
+    // Pets: level and feeds of the 100 pets
+    public int[] Pets { get; } = new int[PetCollection.PetCount];
+    public int[] PetsFed { get; } = new int[PetCollection.PetCount];
+    public int[] Fruits { get; } = [3, 3, 3, 3, 3];
+
+    // World boss, underworld, guild and legendary dungeon: what the commands received touched.
+    public Dictionary<string, int> Counters { get; } = [];
+
+    private static int questSeed;
+
+    public GameQuest NewQuest(int slot)
+    {
+        var n = Interlocked.Increment(ref questSeed);
+        var seconds = 300 + 60 * (n % 5);
+        return new GameQuest(1 + n % 21, 100 + n, seconds, 1000_00 + 100_00L * (n % 7), seconds, 500 + 50 * (n % 9), 20 + slot);
+    }
+
+    public int AddToBag(long[] item)
+    {
+        var free = Bag.FindIndex(i => i is null);
+        if (free >= 0) { Bag[free] = item; return free; }
+        if (Bag.Count >= BagSize) return -1;
+        Bag.Add(item);
+        return Bag.Count - 1;
+    }
+
+    /// <summary>Slots of the bag: 5 and one a treasury level (as the program counts them).</summary>
+    public int BagSize => 5 + FortressLevels[(int)FortressBuildingType.Treasury];
+
+    public long[]? BagAt(int i) => i >= 0 && i < Bag.Count ? Bag[i] : null;
+}
+
+/// <summary>Item records written through the program's Item.Rec* layout.</summary>
+public static class GameItems
+{
+    public static long[] Equip(ItemType type, ClassType cls, int model, int armorOrMin, int max,
+        int str, int dex, int intel, int con, int luck, long sellSilver)
+    {
+        var r = new long[Item.RecordSize];
+        r[Item.RecType] = (long)type;
+        r[Item.RecClass] = (long)cls;
+        r[Item.RecModel] = model;
+        r[Item.RecArmorOrMinDamage] = armorOrMin;
+        r[Item.RecMaxDamage] = max;
+        r[Item.RecStrength] = str;
+        r[Item.RecDexterity] = dex;
+        r[Item.RecIntelligence] = intel;
+        r[Item.RecConstitution] = con;
+        r[Item.RecLuck] = luck;
+        r[Item.RecSellPrice] = sellSilver;
+        return r;
+    }
+
+    public static List<long[]> Shop(ItemType type, int count) =>
+        Enumerable.Range(0, count).Select(i => Equip(i % 2 == 0 ? type : ItemType.Belt, ClassType.Warrior, 10 + i,
+            type == ItemType.Weapon ? 30 + i : 100 + i, type == ItemType.Weapon ? 60 + i : 0, 40 + i, 10, 10, 40 + i, 20, 2000 + 100 * i)).ToList();
+
+    public static long[] Empty() => new long[Item.RecordSize];
+}

@@ -1,0 +1,66 @@
+using System.Diagnostics;
+using System.Net.Http.Headers;
+using System.Text;
+
+namespace TorleLix.Tests;
+
+/// <summary>J1 and J2: the program run as its users run it, as a process of its own.</summary>
+public class ProgramStartTests
+{
+    [Fact]
+    public async Task Start_serves_the_api_logs_in_the_ini_account_and_stops_cleanly_on_sigterm()
+    {
+        var standIn = Harness.StandIn;
+        var dir = Directory.CreateTempSubdirectory("torlelix-start").FullName;
+        var config = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+        var build = Path.Combine(Harness.RepoRoot, "src", "bin", config, "net10.0");
+        foreach (var file in Directory.GetFiles(build, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(dir, Path.GetRelativePath(build, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            File.Copy(file, target);
+        }
+        // What an earlier run left beside the build is not part of it.
+        foreach (var leftover in new[] { "TorleLix.db", ".bot.lock" })
+            File.Delete(Path.Combine(dir, leftover));
+        if (Directory.Exists(Path.Combine(dir, "logs")))
+            Directory.Delete(Path.Combine(dir, "logs"), true);
+        var remotePort = Harness.FreePort();
+        File.WriteAllText(Path.Combine(dir, "Acc.ini"),
+            Harness.CommonBlock(standIn.ProxyPort, remotePort) + Harness.AccountBlock("STARTER", "starter", "pass", autologin: true));
+
+        var start = new ProcessStartInfo("dotnet", "TorleLix.dll") { WorkingDirectory = dir, RedirectStandardOutput = true };
+        start.Environment["SSL_CERT_FILE"] = Harness.CaFile;
+        start.Environment["HTTPS_PROXY"] = $"http://127.0.0.1:{standIn.ProxyPort}";
+        using var process = Process.Start(start)!;
+        process.OutputDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        try
+        {
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic",
+                Convert.ToBase64String(Encoding.UTF8.GetBytes($"{Harness.AdminUser}:{Harness.AdminPassword}")));
+            string? tree = null;
+            for (var i = 0; i < 120 && !(tree?.Contains("STARTER") ?? false) ; i++)
+            {
+                await Task.Delay(500);
+                try { tree = await http.GetStringAsync($"http://127.0.0.1:{remotePort}/"); } catch (HttpRequestException) { }
+            }
+            Assert.Contains("STARTER", tree);
+            for (var i = 0; i < 120 && !standIn.Game.Received.Any(c => c.Name == "Login" && c.Args.StartsWith("starter")); i++)
+                await Task.Delay(500);
+            Assert.Contains(standIn.Game.Received, c => c.Name == "Login" && c.Args.StartsWith("starter"));
+            Assert.True(File.Exists(Path.Combine(dir, ".bot.lock")));
+            Assert.True(File.Exists(Path.Combine(dir, "TorleLix.db")));
+        }
+        finally
+        {
+            Process.Start("kill", $"-TERM {process.Id}")!.WaitForExit();
+            Assert.True(process.WaitForExit(60_000), "the program did not stop on SIGTERM");
+        }
+
+        Assert.False(File.Exists(Path.Combine(dir, ".bot.lock")));
+        Assert.NotEmpty(Directory.GetFiles(Path.Combine(dir, "logs"), "*", SearchOption.AllDirectories));
+        Assert.Contains("SID=", File.ReadAllText(Path.Combine(dir, "Acc.ini")));
+    }
+}
