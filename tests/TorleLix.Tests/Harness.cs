@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using TorleLix.Common;
 using TorleLix.Stubs;
 
@@ -33,9 +32,6 @@ public static class Harness
     public static StandIn StandIn => LazyStandIn.Value;
 
     public static int RemotePort { get; private set; }
-
-    [ModuleInitializer]
-    internal static void TrustStandInCa() => Environment.SetEnvironmentVariable("SSL_CERT_FILE", CaFile);
 
     /// <summary>Makes sure the stand-ins run and the program's base has started.</summary>
     public static void EnsureStarted() => _ = LazyProgram.Value;
@@ -78,6 +74,7 @@ public static class Harness
         File.WriteAllText(Path.Combine(AppContext.BaseDirectory, IniFile.GlobalFileTitle), CommonBlock(StandIn.ProxyPort, RemotePort));
         _ = new TestProgram();
         _ = Utilities.DatabaseManager.GetRuntimeInfo("INIT");
+        _ = Bot.CurrentBot;
         return 0;
     }
 
@@ -86,25 +83,16 @@ public static class Harness
     {
         EnsureStarted();
         var block = user.ToUpperInvariant();
-        IniFile.Instance.Load(IniFile.Instance.FileName, true);
-        var section = IniFile.Instance.AddSection(block);
-        section.AddKey("URL").Value = GameHost;
-        section.AddKey("USER").Value = user;
-        section.AddKey("PASSWORD").Value = password;
-        var acc = new Account(new Settings(block), true);
+        var acc = new Account(new Settings(block) { Address = GameHost, User = user, Password = password }, false);
         Bot.CurrentBot.addAccount(acc);
         var (ok, _) = acc.login();
         Assert.True(ok, "login at the stand-in failed");
         return acc;
     }
 
-    private static string FindRepoRoot()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (dir != null && !File.Exists(Path.Combine(dir.FullName, "stubs", "TorleLix.Stubs.csproj")))
-            dir = dir.Parent;
-        return dir?.FullName ?? throw new InvalidOperationException("repository root not found");
-    }
+    private static string FindRepoRoot() => typeof(Harness).Assembly
+        .GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false)
+        .Cast<System.Reflection.AssemblyMetadataAttribute>().Single(a => a.Key == "RepoRoot").Value!;
 
     private sealed class TestProgram() : BaseProgram(AppType.Console);
 }

@@ -12,8 +12,8 @@ public class ProgramStartTests
     {
         var standIn = Harness.StandIn;
         var dir = Directory.CreateTempSubdirectory("torlelix-start").FullName;
-        var config = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
-        var build = Path.Combine(Harness.RepoRoot, "src", "bin", config, "net10.0");
+        // The program's build is copied beside the tests, with its own deps and runtimeconfig.
+        var build = AppContext.BaseDirectory;
         foreach (var file in Directory.GetFiles(build, "*", SearchOption.AllDirectories))
         {
             var target = Path.Combine(dir, Path.GetRelativePath(build, file));
@@ -47,9 +47,9 @@ public class ProgramStartTests
                 try { tree = await http.GetStringAsync($"http://127.0.0.1:{remotePort}/"); } catch (HttpRequestException) { }
             }
             Assert.Contains("STARTER", tree);
-            for (var i = 0; i < 120 && !standIn.Game.Received.Any(c => c.Name == "Login" && c.Args.StartsWith("starter")); i++)
+            for (var i = 0; i < 120 && !standIn.Game.Received.Any(c => c.Name == "Login" && c.Args[0] == "starter"); i++)
                 await Task.Delay(500);
-            Assert.Contains(standIn.Game.Received, c => c.Name == "Login" && c.Args.StartsWith("starter"));
+            Assert.Contains(standIn.Game.Received, c => c.Name == "Login" && c.Args[0] == "starter");
             Assert.True(File.Exists(Path.Combine(dir, ".bot.lock")));
             Assert.True(File.Exists(Path.Combine(dir, "TorleLix.db")));
         }
