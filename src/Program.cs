@@ -15,6 +15,7 @@ public class Program : BaseProgram
 
     public static void Main()
     {
+        OnUpdateStatus += e => Console.WriteLine($"{e.Status}: {e.SubStatus} ({e.Progress}%)");
         var program = new Program();
         program.Start(program.Run);
     }

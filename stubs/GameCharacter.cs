@@ -4,8 +4,26 @@ using TorleLix.Common;
 
 namespace TorleLix.Stubs;
 
-/// <summary>A quest on offer in the tavern, as the adventure list carries it.</summary>
-public sealed record GameQuest(int Location, int MonsterId, int Seconds, long Silver, long Duration, long Xp, int AluPercent);
+/// <summary>A quest on offer in the tavern, as the adventure list carries it; its item (questofferitems), if any, is won at its end.</summary>
+public sealed record GameQuest(int Location, int MonsterId, int Seconds, long Silver, long Duration, long Xp, int AluPercent, long[]? Item = null);
+
+/// <summary>A reward mail: status 0 unread, 1 read, 2 claimed; its reward as a reward code and amount.</summary>
+public sealed record GameRewardMail(long Id, int Type, string Name, long Received, long Until, long Code, long Amount)
+{
+    public int Status { get; set; }
+}
+
+/// <summary>A daily or event task: task type, progress, target, points it gives once done.</summary>
+public sealed record GameTaskState(int Type, long Current, long Target, long Points);
+
+/// <summary>A task reward chest: the points it needs and its reward as a reward code and amount.</summary>
+public sealed record GameChest(int RequiredPoints, long Code, long Amount)
+{
+    public bool Opened { get; set; }
+}
+
+/// <summary>A combat log entry: the opponent (a guild for guild fights), subject 1 won or 0 lost, type (0 arena, 2 guild fight).</summary>
+public sealed record GameCombatLog(long Id, string Name, string Subject, int Type, long Sent, bool Saved = false);
 
 /// <summary>A mail in the character's inbox.</summary>
 public sealed record GameMail(long Id, string From, string Subject, string Text, long Sent)
@@ -71,6 +89,11 @@ public sealed class GameCharacter
     // Tavern
     public double Alu { get; set; } = 100;
     public int UsedBeer { get; set; }
+    /// <summary>Beers the tavern offers a day (the save's Account.OwnBeerOnOffer).</summary>
+    public int BeerOnOffer { get; set; } = 10;
+    /// <summary>Happy hour: quests may be skipped with mushrooms (key skipallow).</summary>
+    public bool SkipAllowed { get; set; }
+    public GameExpedition Expedition { get; } = new();
     public List<GameQuest> Quests { get; } = [];
     public int ActiveQuest { get; set; }
     public string AdventurePreference { get; set; } = "b";
@@ -106,12 +129,60 @@ public sealed class GameCharacter
     public long WitchEnchantments { get; set; }
     public int DismantleLeft { get; set; } = 5;
 
+    /// <summary>The mannequin's items by slot, once a used mannequin item unlocked it (null: locked).</summary>
+    public Dictionary<ItemEquipPos, long[]>? Mannequin { get; set; }
+
+    // World boss: the event's start and end (0 none), the character's state once joined. The
+    // catapult breaks at WbCatapultBreaks (0 none); the tower's segments have the health left.
+    public long WbStart { get; set; }
+    public long WbEnd { get; set; }
+    public bool WbJoined { get; set; }
+    public long WbCatalysts { get; set; } = 30;
+    public long WbCatapultBreaks { get; set; }
+    public long WbBattleChests { get; set; } = 1;
+    public long[] WbDailyChests { get; } = [1, 0];
+    public int WbSegment { get; set; } = 1;
+    public int WbWeakPoint { get; set; } = 2;
+    public long[] WbSegmentHealth { get; } = [1000, 1000, 1000];
+
     // Mail
     public List<GameMail> Mails { get; } = [];
+    public List<GameCombatLog> CombatLog { get; } = [];
 
     // Dungeons: progress of the light and shadow dungeons (-1 locked, else floors done)
     public int[] LightProgress { get; } = Enumerable.Range(0, 16).Select(i => i < 3 ? 0 : -1).ToArray();
     public int[] ShadowProgress { get; } = Enumerable.Repeat(-1, 16).ToArray();
+
+    // Portals: the server day (day of the year) of the last demon and class portal fight, 0 none
+    public int PortalDay { get; set; } = DateTime.UtcNow.AddDays(-1).DayOfYear;
+    public int PortalLevel { get; set; }
+    public int ClassPortalDay { get; set; }
+    public int ClassPortalLevel { get; set; }
+
+    // Rewards: wheel of fortune, reward mails, advent calendar, daily and event tasks
+    public int WheelType { get; set; } = 1;
+    public int WheelMaxTurns { get; set; } = 20;
+    public int WheelTurnsToday { get; set; }
+    public long WheelNextFree { get; set; }
+    public List<GameRewardMail> RewardMails { get; } = [];
+    /// <summary>The pending advent calendar reward as (reward code, amount), or null.</summary>
+    public (long Code, long Amount)? AdventReward { get; set; }
+    public List<GameTaskState> DailyTasks { get; } = [];
+    public List<GameChest> DailyChests { get; } = [];
+    public List<GameTaskState> EventTasks { get; } = [];
+    public List<GameChest> EventChests { get; } = [];
+    /// <summary>The character's id at the web shop (key sfhomeid).</summary>
+    public string SfHomeId => $"home-{PlayerId}";
+
+    // Legendary dungeon: the event (theme 0 none) and the character's run in it
+    public int LdTheme { get; set; }
+    public long LdStart { get; set; }
+    public long LdEnd { get; set; }
+    public long LdClose { get; set; }
+    public LegendaryDungeonStage LdStage { get; set; } = LegendaryDungeonStage.NotEntered;
+    public int LdFloor { get; set; }
+    public DoorType[] LdDoors { get; set; } = [DoorType.Monster1, DoorType.Wood];
+    public RoomType LdRoom { get; set; } = RoomType.Unknown;
 
     // Fortress: building levels by FortressBuildingType, storage, units (count per FortressUnitType - 1)
     public int[] FortressLevels { get; } = [5, 5, 5, 5, 3, 2, 1, 1, 1, 1, 1, 1, 0];
@@ -132,6 +203,12 @@ public sealed class GameCharacter
 
     // World boss, underworld, guild and legendary dungeon: what the commands received touched.
     public Dictionary<string, int> Counters { get; } = [];
+
+    /// <summary>The character's guild (GameGuild.cs), null if none.</summary>
+    public GameGuild? Guild { get; set; }
+
+    /// <summary>The character's underworld (GameUnderworld.cs), null if none.</summary>
+    public GameUnderworld? Underworld { get; set; }
 
     private static int questSeed;
 

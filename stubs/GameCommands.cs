@@ -24,6 +24,10 @@ public sealed partial class GameServer
         [Name<StopWorkCommand>()] = (c, n, a) => { Idle(c); return null; },
         [Name<UserSettingsUpdateCommand>()] = (c, n, a) => { if (n[0] == 6 && a.Length > 2) c.AdventurePreference = a[2]; return null; },
         [Name<SkillCommand>()] = Skill,
+        // Expeditions (J8, GameExpeditions.cs)
+        [Name<ExpeditionStartCommand>()] = ExpeditionStart,
+        [Name<ExpeditionPickEncounterCommand>()] = ExpeditionPickEncounter,
+        [Name<ExpeditionSkipWaitCommand>()] = ExpeditionSkipWait,
         // Toilet (J9)
         [Name<PutWCCommand>()] = PutInToilet,
         [Name<ToiletFlushCommand>()] = FlushToilet,
@@ -31,16 +35,59 @@ public sealed partial class GameServer
         ["RollDice"] = RollDice,
         // Mail (J12)
         [Name<ViewMailCommand>()] = ViewMail,
+        [Name<ReliveGuildFightCommand>()] = ReliveGuildFight,
         [Name<DeleteMailCommand>()] = (c, n, a) => c.Mails.RemoveAll(m => m.Id == n[0]) > 0 ? null : GameAnswer.Error("cannot do this right now"),
         // Dungeons (J13)
-        [Name<EnterLightDungeonCommand>()] = (c, n, a) => Dungeon(c, c.LightProgress, (int)(n[0] - (long)DungeonType.Desecrated_Catacombs), n[1] != 0),
+        [Name<EnterLightDungeonCommand>()] = (c, n, a) => n[0] == (long)DungeonType.Aberrations ? ClassPortalBattle(c)
+            : Dungeon(c, c.LightProgress, (int)(n[0] - (long)DungeonType.Desecrated_Catacombs), n[1] != 0),
         [Name<EnterShadowDungeonCommand>()] = (c, n, a) => Dungeon(c, c.ShadowProgress, (int)(n[0] - (long)DungeonType.Shadow_Desecrated_Catacombs), n[1] != 0),
-        [Name<EnterTowerCommand>()] = (c, n, a) => GameState.Fight(c, "Tower", 0, 100, answer: GameState.Write(c)),
-        [Name<PlayerPortalBattleCommand>()] = (c, n, a) => GameState.Fight(c, "Portal", 0, 0, answer: GameState.Write(c)),
+        // The tower (light progress 15): argument the floor to fight (floors done + 1), mushroom.
+        [Name<EnterTowerCommand>()] = (c, n, a) => n[0] != c.LightProgress[DungeonType.Tower - DungeonType.Desecrated_Catacombs] + 1
+            ? GameAnswer.Error("cannot do this right now") : Dungeon(c, c.LightProgress, DungeonType.Tower - DungeonType.Desecrated_Catacombs, n[1] != 0),
+        [Name<PlayerPortalBattleCommand>()] = PortalBattle,
+        // Rewards (J11)
+        [Name<WheelOfFortuneEnterCommand>()] = (c, n, a) => GameState.Write(c).Add("wheelsactive", GameState.WheelsActive(c)).Add("wheelsconfig", GameState.WheelsConfig(c)),
+        [Name<WheelOfFortuneSpinCommand>()] = SpinWheel,
+        [Name<OpenRewardsMail>()] = OpenRewardMail,
+        [Name<CollectAdventCalendarCommand>()] = (c, n, a) =>
+        {
+            if (c.AdventReward is not { } reward) return GameAnswer.Error("cannot do this right now");
+            Give(c, reward.Code, reward.Amount);
+            c.AdventReward = null;
+            return null;
+        },
+        [Name<CollectDailyQuestReward>()] = (c, n, a) => OpenChest(c, c.DailyTasks, c.DailyChests, n[0]),
+        [Name<CollectEventTaskReward>()] = (c, n, a) => OpenChest(c, c.EventTasks, c.EventChests, n[0]),
+        // Legendary dungeon (J14)
+        [Name<LegendaryDungeonEnterCommand>()] = LegendaryDungeonEnter,
+        [Name<LegendaryDungeonPickDoorCommand>()] = LegendaryDungeonPickDoor,
+        ["IADungeonInteract"] = LegendaryDungeonInteract,
+        [Name<LegendaryDungeonForcedContinueCommand>()] = LegendaryDungeonNextDoors,
+        [Name<LegendaryDungeonRoomLeaveCommand>()] = LegendaryDungeonNextDoors,
         // Items, shops, witch (J15)
         [Name<SellCommand>()] = Sell,
         [Name<BuyShopCommand>()] = BuyShop,
         [Name<EquipCommand>()] = Equip,
+        [Name<EquipMannequinCommand>()] = EquipMannequin,
+        // The worn items and the mannequin's items change places.
+        [Name<SwapMannequinCommand>()] = (c, n, a) =>
+        {
+            if (c.Mannequin is not { } mannequin) return GameAnswer.Error("cannot do this right now");
+            var worn = c.Equipment.ToList();
+            c.Equipment.Clear();
+            foreach (var (slot, item) in mannequin) c.Equipment[slot] = item;
+            mannequin.Clear();
+            foreach (var (slot, item) in worn) mannequin[slot] = item;
+            return null;
+        },
+        // A toilet key from the bag unlocks the toilet.
+        [new OpenToiletCommand().CommandName()] = (c, n, a) =>
+        {
+            var key = c.Bag.FindIndex(i => i is not null && i[Item.RecType] == (long)ItemType.ToiletKey);
+            if (key < 0 || c.ToiletLevel > 0) return GameAnswer.Error("cannot do this right now");
+            (c.Bag[key], c.ToiletLevel) = (null, 1);
+            return null;
+        },
         [Name<WitchDropCommand>()] = WitchDrop,
         [Name<WitchEnchantCommand>()] = WitchEnchant,
         // Blacksmith (J16)
@@ -48,13 +95,29 @@ public sealed partial class GameServer
         [Name<ItemUpgradeCommand>()] = ItemUpgrade,
         // Mount (J17)
         [Name<LeaseMountCommand>()] = LeaseMount,
+        // World boss (J18)
+        [Name<WorldBossEnterCommand>()] = (c, n, a) =>
+        {
+            if (c.WbStart > Now || c.WbEnd < Now) return GameAnswer.Error("cannot do this right now");
+            c.WbJoined = true;
+            return null;
+        },
+        [new WorldBossUpdateCommand().CommandName()] = (c, n, a) => c.WbJoined ? null : GameAnswer.Error("cannot do this right now"),
+        [new WorldBossCollectDailyChestsCommand().CommandName()] = WorldBossOpenChest,
+        [Name<WorldBossBuyCatapultCommand>()] = WorldBossBuyCatapult,
+        [new WorldBossChangeTargetCommand(WorldBossTowerSegment.Segment1).CommandName()] = (c, n, a) =>
+        {
+            if (!c.WbJoined || !Enum.IsDefined((WorldBossTowerSegment)n[0])) return GameAnswer.Error("cannot do this right now");
+            c.WbSegment = (int)n[0];
+            return null;
+        },
         // Fortress (J19)
         [Name<FortressGatherCommand>()] = FortressGather,
         [Name<FortressBuildStartCommand>()] = FortressBuildStart,
         [Name<FortressBuildFinishCommand>()] = FortressBuildFinish,
         [Name<FortressBuildStopCommand>()] = (c, n, a) => { c.FortressUpgrade = 0; c.FortressUpgradeFinish = 0; return null; },
-        [Name<FortressBuildUnitStartCommand>()] = (c, n, a) => { c.FortressUnitCount[n[0] - 1] += (int)n[1]; return null; },
-        [Name<FortressUpgradeUnitCommand>()] = (c, n, a) => { c.FortressUnitLevel[n[0] - 1]++; return null; },
+        [Name<FortressBuildUnitStartCommand>()] = TrainUnits,
+        [Name<FortressUpgradeUnitCommand>()] = UpgradeUnit,
         [Name<FortressGemStoneStartCommand>()] = (c, n, a) => { c.GemSearchFinish = Now + (n[0] != 0 ? 0 : 3600); return null; },
         [Name<FortressGemStoneFinishCommand>()] = GemSearchFinish,
         [Name<FortressStartPlayerFightCommand>()] = (c, n, a) => GameState.Fight(c, "Fortress", 0, 0, answer: GameState.Write(c)),
@@ -62,11 +125,17 @@ public sealed partial class GameServer
         [Name<FeedPetCommand>()] = FeedPet,
         [Name<PetPVPFightCommand>()] = (c, n, a) => GameState.Fight(c, "Pet", 0, 0, answer: GameState.Write(c)),
         [Name<PetDungeonFightCommand>()] = (c, n, a) => { c.NextFreePetDungeon = Now + 3600; return GameState.Fight(c, "Pet dungeon", 0, 0, answer: GameState.Write(c)); },
-        // Guild, underworld, legendary dungeon fights (J14, J20, J21): a won fight, no state change
-        [Name<GuildPortalBattleCommand>()] = (c, n, a) => GameState.Fight(c, "Guild portal", 0, 0, answer: GameState.Write(c)),
-        [Name<AttackHydraCommand>()] = (c, n, a) => GameState.Fight(c, "Hydra", 0, 0, answer: GameState.Write(c)),
+        // Guild and underworld (J20, J21): GameGuild.cs and GameUnderworld.cs; an underworld fight is won, no state change
+        [Name<GuildPortalBattleCommand>()] = GuildPortalBattle,
+        [Name<StartRaidCommand>()] = StartRaid,
+        [Name<AttackHydraCommand>()] = AttackHydra,
+        [new SendGuildMessageCommand("").CommandName()] = GuildChat,
+        [Name<UnderworldGatherCommand>()] = UnderworldGather,
         [Name<UnderworldStartPVPCommand>()] = (c, n, a) => GameState.Fight(c, "Underworld", 0, 0, answer: GameState.Write(c)),
-        [Name<LegendaryDungeonMonsterFightCommand>()] = (c, n, a) => GameState.Fight(c, "Legendary monster", 0, 0, answer: GameState.Write(c)),
+        // Guild donations and fight sign-ups (GameGuild.cs)
+        [Name<IncreaseGuildSkillCommand>()] = IncreaseGuildSkill,
+        [Name<JoinAttackCommand>()] = (c, n, a) => SignUp(c, 10),
+        [new JoinDefenseCommand().CommandName()] = (c, n, a) => SignUp(c, 1),
     };
 
     private GameAnswer Handle(GameCharacter c, string name, string[] args)
@@ -74,7 +143,9 @@ public sealed partial class GameServer
         lock (c)
         {
             var numbers = args.Select(s => s.ConvertToInt64(0)).ToArray();
-            var answer = Handlers.TryGetValue(name, out var handler) ? handler(c, numbers, args) : null;
+            // The hall of fame ranks all characters, so it is answered by the server instance.
+            var answer = name == Name<HallOfFameCharacterCommand>() ? HallOfFameCharacter(c, numbers, args)
+                : Handlers.TryGetValue(name, out var handler) ? handler(c, numbers, args) : null;
             // Null: done, answer the state; errors, fights and states with extra keys come back whole.
             if (answer is null) return GameState.Write(c);
             return answer;
@@ -116,15 +187,16 @@ public sealed partial class GameServer
         var quest = c.Quests[c.ActiveQuest - 1];
         c.Silver += quest.Silver;
         c.Experience += quest.Xp;
+        var item = quest.Item is { } won && c.AddToBag(won) >= 0 ? won : null;
         for (var i = 0; i < c.Quests.Count; i++) c.Quests[i] = c.NewQuest(i);
         Idle(c);
-        return GameState.Fight(c, "Monster", quest.Silver, quest.Xp, answer: GameState.Write(c));
+        return GameState.Fight(c, "Monster", quest.Silver, quest.Xp, item, answer: GameState.Write(c));
     }
 
     private static GameAnswer? BuyBeer(GameCharacter c, long[] n, string[] a)
     {
         if (c.Mushrooms < 1) return GameAnswer.Error("need more coins");
-        if (c.UsedBeer >= 10 || c.Alu + Tavern.ALU_PER_BEER > Tavern.MAX_ALU) return GameAnswer.Error("cannot do this right now");
+        if (c.UsedBeer >= c.BeerOnOffer || c.Alu + Tavern.ALU_PER_BEER > Tavern.MAX_ALU) return GameAnswer.Error("cannot do this right now");
         (c.Mushrooms, c.UsedBeer, c.Alu) = (c.Mushrooms - 1, c.UsedBeer + 1, c.Alu + Tavern.ALU_PER_BEER);
         return null;
     }
@@ -214,6 +286,20 @@ public sealed partial class GameServer
         return GameState.Write(c).Add("messagetext", GameState.Enc(mail.Text));
     }
 
+    /// <summary>
+    /// Arguments: the other guild's id, combat log index. Replays a guild fight of the combat log as
+    /// two fights; ownpetsstats carries the outcome (1 won) and at 6 the members left over.
+    /// </summary>
+    private static GameAnswer? ReliveGuildFight(GameCharacter c, long[] n, string[] a)
+    {
+        if (n.Length < 2 || c.CombatLog.FirstOrDefault(m => m.Id == n[1]) is not { Type: 2 } log)
+            return GameAnswer.Error("cannot do this right now");
+        var answer = GameState.Write(c);
+        GameState.Fight(c, log.Name + " fighter 1", 0, 0, answer: answer, number: "1");
+        GameState.Fight(c, log.Name + " fighter 2", 0, 0, answer: answer, number: "2");
+        return answer.Add("ownpetsstats", new[] { log.Subject == "1" ? 1 : 0, 0, 0, 0, 0, 0, 3 });
+    }
+
     /// <summary>Arguments: dungeon, mushroom. A free fight once an hour, else a mushroom; a won fight opens the next floor.</summary>
     private static GameAnswer? Dungeon(GameCharacter c, int[] progress, int index, bool mushroom)
     {
@@ -224,6 +310,119 @@ public sealed partial class GameServer
         progress[index]++;
         c.Experience += 1000;
         return GameState.Fight(c, "Dungeon monster", 0, 1000, answer: GameState.Write(c));
+    }
+
+    private static int Today => DateTime.UtcNow.DayOfYear;
+
+    /// <summary>The demon portal: one fight a server day, a won fight opens the next level.</summary>
+    private static GameAnswer? PortalBattle(GameCharacter c, long[] n, string[] a)
+    {
+        if (c.PortalDay == 0 || c.PortalDay == Today) return GameAnswer.Error("cannot do this right now");
+        (c.PortalDay, c.PortalLevel) = (Today, c.PortalLevel + 1);
+        return GameState.Fight(c, "Portal", 0, 0, answer: GameState.Write(c));
+    }
+
+    /// <summary>The class portal (entered as the light dungeon Aberrations): one fight a server day.</summary>
+    private static GameAnswer? ClassPortalBattle(GameCharacter c)
+    {
+        if (c.ClassPortalDay == Today) return GameAnswer.Error("cannot do this right now");
+        (c.ClassPortalDay, c.ClassPortalLevel) = (Today, c.ClassPortalLevel + 1);
+        return GameState.Fight(c, "Class portal", 0, 0, answer: GameState.Write(c));
+    }
+
+    /// <summary>Gives a reward by its reward code (RewardTypeExtensions.ParseReward): 3 mushrooms, 4 gold, 5 lucky coins.</summary>
+    private static void Give(GameCharacter c, long code, long amount)
+    {
+        if (code == 3) c.Mushrooms += amount;
+        if (code == 4) c.Silver += amount;
+        if (code == 5) c.LuckyCoins += amount;
+    }
+
+    /// <summary>Arguments: wheel type, payment (1 mushroom, 2 ten lucky coins, 4 the free turn of the day).</summary>
+    private static GameAnswer? SpinWheel(GameCharacter c, long[] n, string[] a)
+    {
+        if (n.Length < 2 || n[0] != c.WheelType || c.WheelTurnsToday >= c.WheelMaxTurns) return GameAnswer.Error("cannot do this right now");
+        switch (n[1])
+        {
+            case 4 when c.WheelTurnsToday == 0 && c.WheelNextFree <= Now: c.WheelNextFree = Now + 86400; break;
+            case 2 when c.LuckyCoins >= 10: c.LuckyCoins -= 10; break;
+            case 1 when c.Mushrooms >= 1: c.Mushrooms--; break;
+            default: return GameAnswer.Error("cannot do this right now");
+        }
+        c.WheelTurnsToday++;
+        c.Silver += 1000_00;
+        return GameState.Write(c).Add("wheelsactive", GameState.WheelsActive(c))
+            .Add("wheelresult", $"{(int)FortuneResponseType.Gold_Small}/100000");
+    }
+
+    /// <summary>Argument: reward mail id. An unclaimed mail within its time gives its reward.</summary>
+    private static GameAnswer? OpenRewardMail(GameCharacter c, long[] n, string[] a)
+    {
+        if (c.RewardMails.FirstOrDefault(m => m.Id == n[0]) is not { Status: < 2 } mail || mail.Until < Now)
+            return GameAnswer.Error("cannot do this right now");
+        mail.Status = 2;
+        Give(c, mail.Code, mail.Amount);
+        return null;
+    }
+
+    /// <summary>Argument: chest index. A chest opens once the finished tasks give its points.</summary>
+    private static GameAnswer? OpenChest(GameCharacter c, List<GameTaskState> tasks, List<GameChest> chests, long index)
+    {
+        var points = tasks.Where(t => t.Current >= t.Target).Sum(t => t.Points);
+        if (index < 0 || index >= chests.Count || chests[(int)index] is not { Opened: false } chest || chest.RequiredPoints > points)
+            return GameAnswer.Error("cannot do this right now");
+        chest.Opened = true;
+        Give(c, chest.Code, chest.Amount);
+        return null;
+    }
+
+    /// <summary>Argument: theme. Enters the running event's dungeon at its door selection.</summary>
+    private static GameAnswer? LegendaryDungeonEnter(GameCharacter c, long[] n, string[] a)
+    {
+        if (c.LdTheme < 1 || n[0] != c.LdTheme || c.LdStart > Now || c.LdEnd < Now) return GameAnswer.Error("cannot do this right now");
+        if (c.LdStage is LegendaryDungeonStage.NotEntered or LegendaryDungeonStage.Healing)
+            (c.LdStage, c.LdFloor) = (LegendaryDungeonStage.DoorSelect, Math.Max(1, c.LdFloor));
+        return null;
+    }
+
+    /// <summary>Arguments: door index, door type. Goes through the door into the next floor's room.</summary>
+    private static GameAnswer? LegendaryDungeonPickDoor(GameCharacter c, long[] n, string[] a)
+    {
+        if (c.LdStage != LegendaryDungeonStage.DoorSelect || n[0] is < 0 or > 1 || (long)c.LdDoors[n[0]] != n[1])
+            return GameAnswer.Error("cannot do this right now");
+        c.LdRoom = c.LdDoors[n[0]] switch
+        {
+            DoorType.Monster1 or DoorType.Monster2 or DoorType.Monster3 => RoomType.Encounter,
+            DoorType.Wood => RoomType.PileOfWood,
+            DoorType.Stone => RoomType.PileOfRocks,
+            _ => RoomType.Empty,
+        };
+        (c.LdStage, c.LdFloor) = (LegendaryDungeonStage.RoomReady, c.LdFloor + 1);
+        return null;
+    }
+
+    /// <summary>
+    /// Argument: what to do in the room (20 fight the monster, 21 escape it, 40 open the chest, 50 use
+    /// the room). A fight, an escape or the room's use finishes the room; a fight answers the fight.
+    /// </summary>
+    private static GameAnswer? LegendaryDungeonInteract(GameCharacter c, long[] n, string[] a)
+    {
+        var monster = c.LdRoom == RoomType.Encounter;
+        if (c.LdStage != LegendaryDungeonStage.RoomReady || (n[0] is 20 or 21) != monster || n[0] is not (20 or 21 or 50))
+            return GameAnswer.Error("cannot do this right now");
+        c.LdStage = LegendaryDungeonStage.RoomFinished;
+        if (n[0] == 20) return GameState.Fight(c, "Legendary monster", 0, 100, answer: GameState.Write(c));
+        if (n[0] == 50 && c.LdRoom == RoomType.PileOfWood) c.FortressSaved[0] += 100;
+        return null;
+    }
+
+    /// <summary>A finished room is left for the next two doors.</summary>
+    private static GameAnswer? LegendaryDungeonNextDoors(GameCharacter c, long[] n, string[] a)
+    {
+        if (c.LdStage is not (LegendaryDungeonStage.RoomFinished or LegendaryDungeonStage.RoomSpecial or LegendaryDungeonStage.RoomReady))
+            return GameAnswer.Error("cannot do this right now");
+        (c.LdStage, c.LdRoom) = (LegendaryDungeonStage.DoorSelect, RoomType.Unknown);
+        return null;
     }
 
     /// <summary>Arguments: bag slot, shop (1 weapon shop). The item's sell price is paid.</summary>
@@ -255,10 +454,34 @@ public sealed partial class GameServer
     private static GameAnswer? Equip(GameCharacter c, long[] n, string[] a)
     {
         if (c.BagAt((int)n[0]) is not { } item) return GameAnswer.Error("cannot do this right now");
+        // A used mannequin item unlocks the mannequin.
+        if (item[Item.RecType] == (long)ItemType.Mannequin && c.Mannequin is null)
+        {
+            (c.Bag[(int)n[0]], c.Mannequin) = (null, []);
+            return null;
+        }
         var type = n.Length > 2 && n[2] != 0 ? (ItemType)n[2] : (ItemType)item[Item.RecType];
         if (type.EquipPosition() is not { } pos) return GameAnswer.Error("cannot do this right now");
+        // A gem goes into the socket of the worn item of the target type; a gem already set there is lost.
+        if (item[Item.RecType] == (long)ItemType.Gem)
+        {
+            if (!c.Equipment.TryGetValue(pos, out var worn) || worn[Item.RecSocket] < 1) return GameAnswer.Error("cannot do this right now");
+            (worn[Item.RecSocket], worn[Item.RecGemValue], c.Bag[(int)n[0]]) = (item[Item.RecModel], item[Item.RecGemValue], null);
+            return null;
+        }
         c.Bag[(int)n[0]] = c.Equipment.GetValueOrDefault(pos);
         c.Equipment[pos] = item;
+        return null;
+    }
+
+    /// <summary>Arguments: bag slot, item type, mannequin slot. The item the mannequin wore there goes into the bag slot.</summary>
+    private static GameAnswer? EquipMannequin(GameCharacter c, long[] n, string[] a)
+    {
+        if (c.Mannequin is not { } mannequin || c.BagAt((int)n[0]) is not { } item
+            || ((ItemType)item[Item.RecType]).EquipPosition() != (ItemEquipPos)n[2])
+            return GameAnswer.Error("cannot do this right now");
+        c.Bag[(int)n[0]] = mannequin.GetValueOrDefault((ItemEquipPos)n[2]);
+        mannequin[(ItemEquipPos)n[2]] = item;
         return null;
     }
 
@@ -307,6 +530,32 @@ public sealed partial class GameServer
         return null;
     }
 
+    /// <summary>Argument: 1 the daily chests (5 catalysts each), 0 the battle reward chests (1000 gold each).</summary>
+    private static GameAnswer? WorldBossOpenChest(GameCharacter c, long[] n, string[] a)
+    {
+        if (!c.WbJoined) return GameAnswer.Error("cannot do this right now");
+        if (n[0] == 1)
+        {
+            c.WbCatalysts += 5 * c.WbDailyChests.Sum();
+            Array.Clear(c.WbDailyChests);
+        }
+        else
+        {
+            c.Silver += 1000_00 * c.WbBattleChests;
+            c.WbBattleChests = 0;
+        }
+        return null;
+    }
+
+    /// <summary>Argument: catalysts paid. A catapult lasts an hour a catalyst.</summary>
+    private static GameAnswer? WorldBossBuyCatapult(GameCharacter c, long[] n, string[] a)
+    {
+        if (!c.WbJoined || n[0] < 1 || n[0] > c.WbCatalysts || c.WbCatapultBreaks > Now) return GameAnswer.Error("cannot do this right now");
+        c.WbCatalysts -= n[0];
+        c.WbCatapultBreaks = Now + 3600 * n[0];
+        return null;
+    }
+
     /// <summary>Argument: mount. Leased for 14 days at its price (gold and mushrooms).</summary>
     private static GameAnswer? LeaseMount(GameCharacter c, long[] n, string[] a)
     {
@@ -320,15 +569,40 @@ public sealed partial class GameServer
         return null;
     }
 
-    /// <summary>Argument: resource (1 wood, 2 stone, 3 experience): the building's stock goes to storage.</summary>
+    /// <summary>Argument: FortressResourceType as the program sends it (1 wood, 2 stone, 4 experience): the building's stock goes to storage.</summary>
     private static GameAnswer? FortressGather(GameCharacter c, long[] n, string[] a)
     {
-        var i = (int)n[0] - 1;
-        if (i is < 0 or > 2) return GameAnswer.Error("cannot do this right now");
+        var i = (FortressResourceType)n[0] switch { FortressResourceType.Wood => 0, FortressResourceType.Stone => 1, FortressResourceType.Experience => 2, _ => -1 };
+        if (i < 0) return GameAnswer.Error("cannot do this right now");
         if (i < 2) c.FortressSaved[i] += c.FortressInBuilding[i];
         else c.Experience += c.FortressInBuilding[i];
         c.FortressInBuilding[i] = 0;
         c.FortressResourceTime = Now;
+        return null;
+    }
+
+    /// <summary>Arguments: unit, count. Each unit costs the unitprice the state announces (silver 100 gold, wood 50, stone 50).</summary>
+    private static GameAnswer? TrainUnits(GameCharacter c, long[] n, string[] a)
+    {
+        if (n[0] is < 1 or > 3 || n[1] < 1 || c.FortressUnitCount[n[0] - 1] + n[1] > 20) return GameAnswer.Error("cannot do this right now");
+        return Pay(c, 100_00 * n[1], 50 * n[1], 50 * n[1]) ?? Add(() => c.FortressUnitCount[n[0] - 1] += (int)n[1]);
+    }
+
+    /// <summary>Argument: unit. An upgrade costs the upgradeprice the state announces (silver 500 gold, wood 200, stone 200).</summary>
+    private static GameAnswer? UpgradeUnit(GameCharacter c, long[] n, string[] a) =>
+        n[0] is < 1 or > 3 ? GameAnswer.Error("cannot do this right now") : Pay(c, 500_00, 200, 200) ?? Add(() => c.FortressUnitLevel[n[0] - 1]++);
+
+    private static GameAnswer? Pay(GameCharacter c, long silver, long wood, long stone)
+    {
+        if (c.Silver < silver) return GameAnswer.Error("need more gold");
+        if (c.FortressSaved[0] < wood || c.FortressSaved[1] < stone) return GameAnswer.Error("cannot do this right now");
+        (c.Silver, c.FortressSaved[0], c.FortressSaved[1]) = (c.Silver - silver, c.FortressSaved[0] - wood, c.FortressSaved[1] - stone);
+        return null;
+    }
+
+    private static GameAnswer? Add(Action change)
+    {
+        change();
         return null;
     }
 

@@ -6,6 +6,7 @@ using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using TorleLix.Common;
+using TorleLix.SSO;
 
 namespace TorleLix.Stubs;
 
@@ -88,13 +89,20 @@ public sealed partial class GameServer
         return (c, StartSession(c));
     }
 
-    /// <summary>Arguments: uuid, character id (player id or name); any non-empty bearer token.</summary>
+    /// <summary>
+    /// The SSO server's character behind a bearer token and character id (OtherHosts.SsoCharacter),
+    /// or null when the token's user has no such character.
+    /// </summary>
+    public Func<string, string, SfAccountLinkedCharacter?>? SsoCharacter { get; set; }
+
+    /// <summary>Arguments: uuid, character id (player id or name); a bearer token of the SSO server
+    /// whose user has that character.</summary>
     private (GameCharacter?, GameAnswer) SsoLogin(string[] args, string bearer)
     {
         var token = bearer.StartsWith("Bearer ") ? bearer["Bearer ".Length..].Trim() : "";
         var id = args.Length > 1 ? args[1] : "";
         var c = Characters.Values.FirstOrDefault(ch => ch.PlayerId.ToString() == id || ch.Name.Equals(id, StringComparison.OrdinalIgnoreCase));
-        if (token == "" || c is null)
+        if (token == "" || c is null || SsoCharacter?.Invoke(token, id) is null)
             return (c, GameAnswer.Error("player not found"));
         return (c, StartSession(c));
     }

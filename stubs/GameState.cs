@@ -46,9 +46,11 @@ public static class GameState
         a.Add("characterstatus", Status(c));
         a.Add("wagesperhour", c.WagesPerHourSilver);
         a.Add("usersettings", $"0/0/0/0/{c.AdventurePreference}");
-        a.Add("skipallow", 0);
+        a.Add("skipallow", c.SkipAllowed);
         a.Add("arena", c.ArenaXp);
         a.Add("adventure", Adventure(c));
+        a.Add("questofferitems", c.Quests.SelectMany(q => q.Item ?? GameItems.Empty()));
+        GameExpeditionKeys.Write(c, a);
         a.Add("backpack", Backpack(c));
         a.Add("ownplayersaveequipment", Equipment(c));
         a.Add("storeitemsshakes", c.WeaponShop.SelectMany(i => i));
@@ -59,9 +61,38 @@ public static class GameState
         a.Add("dicestatus", Dice(c));
         a.Add("witchshop", Witch(c));
         a.Add("smith", new[] { c.DismantleLeft, 0L });
+        if (c.Mannequin is { } mannequin)
+            a.Add("dummieequipment", Enumerable.Range(1, 10).SelectMany(p => mannequin.GetValueOrDefault((ItemEquipPos)p) ?? GameItems.Empty()));
+        if (c.WbEnd > 0)
+            a.Add("eventstatus", new long[] { 6, 1, c.WbStart, c.WbEnd, c.WbEnd });
+        if (c.WbJoined)
+        {
+            // The WorldBoss layouts: catalysts, attack timer, battle chests, segment; weak point,
+            // hit, then remaining and full health a segment; the catapult's break time.
+            a.Add("wbcharacter", new[] { c.WbCatalysts, 0, c.WbBattleChests, c.WbSegment });
+            a.Add("wbtower", new long[] { c.WbWeakPoint, 0 }.Concat(c.WbSegmentHealth.SelectMany(h => new[] { h, 1000L })));
+            a.Add("wbupgrade", new[] { c.WbCatapultBreaks });
+            a.Add("wbammo", new[] { 0, 0, 0 });
+            a.Add("wbdailychests", c.WbDailyChests);
+        }
+        a.Add("combatloglist", string.Concat(c.CombatLog.Select(m => $"{m.Id},{m.Name},{m.Subject},{m.Type},{m.Sent},{(m.Saved ? 1 : 0)};")));
         a.Add("messagelist", string.Concat(c.Mails.Select(m => $"{m.Id},{m.From},{(m.Read ? 1 : 0)},{Enc(m.Subject).Replace(",", " ")},{m.Sent};")));
         a.Add("dungeonprogresslight", c.LightProgress);
         a.Add("dungeonprogressshadow", c.ShadowProgress);
+        a.Add("portalprogress", new[] { c.PortalLevel, 0, c.PortalDay });
+        a.Add("classportalprogress", new[] { c.ClassPortalLevel, 0, c.ClassPortalDay });
+        a.Add("pendingrewards", c.RewardMails.SelectMany(m => new object[] { m.Id, m.Status, m.Type, m.Name, m.Received, m.Until }));
+        a.Add("adventscalendar", c.AdventReward is { } advent ? new[] { advent.Code, advent.Amount } : new long[] { 0, 0 });
+        a.Add("dailytasklist", new long[] { c.DailyTasks.Count }.Concat(c.DailyTasks.SelectMany(Task)));
+        a.Add("dailytaskrewardpreview", c.DailyChests.SelectMany(Chest));
+        a.Add("eventtasklist", c.EventTasks.SelectMany(Task));
+        a.Add("eventtaskrewardpreview", c.EventChests.SelectMany(Chest));
+        a.Add("sfhomeid", Enc(c.SfHomeId));
+        a.Add("webshopid", $"pay{c.PlayerId}$r{c.PlayerId}");
+        if (c.LdTheme > 0)
+            a.Add("iadungeontime", new[] { c.LdTheme, c.LdStart, c.LdEnd, c.LdClose });
+        if (c.LdTheme > 0 && c.LdStage != LegendaryDungeonStage.NotEntered)
+            a.Add("iadungeon", LegendaryDungeon(c));
         a.Add("fortress", Fortress(c));
         a.Add("fortressstorage", FortressStorage(c));
         a.Add("fortressunits", FortressUnits(c));
@@ -72,6 +103,8 @@ public static class GameState
         a.Add("fortressGroupPrice", new[] { 3600, 1000_00, 100, 100 });
         a.Add("ownpets", Pets(c));
         a.Add("ownpetsstats", PetStats(c));
+        c.Guild?.Write(c, a);
+        c.Underworld?.Write(c, a);
         return a;
     }
 
@@ -100,6 +133,7 @@ public static class GameState
         }
         s[Account.OwnAlu] = (long)c.Alu;
         s[Account.OwnUsedBeer] = c.UsedBeer;
+        s[Account.OwnBeerOnOffer] = c.BeerOnOffer;
         s[Account.OwnMountEnd] = c.MountEnd;
         s[Account.OwnNextFreeDungeon] = c.NextFreeDungeon;
         s[Account.OwnNextFreePetDungeon] = c.NextFreePetDungeon;
@@ -143,6 +177,34 @@ public static class GameState
     /// <summary>Games left, games a day, next free game, the five dice (DiceGame.Update).</summary>
     public static IEnumerable<long> Dice(GameCharacter c) =>
         new long[] { c.DiceGamesLeft, c.DiceMaxGames, c.DiceNextFree }.Concat(c.Dice.Select(d => (long)d));
+
+    /// <summary>Type, progress, target, points (GameTask).</summary>
+    public static long[] Task(GameTaskState t) => [t.Type, t.Current, t.Target, t.Points];
+
+    /// <summary>Opened, points needed, one reward as code and amount (RewardChest).</summary>
+    public static long[] Chest(GameChest chest) => [chest.Opened ? 1 : 0, chest.RequiredPoints, 1, chest.Code, chest.Amount];
+
+    /// <summary>Count of active wheels, then type, turns today, _, next free turn (WheelOfFortune.UpdateActive).</summary>
+    public static long[] WheelsActive(GameCharacter c) => [1, c.WheelType, c.WheelTurnsToday, 0, c.WheelNextFree];
+
+    /// <summary>Count of wheels, then type, count of pairs (none), turns a day, three more values (WheelOfFortune.UpdateConfig).</summary>
+    public static long[] WheelsConfig(GameCharacter c) => [1, c.WheelType, 0, c.WheelMaxTurns, 0, 0, 0];
+
+    /// <summary>The run in the legendary dungeon (LegendaryDungeon.Update): full health, stage at 15,
+    /// floor at 17 and 18, the doors (door select) or the room type at 19 and 20.</summary>
+    public static long[] LegendaryDungeon(GameCharacter c)
+    {
+        var d = new long[48];
+        (d[1], d[2], d[3], d[4]) = (0, 1000, 1000, 1000);
+        d[15] = (long)c.LdStage;
+        (d[17], d[18]) = (c.LdFloor, c.LdFloor);
+        if (c.LdStage == LegendaryDungeonStage.DoorSelect)
+            (d[19], d[20]) = ((long)c.LdDoors[0], (long)c.LdDoors[1]);
+        else
+            d[19] = (long)c.LdRoom;
+        d[22] = c.LdRoom == RoomType.Encounter ? -101 : 999; // a monster (negative id) or nothing
+        return d;
+    }
 
     public static long[] Witch(GameCharacter c)
     {
@@ -213,9 +275,10 @@ public static class GameState
     /// <summary>
     /// A fight the own character wins in one blow: fightresult (won, _, silver, xp, mushrooms, honor,
     /// _, _, _, then the record of a won item at 9), fightheader (own id and name at 5 and 6, the
-    /// opponent's at 52 and 53, lives two after the names) and fight (nine values a blow).
+    /// opponent's at 52 and 53, lives two after the names) and fight (nine values a blow). A
+    /// fight of several (a guild fight) numbers its fightheader and fight keys by <paramref name="number"/>.
     /// </summary>
-    public static GameAnswer Fight(GameCharacter c, string opponent, long silver, long xp, long[]? item = null, GameAnswer? answer = null)
+    public static GameAnswer Fight(GameCharacter c, string opponent, long silver, long xp, long[]? item = null, GameAnswer? answer = null, string number = "")
     {
         var a = answer ?? new GameAnswer();
         var result = new long[9] { 1, 0, silver, xp, 0, 0, 0, 0, 0 }.Concat(item ?? []);
@@ -224,8 +287,8 @@ public static class GameState
         Array.Fill(header, "0");
         (header[5], header[6], header[8]) = (c.PlayerId.ToString(), c.Name, "1000");
         (header[52], header[53], header[55]) = ("-1", opponent, "100");
-        a.Add("fightheader", string.Join("/", header));
-        a.Add("fight", $"{c.PlayerId}/0/0/0/0/0/0/0/0");
+        a.Add("fightheader" + number, string.Join("/", header));
+        a.Add("fight" + number, $"{c.PlayerId}/0/0/0/0/0/0/0/0");
         return a;
     }
 }

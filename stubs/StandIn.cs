@@ -51,6 +51,7 @@ public sealed class StandIn : IAsyncDisposable
 
     private void Map(WebApplication web)
     {
+        Game.SsoCharacter = Hosts.SsoCharacter;
         Game.Map(web);
         Hosts.Map(web);
     }

@@ -13,7 +13,7 @@ namespace TorleLix.Common;
 public partial class Account
 {
     public const int OwnAlu = 40, OwnUsedBeer = 41, OwnMountEnd = 42, OwnNextFreeDungeon = 43,
-        OwnNextFreePetDungeon = 44, OwnSaveSize = 45;
+        OwnNextFreePetDungeon = 44, OwnBeerOnOffer = 45, OwnSaveSize = 46;
     public const int ResMushrooms = 0, ResGold = 1, ResLuckyCoins = 2, ResQuickSandGlass = 3, ResMetal = 4,
         ResArcane = 5, ResSize = 6;
     public const int StatusAction = 0, StatusActionDetail = 1, StatusBusyUntil = 2, StatusSize = 3;
@@ -127,6 +127,7 @@ public partial class Account
         }
         ALU = data[OwnAlu];
         UsedBeer = (int)data[OwnUsedBeer];
+        Tavern.BeerOnOffer = (int)data[OwnBeerOnOffer];
         MountEnd = Server.GetLocalTime(data[OwnMountEnd]);
         NextFreeDungeon = Server.GetLocalTime(data[OwnNextFreeDungeon]);
         NextFreePetDungeon = Server.GetLocalTime(data[OwnNextFreePetDungeon]);

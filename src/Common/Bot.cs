@@ -139,7 +139,8 @@ public class Bot
     {
         foreach (var s in IniFile.Instance.Sections)
         {
-            if (isIniBlockSsoBlock(s))
+            // Like character sections, an SSO section already in the list is not added again.
+            if (isIniBlockSsoBlock(s) && !SfAccounts.Any(a => a.Settings?.Block == s.Name))
             {
                 // Assumes every SSO section has CREDENTIALS and IDENTIFIER keys.
                 var credentials = SfAccountCredentials.Parse(s.GetKey("CREDENTIALS")!.Value);

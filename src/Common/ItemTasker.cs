@@ -64,9 +64,12 @@ public sealed class ItemTasker : Tasker
     private bool BuyItemsFromShop(IEquippable equippable, Shop? shop, bool manual)
     {
         var boughtAnything = false;
-        foreach ((ShopPosition pos, Item item, double boost) in shop?.GetBetterItems(equippable) ?? [])
+        foreach ((ShopPosition pos, Item item, double _) in shop?.GetBetterItems(equippable) ?? [])
         {
-            if (BuyBetterItem(item, pos, boost, shop))
+            // The offers were rated before this loop bought anything: rated again against what is
+            // worn now, an offer that a purchase just beat is not bought.
+            var boost = ItemEvaluator.CheckItemBoost(equippable, item, ItemType.None, true);
+            if (boost > 0 && BuyBetterItem(item, pos, boost, shop))
             {
                 boughtAnything = true;
                 if (!manual)

@@ -53,7 +53,9 @@ public sealed class Pet(PetCollection collection, int index) : GameElement("Pet"
             return false;
         }
 
-        FedToday++;
+        // A response with the pets list has already counted the feed.
+        if (response["ownpets"] is null)
+            FedToday++;
         Info($"Fed {Name} ({Element.LocalizedName()}, level {Level})");
         return true;
     }

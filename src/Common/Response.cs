@@ -542,6 +542,8 @@ namespace TorleLix.Common
         }
         void ParseWebshopId(string webshopId)
         {
+            // The coupon host takes the web shop id, as the server sends it, as the payment string.
+            Account.PaymentString = webshopId;
             string[] array = webshopId.Split("$r");
             if (array is { Length: 2 })
             {

@@ -89,6 +89,9 @@ public class WhisperMessage : GuildMessage
         }
     }
 
+    /// <summary>The text without the receiver prefix that Message adds, as the database keeps it.</summary>
+    internal String Text => this.m;
+
     public String Receiver { get; private set; }
     public bool isRealWhisper
     {

@@ -25,11 +25,8 @@ namespace TorleLix.Remote
         /// </summary>
         private const int SESSION_TIMEOUT_HOURS = 3;
 
-        private readonly List<RemoteUser> _user = new();
-        public MyCustomUserNameValidator()
-        {
-            this._user = GlobalSettings.Settings.RemoteUser;
-        }
+        // Read live, as CheckAuthentication reads it, so users changed after the first request count.
+        private List<RemoteUser> _user => GlobalSettings.Settings.RemoteUser;
 
         /// <summary>
         /// Failed attempts are counted per "user@ip".

@@ -6,7 +6,7 @@ namespace TorleLix.Remote
     /// Signals that a request path matched nothing. It carries only a message.
     /// </summary>
     [Serializable]
-    public class PathNotFoundException : Exception
+    public class PathNotFoundException : NotFoundException
     {
         public PathNotFoundException(string message)
             : base(message)

@@ -41,7 +41,8 @@ public class RemoteExecutor
     {
         _ctx = ctx;
         RequestInformation.RawUrl = _ctx.Request.Url.ToString();
-        RequestInformation.Headers = _ctx.Request.Headers.AllKeys.ToDictionary(k => k, k => _ctx.Request.Headers[k]);
+        // Header names are case-insensitive in HTTP.
+        RequestInformation.Headers = _ctx.Request.Headers.AllKeys.ToDictionary(k => k, k => _ctx.Request.Headers[k], StringComparer.OrdinalIgnoreCase);
         // Url keeps only the path and query pairs go to Parameter. Query entries without a key are
         // dropped, and a missing value becomes "".
         if (_ctx.Request.RawUrl.Contains("?"))

@@ -119,14 +119,14 @@ public static class ServiceImplementation
                     ctx.Response.OutputStream.Write(responseText, 0, responseText.Length);
                 }
             }
-            else if (ex.InnerException is NotFoundException)
+            else if ((ex as NotFoundException ?? ex.InnerException as NotFoundException) is NotFoundException nfe)
             {
-                // Only an inner NotFoundException is tested here.
+                // A path that matches nothing throws directly, an operation's own one comes inner.
                 ctx.Response.StatusCode = 404; // Object not found
                 if (GlobalSettings.Settings.RemoteDebug)
                 {
                     var responseText = Encoding.UTF8.GetBytes(
-                        RemoteBaseClass.Serialize(new RemoteException(ex.InnerException), false, false));
+                        RemoteBaseClass.Serialize(new RemoteException(nfe), false, false));
                     ctx.Response.OutputStream.Write(responseText, 0, responseText.Length);
                 }
             }

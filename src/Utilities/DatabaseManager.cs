@@ -210,6 +210,8 @@ public static class DatabaseManager
 						if (m is WhisperMessage whisper)
 						{
 							guildMessages.Receiver = whisper.Receiver;
+							// Loading adds the receiver prefix again, so the text is kept without it.
+							guildMessages.Message = whisper.Text;
 							guildMessages.MessageType =
 								whisper.isRealWhisper ? MessageType.RealWhisper : MessageType.StandardWhisper;
 						}

@@ -22,12 +22,17 @@ public static class Harness
 
     private static readonly Lazy<StandIn> LazyStandIn = new(() =>
     {
-        var standIn = StandIn.StartAsync(CaFile).GetAwaiter().GetResult();
+        // Acc.ini is written before any of the program's types reads it.
+        var proxyPort = FreePort();
+        RemotePort = FreePort();
+        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Acc.ini"), CommonBlock(proxyPort, RemotePort));
+        // Started off the test's synchronisation context, so that no continuation waits for it.
+        var standIn = Task.Run(() => StandIn.StartAsync(CaFile, proxyPort)).GetAwaiter().GetResult();
         // For the clients that never call SetProxy (the event schedule).
         Environment.SetEnvironmentVariable("HTTPS_PROXY", $"http://127.0.0.1:{standIn.ProxyPort}");
         return standIn;
     });
-    private static readonly Lazy<int> LazyProgram = new(StartProgram);
+    private static readonly Lazy<int> LazyProgram = new(() => Task.Run(StartProgram).GetAwaiter().GetResult());
 
     public static StandIn StandIn => LazyStandIn.Value;
 
@@ -70,8 +75,7 @@ public static class Harness
 
     private static int StartProgram()
     {
-        RemotePort = FreePort();
-        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, IniFile.GlobalFileTitle), CommonBlock(StandIn.ProxyPort, RemotePort));
+        _ = StandIn;
         _ = new TestProgram();
         _ = Utilities.DatabaseManager.GetRuntimeInfo("INIT");
         _ = Bot.CurrentBot;

@@ -558,7 +558,7 @@ namespace TorleLix.Remote.Data
 					// indexType is "int" unless the type has two or more generic arguments. Then
 					// it is the first argument's name, so Dictionary<Skilltype, long> reports
 					// "Skilltype".
-					if (typeof(System.Collections.IEnumerable).IsAssignableFrom(p.PropertyType))
+					if (typeof(System.Collections.IEnumerable).IsAssignableFrom(p.PropertyType) && p.PropertyType != typeof(string))
 					{
 						p2["isList"] = true;
 
@@ -643,8 +643,9 @@ namespace TorleLix.Remote.Data
 							}
 						}
 
-						// Only actions with a return value are added, since methods.Add sits
-						// inside this branch.
+						methods.Add(m2);
+
+						// A void action has no returnType.
 						if (!method.ReturnType.IsAssignableFrom(typeof(void)))
 						{
 							var p2 = new JsonObject();
@@ -668,9 +669,6 @@ namespace TorleLix.Remote.Data
 							{
 								p2["valueType"] = method.ReturnType.Name;
 							}
-
-
-							methods.Add(m2);
 						}
 					}
 				}

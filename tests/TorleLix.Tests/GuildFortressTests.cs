@@ -1,0 +1,241 @@
+using TorleLix.Common;
+
+namespace TorleLix.Tests;
+
+/// <summary>J19 fortress, J20 underworld, J21 guild, J22 pets, and the fight simulator.</summary>
+public class GuildFortressTests
+{
+    private static IEnumerable<ReceivedCommandView> Sent(string user, string name) =>
+        Harness.StandIn.Game.Received.ToList().Where(c => c.Character == user && c.Name == name)
+            .Select(c => new ReceivedCommandView(c.Name, c.Args));
+
+    private sealed record ReceivedCommandView(string Name, string[] Args);
+
+    [Fact]
+    public void Fortress_gathers_wood_and_stone_into_storage_and_starts_a_building_upgrade()
+    {
+        var acc = Harness.LoginNewAccount("fortressgather");
+        acc.Settings["FORTRESS.GATHER"] = "Wood, Stone, Experience";
+        acc.Settings["FORTRESS.UPGRADE.BUILDING"] = "1";
+        var character = Harness.StandIn.Game.Characters["fortressgather"];
+
+        acc.Taskers.Fortress.CollectResources();
+
+        Assert.Equal(["1", "2", "4"], Sent("fortressgather", "FortressGather").Select(c => c.Args[0]));
+        Assert.Equal([1200, 1200], character.FortressSaved);
+        Assert.Equal(0, character.FortressInBuilding[2]); // the academy's experience went to the character
+        Assert.Equal(1200, acc.Fortress.Resources[FortressResourceType.Wood].Saved);
+        Assert.Equal(1200, acc.Fortress.Resources[FortressResourceType.Stone].Saved);
+
+        acc.Taskers.Fortress.DoBuildingUpgrade();
+
+        // The lowest, cheapest building whose prerequisites are met; the server id is its type + 1.
+        Assert.Single(Sent("fortressgather", "FortressBuildStart"));
+        Assert.Equal((int)FortressBuildingType.Guild + 1, character.FortressUpgrade);
+        Assert.Equal(FortressBuildingType.Guild, acc.Fortress.CurrentBuildingUpgrade);
+    }
+
+    [Fact]
+    public void Fortress_trains_the_free_soldier_slots_and_upgrades_the_soldiers_for_their_price()
+    {
+        var acc = Harness.LoginNewAccount("fortressunits");
+        acc.Settings["FORTRESS.BUILD.SOLDIER"] = "1";
+        acc.Settings["FORTRESS.UPGRADE.SOLDIER"] = "1";
+        var character = Harness.StandIn.Game.Characters["fortressunits"];
+
+        acc.Taskers.Fortress.DoUnitTraining();
+        acc.Taskers.Fortress.DoUnitUpgrade();
+
+        // 10 of 20 soldiers: 10 more at 50 wood and stone each, then one upgrade at 200 each.
+        Assert.Equal(["1", "10"], Assert.Single(Sent("fortressunits", "FortressBuildUnitStart")).Args);
+        Assert.Equal(["1"], Assert.Single(Sent("fortressunits", "FortressUpgradeUnit")).Args);
+        Assert.Equal([20, 6], [character.FortressUnitCount[0], character.FortressUnitLevel[0]]);
+        Assert.Equal([300L, 300L], character.FortressSaved);
+        Assert.Equal(20, acc.Fortress.Units[FortressUnitType.Soldier].Count);
+        Assert.Equal(6, acc.Fortress.Units[FortressUnitType.Soldier].Level);
+        Assert.Equal(300, acc.Fortress.Resources[FortressResourceType.Wood].Saved);
+    }
+
+    [Fact]
+    public void Pets_are_fed_with_the_fruits_of_their_element()
+    {
+        var acc = Harness.LoginNewAccount("petfeeder");
+        acc.Settings["PETS.FEED"] = nameof(PetFeedMode.LowestLevel);
+        var character = Harness.StandIn.Game.Characters["petfeeder"];
+
+        acc.Taskers.Pet.DoFeedPets();
+
+        // The one pet (shadow, level 10) eats until its bowl (3 a day) is full.
+        Assert.Equal(3, Sent("petfeeder", "FeedPet").Count());
+        Assert.Equal(13, character.Pets[0]);
+        Assert.Equal(0, character.Fruits[0]);
+        Assert.Equal(13, acc.PetCollection.Pets[0].Level);
+        Assert.Equal(0, acc.PetCollection.Fruits[PetClass.Shadow]);
+    }
+
+    [Fact]
+    public void Pet_dungeon_sends_the_pet_that_the_fight_simulator_rates_best()
+    {
+        Harness.EnsureStarted(); // the program's settings first (the stand-in hashes with them)
+        var character = Harness.StandIn.Game.AddCharacter("petdungeon", "pass");
+        (character.Pets[0], character.Pets[1], character.Pets[2]) = (10, 60, 1);
+        var acc = Harness.LoginNewAccount("petdungeon");
+
+        new TorleLix.Dungeons.PetDungeon(acc, DungeonType.Pet_Shadow).enterManual();
+
+        // Only the level 60 shadow pet beats the first shadow monster (level 10, 5000 life).
+        var fight = Assert.Single(Sent("petdungeon", "PetDungeonFight"));
+        Assert.Equal(["0", "2"], fight.Args);
+        Assert.True(character.NextFreePetDungeon > GameCharacterNow());
+        Assert.True(acc.NextFreePetDungeon > DateTime.Now);
+    }
+
+    private static long GameCharacterNow() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+    /// <summary>
+    /// Worked by hand: two level-10 warriors, strength 100 each, weapon 22-22 (as a pet-dungeon
+    /// monster of level 10 gets it), armor 500, no luck. Damage factor 1 + max(50, 100 - 50) / 10 = 6,
+    /// halved by armor (500 / 10 / 100 = 0.5, the warrior cap): 66 a hit, raised by rage (6 + hit
+    /// number) / 6 with the hit number shared by both sides. The monster (reaction 1) strikes first:
+    /// its hits 1, 3, 5, .. deal 77, 99, 121, 143, 165, 187, 209 (the pet's 1000 life ends at hit 13),
+    /// the pet's hits 2, 4, .. deal 88, 110, 132, 154, 176, 198: 858 after hit 12. So a monster with
+    /// 858 life always loses, one with 859 always wins.
+    /// </summary>
+    [Theory]
+    [InlineData(858, 1)]
+    [InlineData(859, 0)]
+    public void Fight_simulator_matches_a_fight_worked_out_by_hand(long monsterLife, decimal winRatio)
+    {
+        var acc = Harness.LoginNewAccount($"fightsimpet{monsterLife}"); // one account a case
+        var pet = new Pet(acc.PetCollection, 1) { Level = 10, Class = ClassType.Warrior, Strength = 100, Health = 1000 };
+        var monster = new Monster(ClassType.Warrior, 10, 100, 0, 0, 0, 0, monsterLife, 22, 22, 500, "hand") { Reaction = 1 };
+
+        var result = new FightSimulator().SimulatePetDungeon(pet, monster, new FightSimulationOptions(200, 0, false));
+
+        Assert.Equal(winRatio, result.WinRatio);
+        Assert.Equal(200, result.Iterations);
+    }
+
+    [Fact]
+    public void Guild_hydra_takes_the_free_battle_of_the_day()
+    {
+        Harness.EnsureStarted();
+        var game = Harness.StandIn.Game;
+        var character = game.AddCharacter("guildhydra", "pass");
+        game.AddGuild("GuildHydraGuild", character);
+        var acc = Harness.LoginNewAccount("guildhydra");
+        acc.Settings["GUILD.HYDRA"] = "1";
+
+        acc.Taskers.Guild.DoHydraFights();
+
+        var fight = Assert.Single(Sent("guildhydra", "AttackHydra"));
+        Assert.Equal(["0"], fight.Args);
+        Assert.Equal(1, character.Guild!.MemberOf(character)!.PetBattles);
+        Assert.Equal(1, acc.GuildRemainingPetBattles);
+        Assert.True(acc.GuildNextFreePetBattle > DateTime.Now);
+    }
+
+    [Fact]
+    public void Guild_chat_messages_and_whispers_are_kept_and_stored_in_the_database()
+    {
+        Harness.EnsureStarted();
+        var store = GlobalSettings.Settings.StoreGuildMessages;
+        GlobalSettings.Settings.StoreGuildMessages = true;
+        try { ChatAndStore(); }
+        finally { GlobalSettings.Settings.StoreGuildMessages = store; }
+    }
+
+    private static void ChatAndStore()
+    {
+        var game = Harness.StandIn.Game;
+        var (me, mate) = (game.AddCharacter("guildchat", "pass"), game.AddCharacter("guildchatmate", "pass"));
+        var stand = game.AddGuild("GuildChatGuild", me, mate);
+        stand.Chat.Add("10:00 guildchatmate:§ hello guild");
+        var acc = Harness.LoginNewAccount("guildchat");
+        var guild = acc.Guild!;
+
+        Assert.NotNull(guild.send(acc, "hi / all"));
+        Assert.NotNull(guild.send(acc, "/w guildchatmate psst"));
+
+        Assert.Contains(Sent("guildchat", "GroupChat"), c => string.Join("/", c.Args) == "hi / all");
+        Assert.Contains(Sent("guildchat", "ChatWhisper"), c => c.Args.Contains("psst"));
+        Assert.Contains(guild.Messages!, m => m.Author == "guildchatmate" && m.Message == "hello guild");
+        Assert.Contains(guild.Messages!, m => m.Author == "guildchat" && m.Message == "hi / all");
+        Assert.Contains(guild.Messages!, m => m is WhisperMessage { Message: var w } && w.EndsWith("guildchatmate: psst"));
+
+        Guild.save();
+        var stored = TorleLix.Utilities.DatabaseManager.LoadGuildMessages(guild);
+        Assert.Contains(stored, m => m.Author == "guildchatmate" && m.Message == "hello guild");
+        Assert.Contains(stored, m => m.Author == "guildchat" && m.Message == "hi / all");
+        Assert.Contains(stored, m => m is WhisperMessage { Message: var w } && w.EndsWith("guildchatmate: psst"));
+    }
+
+    [Fact]
+    public void Underworld_gathers_souls_and_gold_from_its_buildings()
+    {
+        Harness.EnsureStarted();
+        var character = Harness.StandIn.Game.AddCharacter("underworldgather", "pass");
+        character.FortressLevels[(int)FortressBuildingType.GemMine] = 10; // the underworld opens with it
+        character.Underworld = new TorleLix.Stubs.GameUnderworld();
+        var acc = Harness.LoginNewAccount("underworldgather");
+        acc.Settings["UNDERWORLD.GATHER"] = "Souls, Gold";
+        var silver = character.Silver;
+
+        Assert.True(acc.Underworld.IsEnabled);
+        Assert.Equal(5, acc.Underworld.Buildings[UnderworldBuildingType.HeartOfDarkness].Level);
+        acc.Taskers.Underworld.CollectResources();
+
+        Assert.Equal(["1"], Assert.Single(Sent("underworldgather", "UnderworldGather"), c => c.Args[0] == "1").Args);
+        Assert.Single(Sent("underworldgather", "UnderworldGather"), c => c.Args[0] == "2");
+        Assert.Equal(300, character.Underworld.SavedSouls);
+        Assert.Equal(silver + 500_00, character.Silver);
+        Assert.Equal(0, acc.Underworld.Resources[UnderworldResourceType.Souls].InBuilding);
+        Assert.Equal((silver + 500_00) / 100.0, acc.Gold);
+    }
+
+    [Fact]
+    public void Guild_starts_the_due_raid_and_fights_the_guild_portal_once_a_day()
+    {
+        Harness.EnsureStarted();
+        var game = Harness.StandIn.Game;
+        var character = game.AddCharacter("guildraid", "pass");
+        var stand = game.AddGuild("GuildRaidGuild", character);
+        var acc = Harness.LoginNewAccount("guildraid");
+        acc.Settings["GUILD.RAID"] = "1";
+        acc.Settings["GUILD.RAID.TIME"] = DateTime.Now.AddMinutes(-1).ToString("s");
+        acc.Settings["GUILD.PORTAL"] = "1";
+        acc.Settings["GUILD.MAX_WAIT"] = "0";
+
+        acc.Taskers.Guild.StartGuildAttacks();
+        acc.Taskers.Guild.FightGuildPortal();
+        acc.Taskers.Guild.FightGuildPortal();
+
+        Assert.Single(Sent("guildraid", "StartRaid"));
+        Assert.False(acc.Settings.StartGuildRaid);
+        Assert.True(stand.NextFight > GameCharacterNow());
+        Assert.Single(Sent("guildraid", "GuildPortalBattle"));
+        Assert.True(stand.MemberOf(character)!.LastPortalFight > 0);
+        acc.update();
+        Assert.True(acc.Guild!.IsRaid);
+        Assert.True(acc.HasGuildPortalFought);
+    }
+
+    [Fact]
+    public void Hall_of_fame_lists_the_characters_around_a_name_ranked_by_honor()
+    {
+        Harness.EnsureStarted();
+        var game = Harness.StandIn.Game;
+        var top = game.AddCharacter("hoftop", "pass");
+        top.Honor = 1_000_000;
+        game.AddCharacter("hofsecond", "pass").Honor = 999_999;
+        var acc = Harness.LoginNewAccount("hofsecond");
+
+        acc.Server.HallOfFame.loadPlayerPage(false, "hofsecond");
+
+        // Any logged-in account of the server may ask.
+        Assert.Contains(Harness.StandIn.Game.Received.ToList(), c => c.Name == "HallOfFameCharacter" && c.Args[1] == "hofsecond");
+        var players = acc.Server.HallOfFame.Player;
+        Assert.Contains(players, p => p.Name == "hoftop" && p.Rank == 1 && p.Honor == 1_000_000);
+        Assert.Contains(players, p => p.Name == "hofsecond" && p.Rank == 2 && p.Level == 100);
+    }
+}
