@@ -149,6 +149,7 @@ public static class GameState
         r[Account.ResQuickSandGlass] = c.Hourglasses;
         r[Account.ResMetal] = c.Metal;
         r[Account.ResArcane] = c.Arcane;
+        r[Account.ResSouls] = c.Underworld?.SavedSouls ?? 0;
         return r;
     }
 
@@ -254,7 +255,10 @@ public static class GameState
             p[i] = c.Pets[i];
             p[PetCollection.FedToday + i] = c.PetsFed[i];
         }
-        for (var i = 0; i < 5; i++) p[PetCollection.FruitCounts + i] = c.Fruits[i];
+        for (var i = 0; i < 5; i++)
+            (p[PetCollection.FruitCounts + i], p[PetCollection.FightsDoneFlags + i]) = (c.Fruits[i], c.PetFightsDone[i]);
+        (p[PetCollection.Enemy], p[PetCollection.EnemyLevel], p[PetCollection.EnemyPets]) = c.PetEnemy;
+        p[PetCollection.NextFreeFightTime] = c.PetNextFreeFight;
         return p;
     }
 

@@ -15,7 +15,7 @@ public partial class Account
     public const int OwnAlu = 40, OwnUsedBeer = 41, OwnMountEnd = 42, OwnNextFreeDungeon = 43,
         OwnNextFreePetDungeon = 44, OwnBeerOnOffer = 45, OwnSaveSize = 46;
     public const int ResMushrooms = 0, ResGold = 1, ResLuckyCoins = 2, ResQuickSandGlass = 3, ResMetal = 4,
-        ResArcane = 5, ResSize = 6;
+        ResArcane = 5, ResSouls = 6, ResSize = 7;
     public const int StatusAction = 0, StatusActionDetail = 1, StatusBusyUntil = 2, StatusSize = 3;
     public const int GroupJoined = 0, GroupRemainingPetBattles = 1, GroupNextFreePetBattle = 2, GroupSize = 3;
     public const int ArenaXp = 0;
@@ -150,6 +150,7 @@ public partial class Account
         QuickSandGlassAmount = data[ResQuickSandGlass];
         Blacksmith.Metal = (int)data[ResMetal];
         Blacksmith.Arcane = (int)data[ResArcane];
+        Underworld.Resources[UnderworldResourceType.Souls].Saved = data[ResSouls];
     }
 
     public void updateFromCharacterStatus(long[] data)

@@ -57,6 +57,27 @@ public class GuildFortressTests
     }
 
     [Fact]
+    public void Fortress_gem_search_of_a_started_account_takes_the_found_gem_and_starts_the_next_search()
+    {
+        var acc = Harness.LoginNewAccount("fortressgems");
+        acc.Settings["FORTRESS.GEMS"] = "1";
+        acc.Settings["FORTRESS.GEMS.LONG_GUARD"] = "1";
+        var character = Harness.StandIn.Game.Characters["fortressgems"];
+        character.GemSearchFinish = GameCharacterNow() - 60; // the last search is done
+
+        acc.start(); // the search runs only in a started account's cycle
+        var started = SpinWait.SpinUntil(() => Sent("fortressgems", "FortressGemStoneStart").Any(), TimeSpan.FromSeconds(60));
+        acc.stop();
+
+        Assert.True(started, "no new gem search");
+        Assert.Equal(["0"], Assert.Single(Sent("fortressgems", "FortressGemStoneFinish")).Args);
+        Assert.Contains(character.Bag, i => i is not null && i[Item.RecType] == (long)ItemType.Gem);
+        Assert.Contains(acc.Bag.Snapshot(), i => i is Gem { GemIdentifier: 10, Value: 20 });
+        Assert.True(character.GemSearchFinish > GameCharacterNow());
+        Assert.Equal([900L, 900L], character.FortressSaved);
+    }
+
+    [Fact]
     public void Pets_are_fed_with_the_fruits_of_their_element()
     {
         var acc = Harness.LoginNewAccount("petfeeder");
@@ -71,6 +92,26 @@ public class GuildFortressTests
         Assert.Equal(0, character.Fruits[0]);
         Assert.Equal(13, acc.PetCollection.Pets[0].Level);
         Assert.Equal(0, acc.PetCollection.Fruits[PetClass.Shadow]);
+    }
+
+    [Fact]
+    public void Pet_arena_of_a_started_account_fights_the_opponent_with_a_habitat_stronger_than_its_pets()
+    {
+        Harness.EnsureStarted();
+        var character = Harness.StandIn.Game.AddCharacter("petarena", "pass");
+        character.Pets[20] = 3; // a light pet of level 3; the opponent's pets total 5, the shadow pet 10
+        var acc = Harness.LoginNewAccount("petarena");
+        acc.Settings["PETS.ARENA"] = "1";
+
+        acc.start(); // the arena fights only in a started account's cycle
+        var fought = SpinWait.SpinUntil(() => Sent("petarena", "PetPVPFight").Any(), TimeSpan.FromSeconds(60));
+        acc.stop();
+
+        Assert.True(fought, "no pet arena fight");
+        Assert.Equal(["7", "1"], Assert.Single(Sent("petarena", "PetPVPFight")).Args);
+        Assert.Equal([1L, 0L], character.PetFightsDone[..2]);
+        Assert.True(acc.PetCollection.FightsDone[PetClass.Shadow]);
+        Assert.True(acc.PetCollection.NextFreeFight > DateTime.Now);
     }
 
     [Fact]
@@ -190,7 +231,36 @@ public class GuildFortressTests
         Assert.Equal(300, character.Underworld.SavedSouls);
         Assert.Equal(silver + 500_00, character.Silver);
         Assert.Equal(0, acc.Underworld.Resources[UnderworldResourceType.Souls].InBuilding);
+        Assert.Equal(300, acc.Underworld.Resources[UnderworldResourceType.Souls].Saved);
         Assert.Equal((silver + 500_00) / 100.0, acc.Gold);
+    }
+
+    [Fact]
+    public void Underworld_gathers_the_souls_a_building_upgrade_needs_then_upgrades_a_unit_with_the_rest()
+    {
+        Harness.EnsureStarted();
+        var character = Harness.StandIn.Game.AddCharacter("underworldupgrade", "pass");
+        character.FortressLevels[(int)FortressBuildingType.GemMine] = 10;
+        var underworld = character.Underworld = new TorleLix.Stubs.GameUnderworld();
+        var acc = Harness.LoginNewAccount("underworldupgrade");
+        acc.Settings["UNDERWORLD.UPGRADE.BUILDING"] = "1";
+        acc.Settings["UNDERWORLD.BUILDING_ORDER"] = nameof(BuildingOrder.Even);
+        acc.Settings["UNDERWORLD.UPGRADE.GOBLIN"] = "1";
+        acc.Settings["UNDERWORLD.UPGRADE.KEEP_SOULS"] = "0";
+
+        acc.Taskers.Underworld.DoBuildingUpgrade();
+        acc.Taskers.Underworld.DoUnitUpgrades();
+
+        // The goblin pit (level 1, first of the cheapest) costs 200 souls: the 300 in the extractor
+        // are gathered first; the 100 left pay one goblin upgrade.
+        Assert.Equal(["1"], Assert.Single(Sent("underworldupgrade", "UnderworldGather")).Args);
+        Assert.Equal(["5", "0"], Assert.Single(Sent("underworldupgrade", "UnderworldBuildStart")).Args);
+        Assert.Equal(["1"], Assert.Single(Sent("underworldupgrade", "UnderworldUpgradeUnit")).Args);
+        Assert.Equal((int)UnderworldBuildingType.GoblinPit, underworld.Upgrade);
+        Assert.Equal([11, 1, 0], [underworld.UnitLevel[0], underworld.UnitUpgrades[0], (int)underworld.SavedSouls]);
+        Assert.Equal(UnderworldBuildingType.GoblinPit, acc.Underworld.BuildingUpgrade);
+        Assert.Equal(11, acc.Underworld.Units[UnderworldUnitType.Goblin].Level);
+        Assert.Equal(0, acc.Underworld.Resources[UnderworldResourceType.Souls].Saved);
     }
 
     [Fact]
