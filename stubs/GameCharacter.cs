@@ -194,12 +194,22 @@ public sealed class GameCharacter
     public long[] FortressInBuilding { get; } = [200, 200, 100];
     public long FortressResourceTime { get; set; } = Now;
     public int[] FortressUnitCount { get; } = [10, 5, 5];
+    /// <summary>The player id of the fortress opponent on offer (0 none), and when the next free new one may be asked for.</summary>
+    public long FortressEnemy { get; set; }
+    public long FortressNextFreeEnemy { get; set; }
     public int[] FortressUnitLevel { get; } = [5, 5, 5];
 
     // Pets: level and feeds of the 100 pets
     public int[] Pets { get; } = new int[PetCollection.PetCount];
     public int[] PetsFed { get; } = new int[PetCollection.PetCount];
     public int[] Fruits { get; } = [3, 3, 3, 3, 3];
+    /// <summary>Pet arena (GamePets.cs): habitats fought today (PetClass - 1), the opponent, the next free fight.</summary>
+    public long[] PetFightsDone { get; } = new long[5];
+    public (long Id, long LevelTotal, long PetCount) PetEnemy { get; set; } = (7, 5, 1);
+    public long PetNextFreeFight { get; set; }
+    /// <summary>Features waiting to be unlocked (unlockfeature: UnlockableFeatureType, pet index - 1 or 0).</summary>
+    public List<(int Type, int SubType)> Unlockable { get; } = [];
+    public bool PetNest { get; set; }
 
     // World boss, underworld, guild and legendary dungeon: what the commands received touched.
     public Dictionary<string, int> Counters { get; } = [];

@@ -118,20 +118,24 @@ public sealed partial class GameServer
         [Name<FortressBuildStopCommand>()] = (c, n, a) => { c.FortressUpgrade = 0; c.FortressUpgradeFinish = 0; return null; },
         [Name<FortressBuildUnitStartCommand>()] = TrainUnits,
         [Name<FortressUpgradeUnitCommand>()] = UpgradeUnit,
-        [Name<FortressGemStoneStartCommand>()] = (c, n, a) => { c.GemSearchFinish = Now + (n[0] != 0 ? 0 : 3600); return null; },
+        // A search at a time, for the search price the state announces (fortressprice after the buildings).
+        [Name<FortressGemStoneStartCommand>()] = (c, n, a) => c.GemSearchFinish != 0 ? GameAnswer.Error("cannot do this right now")
+            : Pay(c, 1000_00L * ((int)FortressBuildingType.GroupBonus + 1), 100, 100) ?? Add(() => c.GemSearchFinish = Now + (n[0] != 0 ? 0 : 3600)),
         [Name<FortressGemStoneFinishCommand>()] = GemSearchFinish,
-        [Name<FortressStartPlayerFightCommand>()] = (c, n, a) => GameState.Fight(c, "Fortress", 0, 0, answer: GameState.Write(c)),
         // Pets (J22)
         [Name<FeedPetCommand>()] = FeedPet,
-        [Name<PetPVPFightCommand>()] = (c, n, a) => GameState.Fight(c, "Pet", 0, 0, answer: GameState.Write(c)),
+        [Name<PetPVPFightCommand>()] = PetArenaFight,
+        [Name<ProduceJuiceCommand>()] = ProduceJuice,
+        [Name<UnlockFeatureCommand>()] = UnlockFeature,
         [Name<PetDungeonFightCommand>()] = (c, n, a) => { c.NextFreePetDungeon = Now + 3600; return GameState.Fight(c, "Pet dungeon", 0, 0, answer: GameState.Write(c)); },
-        // Guild and underworld (J20, J21): GameGuild.cs and GameUnderworld.cs; an underworld fight is won, no state change
+        // Guild and underworld (J20, J21): GameGuild.cs and GameUnderworld.cs
         [Name<GuildPortalBattleCommand>()] = GuildPortalBattle,
         [Name<StartRaidCommand>()] = StartRaid,
         [Name<AttackHydraCommand>()] = AttackHydra,
         [new SendGuildMessageCommand("").CommandName()] = GuildChat,
         [Name<UnderworldGatherCommand>()] = UnderworldGather,
-        [Name<UnderworldStartPVPCommand>()] = (c, n, a) => GameState.Fight(c, "Underworld", 0, 0, answer: GameState.Write(c)),
+        [Name<UnderworldBuildStartCommand>()] = UnderworldBuildStart,
+        [Name<UnderworldUpgradeUnitCommand>()] = UnderworldUpgradeUnit,
         // Guild donations and fight sign-ups (GameGuild.cs)
         [Name<IncreaseGuildSkillCommand>()] = IncreaseGuildSkill,
         [Name<JoinAttackCommand>()] = (c, n, a) => SignUp(c, 10),
@@ -143,8 +147,12 @@ public sealed partial class GameServer
         lock (c)
         {
             var numbers = args.Select(s => s.ConvertToInt64(0)).ToArray();
-            // The hall of fame ranks all characters, so it is answered by the server instance.
+            // The hall of fame, a look-up and a fortress attack touch other characters, so the server instance answers them.
             var answer = name == Name<HallOfFameCharacterCommand>() ? HallOfFameCharacter(c, numbers, args)
+                : name == Name<CharacterCommand>() ? OtherCharacter(c, args)
+                : name == Name<FortressStartPlayerFightCommand>() ? FortressAttack(c, numbers)
+                : name == Name<FortressRerollEnemyCommand>() ? FortressNewEnemy(c, numbers)
+                : name == Name<UnderworldStartPVPCommand>() ? UnderworldLure(c, args)
                 : Handlers.TryGetValue(name, out var handler) ? handler(c, numbers, args) : null;
             // Null: done, answer the state; errors, fights and states with extra keys come back whole.
             if (answer is null) return GameState.Write(c);
@@ -634,7 +642,7 @@ public sealed partial class GameServer
     {
         if (c.GemSearchFinish == 0 || (c.GemSearchFinish > Now && n[0] == 0)) return GameAnswer.Error("cannot do this right now");
         var gem = GameItems.Empty();
-        (gem[Item.RecType], gem[Item.RecModel], gem[Item.RecArmorOrMinDamage]) = ((long)ItemType.Gem, 10, 20);
+        (gem[Item.RecType], gem[Item.RecModel], gem[Item.RecGemValue]) = ((long)ItemType.Gem, 10, 20);
         var slot = c.AddToBag(gem);
         if (slot < 0) return GameAnswer.Error("need free backpack slot");
         c.GemSearchFinish = 0;

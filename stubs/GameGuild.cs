@@ -29,6 +29,9 @@ public sealed class GameGuild(string name, long id)
     /// <summary>The guild the next fight is against (Guild.IsRaid: 1000000 for a raid), and its time.</summary>
     public long AttackedId { get; set; }
     public long NextFight { get; set; }
+    /// <summary>The guild that attacks this one next, and the time of that defense.</summary>
+    public long AttackingId { get; set; }
+    public long NextDefense { get; set; }
     /// <summary>The guild chat, oldest first: "time author:§ text" with the text escaped.</summary>
     public List<string> Chat { get; } = [];
 
@@ -60,7 +63,7 @@ public sealed class GameGuild(string name, long id)
             s[390 + i] = m.Points[(int)GuildBuildingType.GuildPet];
             s[445 + i] = m.SignUp;
         }
-        (s[364], s[365]) = (AttackedId, NextFight);
+        (s[364], s[365], s[366], s[367]) = (AttackedId, NextFight, AttackingId, NextDefense);
         s[377] = HydraId;
         s[378] = (int)Levels[(int)GuildBuildingType.GuildPet];
         a.Add("owngroupname", Name);

@@ -103,6 +103,7 @@ public static class GameState
         a.Add("fortressGroupPrice", new[] { 3600, 1000_00, 100, 100 });
         a.Add("ownpets", Pets(c));
         a.Add("ownpetsstats", PetStats(c));
+        a.Add("unlockfeature", c.Unlockable.SelectMany(f => new[] { f.Type, f.SubType }));
         c.Guild?.Write(c, a);
         c.Underworld?.Write(c, a);
         return a;
@@ -226,7 +227,8 @@ public static class GameState
         f[TorleLix.Common.Fortress.UpgradeFinishTime] = c.FortressUpgradeFinish;
         f[TorleLix.Common.Fortress.UpgradeBeganTime] = c.FortressUpgradeBegan;
         f[TorleLix.Common.Fortress.GemSearchFinishTime] = c.GemSearchFinish;
-        f[TorleLix.Common.Fortress.NextEnemy] = 0;
+        f[TorleLix.Common.Fortress.NextEnemy] = c.FortressEnemy;
+        f[TorleLix.Common.Fortress.NextFreeEnemyTime] = c.FortressNextFreeEnemy;
         f[TorleLix.Common.Fortress.ResourceTime] = c.FortressResourceTime;
         for (var i = 0; i < 3; i++)
         {

@@ -57,6 +57,51 @@ public class GuildFortressTests
     }
 
     [Fact]
+    public void Fortress_attack_looks_up_the_opponent_on_offer_and_sends_the_advised_soldiers()
+    {
+        Harness.EnsureStarted();
+        var game = Harness.StandIn.Game;
+        var target = game.AddCharacter("fortresstarget", "pass"); // not an account of the bot
+        (target.FortressUnitCount[1], target.FortressUnitCount[2]) = (2, 4);
+        var character = game.AddCharacter("fortressattack", "pass");
+        character.FortressEnemy = target.PlayerId;
+        var acc = Harness.LoginNewAccount("fortressattack");
+        acc.Settings["FORTRESS.ATTACKS"] = "1";
+        acc.Settings["FORTRESS.ATTACK.TYPE"] = nameof(FortressAttackType.Normal);
+        acc.Settings["FORTRESS.ATTACK.MIN_START_SOLDIERS"] = "0";
+        acc.Settings["FORTRESS.ATTACK.MAX_SOLDIERS"] = "100";
+
+        acc.Taskers.Fortress.DoAttack();
+
+        // The defenders (4 archers, 2 mages) call for 6 of the 10 soldiers; the loot is a tenth of 1000.
+        Assert.Equal([target.PlayerId.ToString()], Assert.Single(Sent("fortressattack", "Character")).Args);
+        Assert.Equal(["6"], Assert.Single(Sent("fortressattack", "FortressStartPlayerFight")).Args);
+        Assert.Equal([1100L, 1100L, 900L], [character.FortressSaved[0], character.FortressSaved[1], target.FortressSaved[0]]);
+        Assert.Equal(4, acc.Fortress.Units[FortressUnitType.Soldier].Count);
+        Assert.Equal(1100, acc.Fortress.Resources[FortressResourceType.Wood].Saved);
+    }
+
+    [Fact]
+    public void Fortress_attack_spares_an_account_of_the_bot_and_asks_for_a_new_opponent()
+    {
+        Harness.EnsureStarted();
+        var own = Harness.LoginNewAccount("fortressownacc");
+        var character = Harness.StandIn.Game.AddCharacter("fortressspare", "pass");
+        character.FortressEnemy = Harness.StandIn.Game.Characters["fortressownacc"].PlayerId;
+        var acc = Harness.LoginNewAccount("fortressspare");
+        acc.Settings["FORTRESS.ATTACKS"] = "1";
+        acc.Settings["FORTRESS.ATTACK.TYPE"] = nameof(FortressAttackType.Normal);
+        acc.Settings["FORTRESS.ATTACK.MIN_START_SOLDIERS"] = "0";
+
+        acc.Taskers.Fortress.DoAttack();
+
+        Assert.Empty(Sent("fortressspare", "FortressStartPlayerFight"));
+        Assert.Equal(["0", "0"], Assert.Single(Sent("fortressspare", "FortressRerollEnemy")).Args);
+        Assert.NotEqual(Harness.StandIn.Game.Characters[own.Name].PlayerId, character.FortressEnemy);
+        Assert.Equal(character.FortressEnemy, acc.Fortress.FortressNextEnemyId);
+    }
+
+    [Fact]
     public void Fortress_gem_search_of_a_started_account_takes_the_found_gem_and_starts_the_next_search()
     {
         var acc = Harness.LoginNewAccount("fortressgems");
@@ -112,6 +157,66 @@ public class GuildFortressTests
         Assert.Equal([1L, 0L], character.PetFightsDone[..2]);
         Assert.True(acc.PetCollection.FightsDone[PetClass.Shadow]);
         Assert.True(acc.PetCollection.NextFreeFight > DateTime.Now);
+    }
+
+    [Fact]
+    public void Juice_is_pressed_from_the_fruits_above_the_kept_ones_and_the_potions_stored()
+    {
+        Harness.EnsureStarted();
+        var character = Harness.StandIn.Game.AddCharacter("petjuice", "pass");
+        character.WitchEnchantments = Witch.SlotEnchantments.Values.Aggregate(0L, (s, e) => s | (long)e);
+        character.Fruits[0] = 25;
+        var acc = Harness.LoginNewAccount("petjuice");
+        acc.Settings["JUICE"] = "1";
+        acc.Settings["JUICE.MIN.SHADOW"] = "5";
+        acc.Settings["JUICE.SHADOW"] = nameof(JuiceBehaviour.AlwaysStore);
+
+        acc.Taskers.Pet.DoJuiceProduction();
+
+        // 20 spare shadow fruits make two potions; the other elements (3 fruits) make none.
+        Assert.Equal([["1"], ["1"]], Sent("petjuice", "ProduceJuice").Select(c => c.Args));
+        Assert.Equal(5, character.Fruits[0]);
+        Assert.Equal(5, acc.PetCollection.Fruits[PetClass.Shadow]);
+        Assert.Equal(2, acc.Bag.Snapshot().Count(i => i is Potion { PotionType: PotionType.Strength, PotionSize: PotionSize.Large }));
+    }
+
+    [Fact]
+    public void Juice_meant_for_sale_is_sold_from_the_slot_it_landed_in()
+    {
+        Harness.EnsureStarted();
+        var character = Harness.StandIn.Game.AddCharacter("petjuicesell", "pass");
+        character.WitchEnchantments = Witch.SlotEnchantments.Values.Aggregate(0L, (s, e) => s | (long)e);
+        character.Fruits[3] = 13;
+        var acc = Harness.LoginNewAccount("petjuicesell");
+        acc.Settings["JUICE"] = "1";
+        acc.Settings["JUICE.MIN.FIRE"] = "0";
+        acc.Settings["JUICE.FIRE"] = nameof(JuiceBehaviour.AlwaysSell);
+
+        acc.Taskers.Pet.DoJuiceProduction();
+
+        // The bag holds three items, so the potion lands in slot 3 and is sold from there.
+        Assert.Equal(["4"], Assert.Single(Sent("petjuicesell", "ProduceJuice")).Args);
+        Assert.Equal("3", Assert.Single(Sent("petjuicesell", "Sell")).Args[0]);
+        Assert.DoesNotContain(character.Bag, i => i is not null && i[Item.RecType] == (long)ItemType.Potion);
+        Assert.Equal(3, character.Fruits[3]);
+    }
+
+    [Fact]
+    public void Hatched_pet_and_the_pet_nest_are_unlocked()
+    {
+        Harness.EnsureStarted();
+        var character = Harness.StandIn.Game.AddCharacter("petunlock", "pass");
+        character.Unlockable.AddRange([((int)UnlockableFeatureType.PetNest, 0), ((int)UnlockableFeatureType.Pet, 20)]);
+        var acc = Harness.LoginNewAccount("petunlock");
+        acc.Settings["PETS.EGGS"] = "1";
+
+        acc.Taskers.Pet.UnlockPetFeature();
+
+        Assert.Equal([["2", "0"], ["1", "20"]], Sent("petunlock", "UnlockFeature").Select(c => c.Args));
+        Assert.True(character.PetNest);
+        Assert.Equal(1, character.Pets[20]); // the first light pet
+        Assert.Equal(1, acc.PetCollection.Pets[20].Level);
+        Assert.Empty(acc.UnlockableFeatures);
     }
 
     [Fact]
@@ -264,6 +369,47 @@ public class GuildFortressTests
     }
 
     [Fact]
+    public void Underworld_unit_upgrades_take_the_least_upgraded_type_first_and_keep_the_souls_asked_for()
+    {
+        Harness.EnsureStarted();
+        var character = Harness.StandIn.Game.AddCharacter("underworldunits", "pass");
+        character.FortressLevels[(int)FortressBuildingType.GemMine] = 10;
+        var underworld = character.Underworld = new TorleLix.Stubs.GameUnderworld { SavedSouls = 300 };
+        var acc = Harness.LoginNewAccount("underworldunits");
+        acc.Settings["UNDERWORLD.UPGRADE.GOBLIN"] = "1";
+        acc.Settings["UNDERWORLD.UPGRADE.TROLL"] = "1";
+        acc.Settings["UNDERWORLD.UPGRADE.KEEP_SOULS"] = "100";
+
+        acc.Taskers.Underworld.DoUnitUpgrades();
+
+        // 100 souls an upgrade: goblin, then the troll (fewer upgrades), then 100 would leave 0 < 100.
+        Assert.Equal([["1"], ["2"]], Sent("underworldunits", "UnderworldUpgradeUnit").Select(c => c.Args));
+        Assert.Equal([1, 1, 0], underworld.UnitUpgrades);
+        Assert.Equal(100, acc.Underworld.Resources[UnderworldResourceType.Souls].Saved);
+    }
+
+    [Fact]
+    public void Underworld_lures_the_favourite_hero_looked_up_by_name()
+    {
+        Harness.EnsureStarted();
+        var game = Harness.StandIn.Game;
+        var hero = game.AddCharacter("underworldhero", "pass");
+        var character = game.AddCharacter("underworldlure", "pass");
+        character.FortressLevels[(int)FortressBuildingType.GemMine] = 10;
+        character.Underworld = new TorleLix.Stubs.GameUnderworld();
+        var acc = Harness.LoginNewAccount("underworldlure");
+        acc.Settings["UNDERWORLD.ATTACKS"] = nameof(UnderworldAttackMode.Favorized);
+        acc.Settings["UNDERWORLD.ATTACK.FAVORITES"] = "underworldhero";
+
+        acc.Taskers.Underworld.DoLures();
+
+        Assert.Equal(["underworldhero"], Assert.Single(Sent("underworldlure", "Character")).Args);
+        Assert.Equal([hero.PlayerId.ToString()], Assert.Single(Sent("underworldlure", "UnderworldStartPVP")).Args);
+        Assert.Equal(1, character.Underworld.LuredToday);
+        Assert.Equal(1, acc.Underworld.LuredToday);
+    }
+
+    [Fact]
     public void Guild_starts_the_due_raid_and_fights_the_guild_portal_once_a_day()
     {
         Harness.EnsureStarted();
@@ -288,6 +434,32 @@ public class GuildFortressTests
         acc.update();
         Assert.True(acc.Guild!.IsRaid);
         Assert.True(acc.HasGuildPortalFought);
+    }
+
+    [Fact]
+    public void Guild_fights_of_a_started_account_sign_up_for_the_pending_attack_and_defense()
+    {
+        Harness.EnsureStarted();
+        var game = Harness.StandIn.Game;
+        var character = game.AddCharacter("guildfights", "pass");
+        var stand = game.AddGuild("GuildFightsGuild", character);
+        (stand.AttackedId, stand.NextFight) = (game.AddGuild("GuildFightsFoe").Id, GameCharacterNow() + 240);
+        (stand.AttackingId, stand.NextDefense) = (stand.AttackedId, GameCharacterNow() + 200);
+        var acc = Harness.LoginNewAccount("guildfights");
+        acc.Settings["GUILD.FIGHTS"] = "1";
+        acc.Settings["GUILD.MIN_WAIT"] = "0";
+        acc.Settings["GUILD.MAX_WAIT"] = "0";
+
+        acc.start(); // the sign-up runs only in a started account
+        var defense = new JoinDefenseCommand().CommandName();
+        var joined = SpinWait.SpinUntil(() => Sent("guildfights", defense).Any(), TimeSpan.FromSeconds(60));
+        acc.stop();
+
+        Assert.True(joined, "no defense sign-up");
+        Assert.Single(Sent("guildfights", "JoinAttack"));
+        Assert.Equal(11, stand.MemberOf(character)!.SignUp);
+        acc.update();
+        Assert.Equal(AttackState.Both, acc.AttackStatus);
     }
 
     [Fact]
