@@ -22,6 +22,23 @@ public class AccountCycleTests
         => WriteBlock("SSO:" + id.ToUpperInvariant(),
             ("CREDENTIALS", new SfAccountCredentials(user, password).ToJson()), ("IDENTIFIER", id));
 
+    /// <summary>
+    /// An SSO user of the stand-in owning one character, and the ini blocks of an SSO account
+    /// (logging in with <paramref name="iniPassword"/>) and of a character that logs in through it.
+    /// </summary>
+    private static Account LoadSsoCharacter(string id, string character, string ssoPassword, string iniPassword)
+    {
+        Harness.EnsureStarted();
+        Harness.StandIn.Hosts.HashConst = GlobalSettings.Settings.HashConst;
+        Harness.StandIn.Hosts.SsoUsers[id + "@example.com"] = new SsoUser(ssoPassword).With(character, 1);
+        Harness.StandIn.Game.AddCharacter(character);
+        WriteSsoBlock(id, id + "@example.com", iniPassword);
+        var block = "T1_" + character[2..].ToUpperInvariant();
+        WriteBlock(block, ("URL", Harness.GameHost), ("USER", character), ("LOGIN.SSO", "1"), ("LOGIN.SSO.ACCOUNT", id));
+        Bot.CurrentBot.load();
+        return Bot.CurrentBot.findAccount(block)!;
+    }
+
     private static bool WaitFor(Func<bool> condition, int seconds = 60)
     {
         var end = DateTime.Now.AddSeconds(seconds);
@@ -100,14 +117,7 @@ public class AccountCycleTests
     [Fact]
     public void Sso_account_logs_its_character_in_through_the_sso_server()
     {
-        Harness.EnsureStarted();
-        Harness.StandIn.Hosts.HashConst = GlobalSettings.Settings.HashConst;
-        Harness.StandIn.Hosts.SsoUsers["t1sso@example.com"] = new SsoUser("ssopw").With("T1SsoHero", 1);
-        Harness.StandIn.Game.AddCharacter("T1SsoHero");
-        WriteSsoBlock("t1sso", "t1sso@example.com", "ssopw");
-        WriteBlock("T1_SSOHERO", ("URL", Harness.GameHost), ("USER", "T1SsoHero"), ("LOGIN.SSO", "1"), ("LOGIN.SSO.ACCOUNT", "t1sso"));
-        Bot.CurrentBot.load();
-        var acc = Bot.CurrentBot.findAccount("T1_SSOHERO")!;
+        var acc = LoadSsoCharacter("t1sso", "T1SsoHero", "ssopw", "ssopw");
 
         var (ok, _) = acc.login();
 
@@ -130,14 +140,7 @@ public class AccountCycleTests
     [Fact]
     public void Sso_relogin_with_an_expired_token_logs_in_at_the_sso_server_again()
     {
-        Harness.EnsureStarted();
-        Harness.StandIn.Hosts.HashConst = GlobalSettings.Settings.HashConst;
-        Harness.StandIn.Hosts.SsoUsers["t1ssoexp@example.com"] = new SsoUser("pw").With("T1SsoExp", 1);
-        Harness.StandIn.Game.AddCharacter("T1SsoExp");
-        WriteSsoBlock("t1ssoexp", "t1ssoexp@example.com", "pw");
-        WriteBlock("T1_SSOEXP", ("URL", Harness.GameHost), ("USER", "T1SsoExp"), ("LOGIN.SSO", "1"), ("LOGIN.SSO.ACCOUNT", "t1ssoexp"));
-        Bot.CurrentBot.load();
-        var acc = Bot.CurrentBot.findAccount("T1_SSOEXP")!;
+        var acc = LoadSsoCharacter("t1ssoexp", "T1SsoExp", "pw", "pw");
         Assert.True(acc.login().success);
         lock (Harness.StandIn.Hosts.SsoTokens)
             foreach (var token in Harness.StandIn.Hosts.SsoTokens.Where(t => t.Value == "t1ssoexp@example.com").Select(t => t.Key).ToList())
@@ -155,14 +158,7 @@ public class AccountCycleTests
     [Fact]
     public void Sso_login_with_wrong_sso_password_raises_the_link_error()
     {
-        Harness.EnsureStarted();
-        Harness.StandIn.Hosts.HashConst = GlobalSettings.Settings.HashConst;
-        Harness.StandIn.Hosts.SsoUsers["t1ssobad@example.com"] = new SsoUser("right").With("T1SsoBad", 1);
-        Harness.StandIn.Game.AddCharacter("T1SsoBad");
-        WriteSsoBlock("t1ssobad", "t1ssobad@example.com", "wrong");
-        WriteBlock("T1_SSOBAD", ("URL", Harness.GameHost), ("USER", "T1SsoBad"), ("LOGIN.SSO", "1"), ("LOGIN.SSO.ACCOUNT", "t1ssobad"));
-        Bot.CurrentBot.load();
-        var acc = Bot.CurrentBot.findAccount("T1_SSOBAD")!;
+        var acc = LoadSsoCharacter("t1ssobad", "T1SsoBad", "right", "wrong");
         Account? linkError = null;
         EventHandler<GenericEventArgs<Account>> handler = (_, e) => linkError ??= e.Value == acc ? acc : null;
         Bot.CurrentBot.OnSfAccountLinkError += handler;
