@@ -207,6 +207,8 @@ public sealed class GameCharacter
     public long[] PetFightsDone { get; } = new long[5];
     public (long Id, long LevelTotal, long PetCount) PetEnemy { get; set; } = (7, 5, 1);
     public long PetNextFreeFight { get; set; }
+    /// <summary>Pet dungeon monsters beaten a habitat (GamePets.cs); a habitat without a pet has its dungeon locked.</summary>
+    public long[] PetDungeonWins { get; } = new long[5];
     /// <summary>Features waiting to be unlocked (unlockfeature: UnlockableFeatureType, pet index - 1 or 0).</summary>
     public List<(int Type, int SubType)> Unlockable { get; } = [];
     public bool PetNest { get; set; }

@@ -127,7 +127,7 @@ public sealed partial class GameServer
         [Name<PetPVPFightCommand>()] = PetArenaFight,
         [Name<ProduceJuiceCommand>()] = ProduceJuice,
         [Name<UnlockFeatureCommand>()] = UnlockFeature,
-        [Name<PetDungeonFightCommand>()] = (c, n, a) => { c.NextFreePetDungeon = Now + 3600; return GameState.Fight(c, "Pet dungeon", 0, 0, answer: GameState.Write(c)); },
+        [Name<PetDungeonFightCommand>()] = PetDungeonFight,
         // Guild and underworld (J20, J21): GameGuild.cs and GameUnderworld.cs
         [Name<GuildPortalBattleCommand>()] = GuildPortalBattle,
         [Name<StartRaidCommand>()] = StartRaid,

@@ -1,5 +1,6 @@
 // Stand-in for the game server (cmd.php): the pet arena (a fight a habitat a day against the
-// announced opponent, written in ownpets at the PetCollection positions), juice and the unlocking of a hatched pet or the nest.
+// announced opponent, written in ownpets at the PetCollection positions), the pet dungeons, juice and the unlocking of a hatched
+// pet or the nest.
 using TorleLix.Common;
 
 namespace TorleLix.Stubs;
@@ -17,6 +18,18 @@ public sealed partial class GameServer
         if (c.PetNextFreeFight > Now) return GameAnswer.Error("need more coins");
         (c.PetFightsDone[habitat], c.PetNextFreeFight) = (1, Now + 3600);
         return GameState.Fight(c, "Pet", 0, 0, answer: GameState.Write(c));
+    }
+
+    /// <summary>Arguments: the dungeon's next monster (1 based), the pet's index, which tells the habitat. The pet has to be
+    /// there and the free fight due; the fight is won and the next free fight is an hour away.</summary>
+    private static GameAnswer? PetDungeonFight(GameCharacter c, long[] n, string[] a)
+    {
+        var habitat = (int)(n[1] - 1) / 20;
+        if (n[1] is < 1 or > PetCollection.PetCount || c.Pets[n[1] - 1] == 0 || n[0] != c.PetDungeonWins[habitat] + 1)
+            return GameAnswer.Error("cannot do this right now");
+        if (c.NextFreePetDungeon > Now) return GameAnswer.Error("need more coins");
+        (c.PetDungeonWins[habitat], c.NextFreePetDungeon) = (n[0], Now + 3600);
+        return GameState.Fight(c, "Pet dungeon", 0, 0, answer: GameState.Write(c));
     }
 
     /// <summary>Arguments: UnlockableFeatureType, sub type, as unlockfeature offered them. A pet starts at level 1.</summary>

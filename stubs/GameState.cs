@@ -251,14 +251,17 @@ public static class GameState
 
     public static long[] Pets(GameCharacter c)
     {
-        var p = new long[PetCollection.PetHonor + 1];
+        var p = new long[PetCollection.DungeonProgress + 5];
         for (var i = 0; i < PetCollection.PetCount; i++)
         {
             p[i] = c.Pets[i];
             p[PetCollection.FedToday + i] = c.PetsFed[i];
         }
         for (var i = 0; i < 5; i++)
+        {
             (p[PetCollection.FruitCounts + i], p[PetCollection.FightsDoneFlags + i]) = (c.Fruits[i], c.PetFightsDone[i]);
+            p[PetCollection.DungeonProgress + i] = c.Pets.Skip(i * 20).Take(20).Any(level => level > 0) ? c.PetDungeonWins[i] : -1;
+        }
         (p[PetCollection.Enemy], p[PetCollection.EnemyLevel], p[PetCollection.EnemyPets]) = c.PetEnemy;
         p[PetCollection.NextFreeFightTime] = c.PetNextFreeFight;
         return p;

@@ -5,7 +5,7 @@ namespace TorleLix.Api;
 
 /// <summary>
 /// Asks the API for the newest build of this binary on the chosen channel and stores a newer one as
-/// update{N}.{binary} beside the program, where <see cref="UpdateInstaller"/> installs it at the next start.
+/// update{N}.{running file name} beside the program, where <see cref="UpdateInstaller"/> installs it at the next start.
 /// </summary>
 public sealed class ApiUpdateService
 {
@@ -25,7 +25,7 @@ public sealed class ApiUpdateService
 
             ChangelogInfo info = new(data);
             int version = Version.Parse(info.Version).Minor;
-            string target = Path.Combine(AppContext.BaseDirectory, UpdateFileNames.UpdateFileName(version, binary));
+            string target = Path.Combine(AppContext.BaseDirectory, UpdateFileNames.UpdateFileName(version, Path.GetFileName(Environment.ProcessPath) ?? binary));
             if (version <= BaseProgram.PatchVersion || File.Exists(target))
                 return;
 

@@ -1,15 +1,18 @@
+using TorleLix.Dungeons;
+
 namespace TorleLix.Common;
 
 /// <summary>
 /// The account's pets and pet arena. Layouts: ownpets holds the levels of the 100 pets (by Index), their feeds
-/// today, then from Fruits on five values a list (Shadow to Water) and the single values at the constants;
+/// today, then from Fruits on five values a list (Shadow to Water) and the single values at the constants,
+/// from DungeonProgress on the pet dungeons (below 0 locked, else the monster fought next less one);
 /// ownpetsstats holds 7 values a pet: class, strength, dexterity, intelligence, constitution, luck, health.
 /// </summary>
 public sealed class PetCollection(Account acc) : GameElement("PetCollection", acc, LogSource.Pet)
 {
     public const int PetCount = 100, FedToday = 100, FruitCounts = 200, ExploredCounts = 205, FightsDoneFlags = 210,
         Enemy = 215, NextFreeFightTime = 216, EnemyLevel = 217, EnemyPets = 218, PetRank = 219, PetHonor = 220,
-        StatsPerPet = 7;
+        DungeonProgress = 221, StatsPerPet = 7;
 
     public Pet[] Pets { get; private set; } = [];
     public EnumMap<PetClass, int> Fruits { get; } = new();
@@ -21,6 +24,10 @@ public sealed class PetCollection(Account acc) : GameElement("PetCollection", ac
     public int EnemyPetCount { get; private set; }
     public int Rank { get; private set; }
     public int Honor { get; private set; }
+
+    /// <summary>The pet dungeon of each element, by its dungeon type.</summary>
+    public IReadOnlyDictionary<DungeonType, PetDungeon> Dungeons { get; } = Enum.GetValues<PetClass>()
+        .Where(c => c != PetClass.None).ToDictionary(c => c.GetDungeonType(), c => new PetDungeon(acc, c.GetDungeonType()));
 
     public int TotalNumberOfCollectedPets => Pets.Count(p => p.Level > 0);
 
@@ -46,6 +53,8 @@ public sealed class PetCollection(Account acc) : GameElement("PetCollection", ac
             Fruits[element] = (int)data[FruitCounts + i];
             ExploredPetCounts[element] = (int)data[ExploredCounts + i];
             FightsDone[element] = data[FightsDoneFlags + i] != 0;
+            var dungeon = Dungeons[element.GetDungeonType()];
+            (dungeon.IsUnlocked, dungeon.Progress) = (data[DungeonProgress + i] >= 0, (int)data[DungeonProgress + i] + 1);
         }
 
         EnemyID = data[Enemy];

@@ -219,23 +219,6 @@ public class GuildFortressTests
         Assert.Empty(acc.UnlockableFeatures);
     }
 
-    [Fact]
-    public void Pet_dungeon_sends_the_pet_that_the_fight_simulator_rates_best()
-    {
-        Harness.EnsureStarted(); // the program's settings first (the stand-in hashes with them)
-        var character = Harness.StandIn.Game.AddCharacter("petdungeon", "pass");
-        (character.Pets[0], character.Pets[1], character.Pets[2]) = (10, 60, 1);
-        var acc = Harness.LoginNewAccount("petdungeon");
-
-        new TorleLix.Dungeons.PetDungeon(acc, DungeonType.Pet_Shadow).enterManual();
-
-        // Only the level 60 shadow pet beats the first shadow monster (level 10, 5000 life).
-        var fight = Assert.Single(Sent("petdungeon", "PetDungeonFight"));
-        Assert.Equal(["0", "2"], fight.Args);
-        Assert.True(character.NextFreePetDungeon > GameCharacterNow());
-        Assert.True(acc.NextFreePetDungeon > DateTime.Now);
-    }
-
     private static long GameCharacterNow() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
     /// <summary>

@@ -285,4 +285,31 @@ public class RemoteApiTests
         Assert.False(Success(await Ok(http, Http.Post, url + "!joinDefense")));
         Assert.Equal(2, (await Ok(http, Http.Get, url))["response"]!["members"]!.AsArray().Count);
     }
+
+    // J13 and J22's pet dungeon: the account rates its open dungeons and enters a dungeon or a pet dungeon.
+    [Fact]
+    public async Task Account_rates_its_dungeons_and_enters_a_dungeon_and_a_pet_dungeon_with_the_best_rated_pet()
+    {
+        var character = Harness.StandIn.Game.AddCharacter("rdungeon", "pass");
+        (character.Pets[0], character.Pets[1], character.Pets[2], character.NextFreeDungeon) = (10, 60, 1, GameCharacter.Now + 3600);
+        var acc = Harness.LoginNewAccount("rdungeon");
+        using var http = Admin();
+        const string url = "/accounts/RDUNGEON";
+
+        var odds = (await Ok(http, Http.Post, url + "!dungeonWinChances"))["response"]!.AsArray();
+        var mines = Assert.Single(odds, o => (int)o!["dungeon"]! == (int)DungeonType.Mines_of_Gloria)!;
+        Assert.Equal(1, (int)mines["progress"]!);
+        Assert.InRange((decimal)mines["winChancePercent"]!, 0, 100);
+
+        Assert.False(Success(await Ok(http, Http.Post, url + "!enterDungeon", """{"dungeon":"Mines_of_Gloria"}""")));
+        Assert.True(Success(await Ok(http, Http.Post, url + "!enterDungeon", """{"dungeon":"Mines_of_Gloria","mushrooms":true}""")));
+        Assert.Equal(1, character.LightProgress[1]);
+
+        // Only the level 60 shadow pet (index 2) beats the first shadow monster (level 10, 5000 life).
+        Assert.True(Success(await Ok(http, Http.Post, url + "!enterDungeon", """{"dungeon":"Pet_Shadow"}""")));
+        var fight = Assert.Single(Harness.StandIn.Game.Received.ToArray(), r => r.Character == "rdungeon" && r.Name == "PetDungeonFight");
+        Assert.Equal(["1", "2"], fight.Args);
+        Assert.Equal(2, acc.PetCollection.Dungeons[DungeonType.Pet_Shadow].Progress);
+        Assert.True(acc.NextFreePetDungeon > DateTime.Now);
+    }
 }

@@ -151,12 +151,12 @@ public class ServiceTests
         public void Exit(int code) => ExitCode = code;
     }
 
-    // J29: a newer offered build is downloaded as update{N}.<binary>, and the installer starts it next time.
+    // J29: a newer offered build is downloaded as update{N}.<running file name>, and the installer starts it next time.
     [Fact]
     public async Task Offered_update_is_downloaded_and_started_by_the_installer_at_the_next_start()
     {
         Harness.EnsureStarted();
-        var binary = UpdateFileNames.OriginalBinaryName(false);
+        var binary = Path.GetFileName(Environment.ProcessPath)!;
         var next = BaseProgram.PatchVersion + 1;
         var target = Path.Combine(AppContext.BaseDirectory, UpdateFileNames.UpdateFileName(next, binary));
         byte[] build = [1, 2, 3, 4, 5];

@@ -61,4 +61,24 @@ public class RemoteAccount : RemoteBaseClass
     [OperationContract]
     [Comment("starts the account's cycle")]
     public void Start() => _account?.start();
+
+    [OperationContract]
+    [Comment("fights the next monster of a dungeon, a portal or a pet dungeon, where the fight simulator picks the pet")]
+    public RemoteActionResult EnterDungeon(RemoteDungeonEntryRequest request)
+    {
+        IDungeon? dungeon = _account?.PetCollection.Dungeons.GetValueOrDefault(request.Dungeon) ?? (IDungeon?)_account?.DungeonCollection[request.Dungeon];
+        if (dungeon is null)
+            return RemoteActionResult.Refused("Unknown dungeon");
+        if (!request.Mushrooms && dungeon.NextFreeAttempt() > DateTime.Now)
+            return RemoteActionResult.Refused($"The next free fight is at {dungeon.NextFreeAttempt():O}");
+        dungeon.enterManual();
+        return RemoteActionResult.Done();
+    }
+
+    [OperationContract]
+    [Comment("the simulated odds against the next monster of each open dungeon; the tower's companions fight too")]
+    public List<RemoteDungeonWinChance> DungeonWinChances() => _account is null ? [] : [.. _account.DungeonCollection.Dungeons.Values
+        .Where(d => d.IsOpen && d.CurrentMonster is not null)
+        .Select(d => RemoteDungeonWinChance.From(d, d.CurrentMonster!,
+            new FightSimulator().SimulateDungeon(_account, d.CurrentMonster!, d.Type == DungeonType.Tower).WinRatio))];
 }
