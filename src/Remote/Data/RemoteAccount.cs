@@ -66,10 +66,11 @@ public class RemoteAccount : RemoteBaseClass
     [Comment("fights the next monster of a dungeon, a portal or a pet dungeon, where the fight simulator picks the pet")]
     public RemoteActionResult EnterDungeon(RemoteDungeonEntryRequest request)
     {
-        IDungeon? dungeon = _account?.PetCollection.Dungeons.GetValueOrDefault(request.Dungeon) ?? (IDungeon?)_account?.DungeonCollection[request.Dungeon];
+        var type = request?.Dungeon ?? DungeonType.None;
+        IDungeon? dungeon = _account?.PetCollection.Dungeons.GetValueOrDefault(type) ?? (IDungeon?)_account?.DungeonCollection[type];
         if (dungeon is null)
             return RemoteActionResult.Refused("Unknown dungeon");
-        if (!request.Mushrooms && dungeon.NextFreeAttempt() > DateTime.Now)
+        if (request?.Mushrooms != true && dungeon.NextFreeAttempt() > DateTime.Now)
             return RemoteActionResult.Refused($"The next free fight is at {dungeon.NextFreeAttempt():O}");
         dungeon.enterManual();
         return RemoteActionResult.Done();
