@@ -209,6 +209,8 @@ public sealed class GameCharacter
     public long PetNextFreeFight { get; set; }
     /// <summary>Pet dungeon monsters beaten a habitat (GamePets.cs); a habitat without a pet has its dungeon locked.</summary>
     public long[] PetDungeonWins { get; } = new long[5];
+    /// <summary>Whether the habitat (PetClass - 1, twenty pets each) has a pet.</summary>
+    public bool HasPetIn(int habitat) => Pets.Skip(habitat * 20).Take(20).Any(level => level > 0);
     /// <summary>Features waiting to be unlocked (unlockfeature: UnlockableFeatureType, pet index - 1 or 0).</summary>
     public List<(int Type, int SubType)> Unlockable { get; } = [];
     public bool PetNest { get; set; }

@@ -13,7 +13,7 @@ public sealed partial class GameServer
     {
         var habitat = (int)n[1] - 1;
         if (n[0] != c.PetEnemy.Id || habitat is < 0 or > 4 || c.PetFightsDone[habitat] != 0
-            || !c.Pets.Skip(habitat * 20).Take(20).Any(level => level > 0))
+            || !c.HasPetIn(habitat))
             return GameAnswer.Error("cannot do this right now");
         if (c.PetNextFreeFight > Now) return GameAnswer.Error("need more coins");
         (c.PetFightsDone[habitat], c.PetNextFreeFight) = (1, Now + 3600);

@@ -260,7 +260,7 @@ public static class GameState
         for (var i = 0; i < 5; i++)
         {
             (p[PetCollection.FruitCounts + i], p[PetCollection.FightsDoneFlags + i]) = (c.Fruits[i], c.PetFightsDone[i]);
-            p[PetCollection.DungeonProgress + i] = c.Pets.Skip(i * 20).Take(20).Any(level => level > 0) ? c.PetDungeonWins[i] : -1;
+            p[PetCollection.DungeonProgress + i] = c.HasPetIn(i) ? c.PetDungeonWins[i] : -1;
         }
         (p[PetCollection.Enemy], p[PetCollection.EnemyLevel], p[PetCollection.EnemyPets]) = c.PetEnemy;
         p[PetCollection.NextFreeFightTime] = c.PetNextFreeFight;
