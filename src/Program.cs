@@ -5,7 +5,7 @@ namespace TorleLix;
 
 /// <summary>
 /// The console start: builds the bot from Acc.ini (accounts with Autologin start on load), runs
-/// until the process is asked to stop (Ctrl+C or SIGTERM), then logs out every account.
+/// until the process is asked to stop (Ctrl+C or SIGTERM), then stops and logs out every account.
 /// </summary>
 public class Program : BaseProgram
 {
@@ -36,6 +36,7 @@ public class Program : BaseProgram
 
         var bot = Bot.CurrentBot;
         stopRequested.Wait();
+        bot.stopAllAccounts();
         bot.logoutAllAccounts();
     }
 }

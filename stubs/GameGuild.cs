@@ -26,6 +26,8 @@ public sealed class GameGuild(string name, long id)
     public long[] Levels { get; } = [10, 10, 10]; // by GuildBuildingType
     public int Honor { get; set; } = 1000;
     public int HydraId { get; set; } = 1;
+    /// <summary>The guild portal monsters defeated (GuildPortal.Progress).</summary>
+    public int PortalProgress { get; set; }
     /// <summary>The guild the next fight is against (Guild.IsRaid: 1000000 for a raid), and its time.</summary>
     public long AttackedId { get; set; }
     public long NextFight { get; set; }
@@ -48,7 +50,7 @@ public sealed class GameGuild(string name, long id)
         s[0] = Id;
         s[3] = Members.Count;
         s[6] = Levels[(int)GuildBuildingType.Treasure];
-        s[7] = Levels[(int)GuildBuildingType.Instructor];
+        s[7] = Levels[(int)GuildBuildingType.Instructor] | (long)PortalProgress << 16;
         s[13] = Honor;
         for (var i = 0; i < Members.Count; i++)
         {
@@ -124,11 +126,12 @@ public sealed partial class GameServer
         return null;
     }
 
-    /// <summary>A guild portal fight, once a day a member.</summary>
+    /// <summary>A guild portal fight, once a day a member; it is won and the portal moves on.</summary>
     private static GameAnswer? GuildPortalBattle(GameCharacter c, long[] n, string[] a)
     {
         if (c.Guild?.MemberOf(c) is not { } me || me.LastPortalFight / 86400 == GameCharacter.Now / 86400) return GameAnswer.Error("cannot do this right now");
         me.LastPortalFight = GameCharacter.Now;
+        c.Guild.PortalProgress++;
         return GameState.Fight(c, "Guild portal", 0, 0, answer: GameState.Write(c));
     }
 

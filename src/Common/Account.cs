@@ -243,14 +243,17 @@ public partial class Account : GuildPlayer
     private void RunRound(CancellationToken token)
     {
         var t = Taskers;
+        ItemType[] unlockItems = [ItemType.Resource, ItemType.HeartOfDarkness, ItemType.WheelOfFortuneV2,
+            ItemType.ToiletKey, ItemType.QuickSandGlass, ItemType.Gral];
         Action[] steps =
         [
+            () => Array.ForEach(unlockItems, t.Item.UseUnlockItems),
             t.Adventure.DoAdventure, t.Toilet.DoToilet, t.DiceGame.DoDiceGame,
             t.Reward.SpinWheelOfFortune, t.Reward.GetStNicholasAchievement, t.Reward.OpenRewardMail,
             t.Reward.CollectAdventCalendar, t.Reward.CollectTaskRewards, t.WebShop.ClaimFreeMushroom,
             () => t.Item.OptimizeEquipment(), t.Item.BuySpecialItems, t.Item.GiveItemToWitch, t.Item.DoInsertGems,
             t.Item.DoEnchanting, () => t.Potion.DoUsePotions(),
-            t.Blacksmith.DoUpgradePlayerEquipment, t.Blacksmith.DoUpgradeCompanionEquipment,
+            t.Blacksmith.DoUpgradePlayerEquipment, t.Blacksmith.DoUpgradeCompanionEquipment, t.Blacksmith.DoDismantling,
             t.Mount.DoMount, t.WorldBoss.DoWorldBoss,
             t.Fortress.CollectResources, t.Fortress.DoAttack, t.Fortress.DoUnitUpgrade, t.Fortress.DoUnitTraining,
             t.Fortress.DoBuildingUpgrade, t.Fortress.DoGemSearch,

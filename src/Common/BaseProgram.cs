@@ -120,6 +120,7 @@ public abstract class BaseProgram
 
             // The maker's notice and news are refreshed hourly; a failed refresh waits for the next.
             BotStatusService botStatus = new(TorleLixApi.Resources);
+            botStatus.NewsAdded += (_, e) => Instance.ShowMessage(e.Value.Value, Resources.MessageOfAdministrator, false);
             Task.Run(async () =>
             {
                 while (true)

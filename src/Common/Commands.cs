@@ -189,7 +189,7 @@ public sealed record StartRaidCommand : Command;
 
 public sealed record IncreaseGuildSkillCommand(GuildBuildingType Building, int CurrentLevel) : Command;
 
-public sealed record InvitePlayerCommand(Player Player) : Command;
+public sealed record InvitePlayerCommand(Player Player) : Command("InvitePlayer", Player.Name);
 
 public sealed record KickPlayerCommand(GuildPlayer Player) : Command;
 

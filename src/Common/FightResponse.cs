@@ -114,10 +114,10 @@ namespace TorleLix.Common
             var monster = Acc.Guild?.Portal.CurrentMonster;
             if (monster == null)
                 return;
-            // The position is one-based. A monster missing from the list gives 0. On a loss the
+            // The position is one-based. A monster missing from the list gives 0. On a win the
             // first number logged is one below the position.
             int count = GuildPortal.Monster.IndexOf(monster) + 1;
-            int before = Reward.Won ? count : count - 1;
+            int before = Reward.Won ? count - 1 : count;
             string fightLog = Reward.Won ? Properties.Resources.PortalErfolg : Properties.Resources.PortalNiederlage;
             Acc.Log.Info(string.Format(fightLog, before, count), LogSource.Guild);
         }

@@ -47,7 +47,7 @@ public sealed class Fortress : GameElement
 
     public bool IsGemSearchRunning() => GemSearchFinish > DateTime.Now;
 
-    public bool IsGemSearchFinishable() => GemSearchFinish != default && GemSearchFinish <= DateTime.Now;
+    public bool IsGemSearchFinishable() => GemSearchFinish.IsSet() && GemSearchFinish <= DateTime.Now;
 
     public FortressBuilding GetGemMine() => Buildings[FortressBuildingType.GemMine];
 

@@ -576,7 +576,7 @@ public sealed class ItemTasker : Tasker
             //Order by check-result in descending order for performance
             foreach (var (position, boost) in itemPositions
                 .Select(position => (position, boost: ItemEvaluator.CheckItemBoost(equippable, item, position)))
-                .Where(x => x.boost >= Settings.MinItemBoostInPercent)
+                .Where(x => x.boost > 0 && x.boost >= Settings.MinItemBoostInPercent)
                 .OrderByDescending(x => x.boost))
             {
                 // The slots are tried best boost first, and the break gives each item at most one

@@ -7,4 +7,4 @@ namespace TorleLix.Common;
 /// </summary>
 /// <param name="Message">The message to send.</param>
 /// <param name="Player">The player to send the message to.</param>
-public sealed record class SendWhisperMessageCommand(string Message, Player Player) : Command("ChatWhisper", Player.PlayerID, Message) { }
+public sealed record class SendWhisperMessageCommand(string Message, Player Player) : Command("ChatWhisper", Player.Name, Message) { }

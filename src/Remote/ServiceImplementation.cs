@@ -176,8 +176,8 @@ public static class ServiceImplementation
                 {
                     while (true)
                     {
-                        // GetContext blocks. After Stop it throws, which ends this loop through
-                        // the catch below.
+                        // GetContext blocks. After Stop it throws, which ends this loop quietly
+                        // through the catch below.
                         var ctx = _listener.GetContext();
                         if (ctx != null)
                         {
@@ -190,10 +190,12 @@ public static class ServiceImplementation
                 }
                 catch (Exception ex)
                 {
-                    GeneralLog.writeLog(
-                        "Couldn't start Remote Control Server. Reason: " + ex.Message +
-                        " (Does the Bot run with admin privileges?)",
-                        LogWeight.Error, LogSource.Remoting);
+                    // A listener that Stop closed is no failure.
+                    if (_listener is { IsListening: true })
+                        GeneralLog.writeLog(
+                            "Couldn't start Remote Control Server. Reason: " + ex.Message +
+                            " (Does the Bot run with admin privileges?)",
+                            LogWeight.Error, LogSource.Remoting);
                 }
             }, "HttpListener", false);
             _httpServer.Start();

@@ -180,20 +180,34 @@ public class AccountCycleTests
     [Fact]
     public void Started_account_loads_its_data_runs_the_taskers_and_stops()
     {
-        var acc = Harness.LoginNewAccount("t1cycle");
-        var before = ReceivedFor("t1cycle").Length;
+        // The count of dismantled items is kept in the database from run to run: a new name each run.
+        var user = $"t1cycle{Guid.NewGuid():N}"[..20];
+        Harness.EnsureStarted();
+        var hero = Harness.StandIn.Game.AddCharacter(user, "pass");
+        hero.ToiletLevel = 0;
+        var key = GameItems.Empty();
+        key[Item.RecType] = (long)ItemType.ToiletKey;
+        hero.AddToBag(key);
+        var acc = Harness.LoginNewAccount(user);
+        acc.Settings["BLACKSMITH.DISMANTLE"] = "1";
+        acc.Settings["BLACKSMITH.DISMANTLE.NON_FULL"] = "1";
+        acc.Settings["BLACKSMITH.DISMANTLE.MAX_VALUE_ITEMS"] = "5";
+        var before = ReceivedFor(user).Length;
 
         acc.start();
 
         Assert.True(acc.IsStarted);
         Assert.True(WaitFor(() => acc.IsLoaded), "the account never loaded");
-        Assert.True(WaitFor(() => ReceivedFor("t1cycle").Skip(before).Any(c => c.Name == GameServer.Name<StartQuestCommand>())),
+        Assert.True(WaitFor(() => ReceivedFor(user).Skip(before).Any(c => c.Name == GameServer.Name<StartQuestCommand>())),
             "the adventure tasker sent no quest");
+        // The round uses the toilet key from the bag and dismantles the useless item of a bag that is not full.
+        Assert.True(WaitFor(() => ReceivedFor(user).Any(c => c.Name == GameServer.Name<BlacksmithCommand>())), "nothing was dismantled");
+        Assert.Contains(ReceivedFor(user), c => c.Name == new OpenToiletCommand().CommandName());
         acc.stop();
         Assert.True(WaitFor(() => !acc.IsStarted, 10));
-        var sent = ReceivedFor("t1cycle").Length;
+        var sent = ReceivedFor(user).Length;
         Thread.Sleep(1500);
-        Assert.Equal(sent, ReceivedFor("t1cycle").Length);
+        Assert.Equal(sent, ReceivedFor(user).Length);
         Assert.True(acc.IsLoggedIn);
         acc.logout();
     }

@@ -26,6 +26,8 @@ public class GuildFortressTests
         Assert.Equal(0, character.FortressInBuilding[2]); // the academy's experience went to the character
         Assert.Equal(1200, acc.Fortress.Resources[FortressResourceType.Wood].Saved);
         Assert.Equal(1200, acc.Fortress.Resources[FortressResourceType.Stone].Saved);
+        Assert.Contains(acc.Log.GetEntries(), e => e.Entry == "Wood gathered: " + 200.Pretty());
+        Assert.Empty(Sent("fortressgather", "FortressGemStoneFinish")); // no search is running
 
         acc.Taskers.Fortress.DoBuildingUpgrade();
 
@@ -287,7 +289,7 @@ public class GuildFortressTests
         Assert.NotNull(guild.send(acc, "/w guildchatmate psst"));
 
         Assert.Contains(Sent("guildchat", "GroupChat"), c => string.Join("/", c.Args) == "hi / all");
-        Assert.Contains(Sent("guildchat", "ChatWhisper"), c => c.Args.Contains("psst"));
+        Assert.Equal(["guildchatmate", "psst"], Assert.Single(Sent("guildchat", "ChatWhisper")).Args);
         Assert.Contains(guild.Messages!, m => m.Author == "guildchatmate" && m.Message == "hello guild");
         Assert.Contains(guild.Messages!, m => m.Author == "guildchat" && m.Message == "hi / all");
         Assert.Contains(guild.Messages!, m => m is WhisperMessage { Message: var w } && w.EndsWith("guildchatmate: psst"));
@@ -414,6 +416,7 @@ public class GuildFortressTests
         Assert.True(stand.NextFight > GameCharacterNow());
         Assert.Single(Sent("guildraid", "GuildPortalBattle"));
         Assert.True(stand.MemberOf(character)!.LastPortalFight > 0);
+        Assert.Contains(acc.Log.GetEntries(), e => e.Entry == string.Format(TorleLix.Properties.Resources.PortalErfolg, 1, 2));
         acc.update();
         Assert.True(acc.Guild!.IsRaid);
         Assert.True(acc.HasGuildPortalFought);

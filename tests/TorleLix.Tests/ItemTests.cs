@@ -48,6 +48,14 @@ public class ItemTests
         Assert.NotNull(acc.Equipment[ItemEquipPos.Shoes]);
         Assert.NotNull(acc.Equipment[ItemEquipPos.Ring]);
         Assert.Single(acc.Bag.GetItems<Item>());
+
+        // Shoes that are no better than the worn ones stay in the bag.
+        var weaker = GameItems.Equip(ItemType.Shoes, ClassType.Warrior, 7, 50, 0, 5, 1, 1, 4, 2, 100);
+        weaker[Item.RecSocket] = 1;
+        lock (c) c.AddToBag(weaker);
+        acc.update();
+        acc.Taskers.Item.DoEquipping();
+        Assert.Equal(2, Received("itemsequip", GameServer.Name<EquipCommand>()).Count);
     }
 
     [Fact]

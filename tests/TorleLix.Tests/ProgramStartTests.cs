@@ -26,14 +26,18 @@ public class ProgramStartTests
         if (Directory.Exists(Path.Combine(dir, "logs")))
             Directory.Delete(Path.Combine(dir, "logs"), true);
         var remotePort = Harness.FreePort();
+        // An account with a wrong password waits to log in again; the stop ends its wait too.
+        standIn.Game.AddCharacter("starterbadpw", "right");
         File.WriteAllText(Path.Combine(dir, "Acc.ini"),
-            Harness.CommonBlock(standIn.ProxyPort, remotePort) + Harness.AccountBlock("STARTER", "starter", "pass", autologin: true));
+            Harness.CommonBlock(standIn.ProxyPort, remotePort) + Harness.AccountBlock("STARTER", "starter", "pass", autologin: true)
+            + Harness.AccountBlock("STARTBAD", "starterbadpw", "wrong", autologin: true));
 
         var start = new ProcessStartInfo("dotnet", "TorleLix.dll") { WorkingDirectory = dir, RedirectStandardOutput = true };
         start.Environment["SSL_CERT_FILE"] = Harness.CaFile;
         start.Environment["HTTPS_PROXY"] = $"http://127.0.0.1:{standIn.ProxyPort}";
         using var process = Process.Start(start)!;
-        process.OutputDataReceived += (_, _) => { };
+        var console = new StringBuilder();
+        process.OutputDataReceived += (_, e) => { lock (console) console.AppendLine(e.Data); };
         process.BeginOutputReadLine();
         try
         {
@@ -50,6 +54,8 @@ public class ProgramStartTests
             for (var i = 0; i < 120 && !standIn.Game.Received.Any(c => c.Name == "Login" && c.Args[0] == "starter"); i++)
                 await Task.Delay(500);
             Assert.Contains(standIn.Game.Received, c => c.Name == "Login" && c.Args[0] == "starter");
+            for (var i = 0; i < 120 && !standIn.Game.Received.Any(c => c.Name == "Login" && c.Args[0] == "starterbadpw"); i++)
+                await Task.Delay(500);
             Assert.True(File.Exists(Path.Combine(dir, ".bot.lock")));
             Assert.True(File.Exists(Path.Combine(dir, "TorleLix.db")));
         }
@@ -60,7 +66,11 @@ public class ProgramStartTests
         }
 
         Assert.False(File.Exists(Path.Combine(dir, ".bot.lock")));
-        Assert.NotEmpty(Directory.GetFiles(Path.Combine(dir, "logs"), "*", SearchOption.AllDirectories));
+        var logs = Directory.GetFiles(Path.Combine(dir, "logs"), "*", SearchOption.AllDirectories);
+        Assert.NotEmpty(logs);
+        Assert.DoesNotContain(logs, log => File.ReadAllText(log).Contains("Couldn't start Remote Control Server"));
+        // The bot status news of the maker's API are shown on the console.
+        lock (console) Assert.Contains(standIn.Hosts.BotStatus.News.Values.Single(), console.ToString());
         Assert.Contains("SID=", File.ReadAllText(Path.Combine(dir, "Acc.ini")));
     }
 }

@@ -175,6 +175,9 @@ public class RemoteApiTests
         Assert.True(Success(await Ok(http, Http.Post, "/accounts/RGUILDFOUNDER/guild!joinAttack")));
         Assert.Equal(10, guild.Members[0].SignUp);
         Assert.Equal(AttackState.Fight, acc.AttackStatus);
+
+        Assert.True(Success(await Ok(http, Http.Post, "/accounts/RGUILDFOUNDER/guild!invitePlayer", "\"rguildrecruit\"")));
+        Assert.Contains(game.Received.ToList(), c => c is { Name: "InvitePlayer", Character: "rguildfounder", Args: ["rguildrecruit"] });
     }
 
     [Fact]

@@ -38,6 +38,7 @@ public class RewardMailDungeonTests
         acc.Taskers.Reward.CollectTaskRewards();
 
         Assert.Equal(1, c.WheelTurnsToday);
+        Assert.Contains(acc.Log.GetEntries(), e => e.Entry.StartsWith("Turned wheel of fortune: Gold (small):"));
         Assert.Equal(2, c.RewardMails[0].Status);
         Assert.Null(c.AdventReward);
         Assert.True(c.DailyChests[0].Opened);
