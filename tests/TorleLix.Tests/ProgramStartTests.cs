@@ -51,11 +51,10 @@ public class ProgramStartTests
                 try { tree = await http.GetStringAsync($"http://127.0.0.1:{remotePort}/"); } catch (HttpRequestException) { }
             }
             Assert.Contains("STARTER", tree);
-            for (var i = 0; i < 120 && !standIn.Game.Received.Any(c => c.Name == "Login" && c.Args[0] == "starter"); i++)
+            bool LoginOf(string user) => standIn.Game.Received.ToList().Any(c => c.Name == "Login" && c.Args[0] == user);
+            for (var i = 0; i < 120 && !(LoginOf("starter") && LoginOf("starterbadpw")); i++)
                 await Task.Delay(500);
-            Assert.Contains(standIn.Game.Received, c => c.Name == "Login" && c.Args[0] == "starter");
-            for (var i = 0; i < 120 && !standIn.Game.Received.Any(c => c.Name == "Login" && c.Args[0] == "starterbadpw"); i++)
-                await Task.Delay(500);
+            Assert.True(LoginOf("starter"));
             Assert.True(File.Exists(Path.Combine(dir, ".bot.lock")));
             Assert.True(File.Exists(Path.Combine(dir, "TorleLix.db")));
         }
