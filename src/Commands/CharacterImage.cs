@@ -40,7 +40,7 @@ namespace TorleLix.Commands
 
             if (int.Parse(data[25]) >= 100)
             {
-                HairColor = int.Parse(data[25]) / 100;
+                HornColor = int.Parse(data[25]) / 100;
             }
 
             SpecialPortrait = int.Parse(data[26]);
