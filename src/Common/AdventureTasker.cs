@@ -310,7 +310,7 @@ namespace TorleLix.Common
       if (workWindow.Contains(now))
       {
         var endDuration = now + desiredDuration > workWindow.End
-            ? WrapIntoDay(workWindow.End - now)
+            ? TimeSpan.FromTicks((workWindow.End - now + OneDay).Ticks % OneDay.Ticks)
             : desiredDuration;
         return endDuration;
       }
@@ -348,7 +348,7 @@ namespace TorleLix.Common
         workDuration = wasSleeping
             ? WrapIntoDay(sleepWindow.End - now)
             : TimeSpan.FromHours(
-                Math.Floor(WrapIntoDay(sleepWindow.Start - SleepBuffer - now).TotalHours));
+                Math.Floor(TimeSpan.FromTicks((sleepWindow.Start - SleepBuffer - now + OneDay).Ticks % OneDay.Ticks).TotalHours));
       }
 
       // While asleep, the duration is at least the time left until sleep ends. At 02:00 with sleep

@@ -227,6 +227,21 @@ public class TavernTests
     }
 
     [Fact]
+    public void Twenty_minutes_before_the_guard_window_ends_no_guard_is_started()
+    {
+        var (acc, _) = Login("t2window");
+        acc.Settings["TAVERN"] = "0";
+        var now = acc.Server.CurrentTime.TimeOfDay;
+        TimeSpan OfDay(TimeSpan t) => TimeSpan.FromTicks((t.Ticks + TimeSpan.TicksPerDay) % TimeSpan.TicksPerDay);
+        acc.Settings["TOWNWATCH.WINDOW.START"] = OfDay(now - TimeSpan.FromHours(1)).ToString(@"hh\:mm\:ss");
+        acc.Settings["TOWNWATCH.WINDOW.END"] = OfDay(now + TimeSpan.FromMinutes(20)).ToString(@"hh\:mm\:ss");
+
+        acc.Taskers.Adventure.DoAdventure();
+
+        Assert.DoesNotContain(Received("t2window"), c => c.Name == "CityGuard");
+    }
+
+    [Fact]
     public void Dice_game_does_not_open_the_day_with_an_hourglass()
     {
         var (acc, ch) = Login("t2dicefree");
