@@ -175,18 +175,22 @@ public abstract class BaseProgram
     public static void InvokeEvent(System.ComponentModel.PropertyChangedEventHandler? handler, object? sender,
         System.ComponentModel.PropertyChangedEventArgs value)
     {
-        if (handler != null) InvokeEventInternal(handler.Invoke, sender, value);
+        if (handler != null) InvokeEventInternal(ToAction<System.ComponentModel.PropertyChangedEventArgs>(handler), sender, value);
     }
 
     public static void InvokeEvent(EventHandler? handler, object? sender, EventArgs value)
     {
-        if (handler != null) InvokeEventInternal(handler.Invoke, sender, value);
+        if (handler != null) InvokeEventInternal(ToAction<EventArgs>(handler), sender, value);
     }
 
     public static void InvokeEvent<T>(EventHandler<T>? handler, object? sender, T value)
     {
-        if (handler != null) InvokeEventInternal(handler.Invoke, sender, value);
+        if (handler != null) InvokeEventInternal(ToAction<T>(handler), sender, value);
     }
+
+    private static Action<object?, T>? ToAction<T>(Delegate handler) =>
+        (Action<object?, T>?) Delegate.Combine(handler.GetInvocationList()
+            .Select(d => Delegate.CreateDelegate(typeof(Action<object?, T>), d.Target, d.Method)).ToArray());
 
     private static void InvokeEventInternal<T>(Action<object?, T>? handler, object? sender, T value)
     {
