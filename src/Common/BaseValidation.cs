@@ -60,8 +60,8 @@ namespace TorleLix.Common
 		public NumberValidationAttribute(double min, double max, int precision, double[] defaultValues,
 										 bool allowMultipleMentions = false, char arraySeparator = '\0')
 		{
-			// Defaults are joined with ',' in invariant culture, whatever _arraySeparator is.
-			_defaultValue = string.Join(",", defaultValues
+			// Defaults are joined in invariant culture, with the array separator when multiple values are allowed.
+			_defaultValue = string.Join(allowMultipleMentions ? arraySeparator.ToString() : ",", defaultValues
 											  .Select(i => i.ToString(CultureInfo.InvariantCulture)));
 			_min = min;
 			_max = max;
@@ -135,13 +135,13 @@ namespace TorleLix.Common
 				return false;
 			}
 
-			// "F" in invariant culture writes two decimals, so 2.5 becomes "2.50", trimmed to
-			// "2.5" (one decimal), and 3 becomes "3.00", trimmed to "3." (zero decimals).
+			// The format writes at least one decimal, so 2.5 becomes "2.5" (one decimal),
+			// and 3 becomes "3.0", trimmed to "3." (zero decimals).
 			var t =
-				d.ToString("F", CultureInfo.InvariantCulture)
+				d.ToString("0.0#################", CultureInfo.InvariantCulture)
 				 .PadRight(19, '0') //18 is max precision here
 				 .TrimEnd('0');
-			if (t[t.IndexOf(".", StringComparison.Ordinal)..].Length - 1 > _precision)
+			if (t[t.IndexOf(".", StringComparison.Ordinal)..].Length - 1 > Math.Max(_precision, 0))
 			{
 				return false;
 			}
