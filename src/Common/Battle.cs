@@ -415,12 +415,12 @@ public sealed class Battle
             return;
         }
 
-        // The revive restores a fraction of MaxHp and stores a new effect that carries the same
-        // Revived count it read.
+        // The revive restores a fraction of MaxHp and stores a new effect that carries the
+        // Revived count it read, plus one.
         to.CurrentHp = (long)(hp_restore * to.MaxHp);
         var class_effect = new DemonHunterClassEffect
         {
-            Revived = revived
+            Revived = revived + 1
         };
         to.ClassEffect = class_effect;
     }
