@@ -251,7 +251,7 @@ namespace TorleLix.Common
                 PortalDmgBonus.Equals(other.PortalDmgBonus) &&
                 MaxHp == other.MaxHp &&
                 CurrentHp == other.CurrentHp &&
-                ClassEffect == other.ClassEffect &&
+                Equals(ClassEffect, other.ClassEffect) &&
                 GladiatorLvl == other.GladiatorLvl &&
                 Equals(Equip, other.Equip))
             {
