@@ -86,7 +86,7 @@ public class BattleReward
         {
             append(message, Resources.Gold, Math.Abs((long)GoldChange).Pretty());
             // The fraction becomes silver: 123.45 gives 123 gold and 45 silver.
-            append(message, Resources.Silber, Math.Floor((GoldChange - Math.Truncate(GoldChange)) * 100).Pretty());
+            append(message, Resources.Silber, Math.Abs(Math.Round(GoldChange * 100) % 100).Pretty());
         }
 
         if (XPChange != 0 | showZero)
