@@ -122,7 +122,8 @@ public class Bot
             if (IniFile.Instance.GetSection(account.Settings.Block) == null)
             {
                 account.logout();
-                Accounts.Remove(account);
+                deleteAccountInternal(account);
+                OnRemoveAccount?.Invoke(this, new() { Value = account });
             }
         }
 
