@@ -110,6 +110,7 @@ public class CachedFightSimulator : IFightSimulator
             if (cache.TryGetValue(charItemHash, out var ce) && !hasCollision)
             {
                 ce.LastAccess = DateTime.Now;
+                cache[charItemHash] = ce;
                 return ce.Result;
             }
             return [];
@@ -121,7 +122,11 @@ public class CachedFightSimulator : IFightSimulator
         hasCollision = hasCollision || CheckCollisionHash(itemHash, itemString, "ItemComp");
         var charItemHash = new Tuple<long, long>(charHash, itemHash);
 
-        var value = getValueIfPossible(charItemHash);
+        double[] value;
+        lock (cache)
+        {
+            value = getValueIfPossible(charItemHash);
+        }
         if (value.Length != 0)
         {
             return value;
@@ -162,6 +167,7 @@ public class CachedFightSimulator : IFightSimulator
 
     private bool CheckCollisionHash(long hash, string value, string source)
     {
+        using var __ = collisionCacheWriteLock.EnterScope();
         // Check if there might be a collision if the current value wasn't checked yet,
         // but we already checked at least one value with this hash
         if (collisionCache.ContainsKey(hash) && collisionCache[hash].Contains(value))
@@ -220,7 +226,7 @@ public class CachedFightSimulator : IFightSimulator
 
     private string getStatsString(IEquippableFighter target)
     {
-        return $"{target.getLevel()}-{target.getPortalDamageModifier()}" +
+        return $"{target.getLevel()}-{target.getPortalDamageModifier()}-" +
                $"{target.getLife()}-{target.getMaxDamage()}" +
                $"-{target.getStrength()}-{target.getIntelligence()}-{target.getDexterity()}" +
                $"-{target.getStamina()}-{target.getLuck()}-{target.getArmor()}" +
