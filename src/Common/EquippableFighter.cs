@@ -271,6 +271,7 @@ public abstract class EquippableFighter : BaseClass, IEquippableFighter
     public IEquippableFighter Copy(bool isSimulation = false)
     {
         var clonedObject = (EquippableFighter)MemberwiseClone();
+        clonedObject.PropertyChanged = null;
         clonedObject.Equipment = Equipment.Clone();
         clonedObject.IsSimulation = isSimulation;
         return clonedObject;
@@ -429,7 +430,8 @@ public abstract class EquippableFighter : BaseClass, IEquippableFighter
              && getLuck() == other.getLuck()
              && getArmor() == other.getArmor()
              && getAverageWeaponDamage() == other.getAverageWeaponDamage()
-             && ((IFighter)this).GetEnchantments() == ((IFighter)other).GetEnchantments());
+             && ((IFighter)this).GetEnchantments() == ((IFighter)other).GetEnchantments()
+             && getName() == other.getName());
     }
 
     public override int GetHashCode()
