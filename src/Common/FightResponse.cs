@@ -100,11 +100,11 @@ namespace TorleLix.Common
 
         public void LogPetHydra()
         {
-            // Damage is the first round's foe life after the hit minus the last round's. For
+            // Damage is the first round's foe start life minus the last round's foe life. For
             // example, 9000 then 6000 logs 3000 damage.
             Acc.Log.Info(string.Format(Properties.Resources.HydraAttackResponse,
                                        Rounds[0].FoeStartLife,
-                                       Rounds[0].FoeNewLife - Rounds.Last().FoeNewLife,
+                                       Rounds[0].FoeStartLife - Rounds.Last().FoeNewLife,
                                        Rounds.Last().FoeNewLife),
                          LogSource.Guild);
         }

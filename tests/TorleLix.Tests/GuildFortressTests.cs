@@ -264,6 +264,7 @@ public class GuildFortressTests
         Assert.Equal(1, character.Guild!.MemberOf(character)!.PetBattles);
         Assert.Equal(1, acc.GuildRemainingPetBattles);
         Assert.True(acc.GuildNextFreePetBattle > DateTime.Now);
+        Assert.Contains(acc.Log.GetEntries(), e => e.Entry == "Hydra attacked. Life before: 100, damage: 100, life left: 0");
     }
 
     [Fact]
