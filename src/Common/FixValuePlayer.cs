@@ -262,7 +262,7 @@ public sealed class FixValuePlayer : IFighter
                     { ClassType.Bard, 100 },
                     { ClassType.Necromancer, 100 },
                     { ClassType.Paladin, 45 },
-                    { ClassType.PlagueDoctor, 100 }
+                    { ClassType.PlagueDoctor, 45 }
                 }
             },
             {
