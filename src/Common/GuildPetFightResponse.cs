@@ -13,7 +13,7 @@ public class GuildPetFightResponse : BaseResponse
     {
         Rounds = fight.ToList();
         Account.Log.writeLog(string.Format(Resources.HydraAttackResponse, Rounds[0].FoeStartLife,
-            Rounds[0].FoeNewLife - Rounds.Last().FoeNewLife, Rounds.Last().FoeNewLife), LogWeight.Info, LogSource.Guild);
+            Rounds[0].FoeStartLife - Rounds.Last().FoeNewLife, Rounds.Last().FoeNewLife), LogWeight.Info, LogSource.Guild);
     }
 
     public List<FightRound> Rounds { get; }
