@@ -91,7 +91,7 @@ namespace TorleLix.Common
                     {
                         // Just a name without any '=' (value) is used sometimes
                         // especially with boolean flags.
-                        if (key.Value != string.Empty)
+                        if (!string.IsNullOrEmpty(key.Value))
                         {
                             content.AppendLine($"{key.Name}={key.Value}");
                         }
@@ -209,7 +209,7 @@ namespace TorleLix.Common
             FileName = fileName;
 
             IniSection currentSection = null;
-            StreamReader source = new StreamReader(fileName);
+            using StreamReader source = new StreamReader(fileName);
 
             Regex _rgxComments = new Regex(@"^([\s]*#.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             // The captured name can keep trailing spaces, which AddSection trims. "[ gui ]"
@@ -246,7 +246,11 @@ namespace TorleLix.Common
                             // Splits only at the first '='. "Url = a=b" gives key "URL" (AddKey
                             // trims it) and value " a=b", which keeps its leading space.
                             String[] matches2 = matches.Groups[0].Value.Split('=', 2);
-                            currentSection.AddKey(matches2[0].ToUpper()).Value = matches2[1];
+                            IniSection.IniKey newKey = currentSection.AddKey(matches2[0].ToUpper());
+                            if (newKey != null)
+                            {
+                                newKey.Value = matches2[1];
+                            }
                         }
                         else
                         {
@@ -282,7 +286,14 @@ namespace TorleLix.Common
                 {
                     if (HasPendingChanges)
                     {
-                        Save(FileName);
+                        try
+                        {
+                            Save(FileName);
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            // Sections changed while writing; the pending flag stays set, so the next pass retries.
+                        }
                     }
                 }
             }
@@ -336,10 +347,10 @@ namespace TorleLix.Common
 
                 // Name pattern is "yyyy-MM-dd_HH-mm-ss_" followed by the file name. Two saves
                 // within the same second overwrite the same copy.
-                File.Copy(this.FileName, Path.Combine(backupPath, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss_") + FileName), true);
+                File.Copy(this.FileName, Path.Combine(backupPath, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss_") + Path.GetFileName(FileName)), true);
 
                 //cleanup
-                string[] backupFiles = Directory.GetFiles(backupPath, "*" + this.FileName).OrderBy(p => new FileInfo(p).CreationTime).ToArray();
+                string[] backupFiles = Directory.GetFiles(backupPath, "*" + Path.GetFileName(this.FileName)).OrderBy(p => new FileInfo(p).CreationTime).ToArray();
 
                 if (backupFiles.Count() > max_count)
                 {
@@ -431,9 +442,10 @@ namespace TorleLix.Common
 
             if (source._sections.ContainsKey(blockname))
             {
-                // The section object is taken over as is, not cloned.
-                _sections.Add(blockname, source._sections[blockname]);
+                // The section's keys are copied into a new section owned by this file.
+                _sections.Add(blockname, AttachCopy(source._sections[blockname], blockname));
             }
+            source.Close();
         }
 
         private static readonly string[] SPECIAL_BLOCKS = { "GUI", "COMMON", "SERVER" };
@@ -493,13 +505,13 @@ namespace TorleLix.Common
                     // get the current data of the target we want to replace
                     IniSection old = GetSection(newSection);
                     // copy values from there to the fresh copy
-                    copy.AddKey("USER").Value = old.GetKey("USER").Value;
-                    copy.AddKey("PASSWORD").Value = old.GetKey("PASSWORD").Value;
-                    copy.AddKey("URL").Value = old.GetKey("URL").Value;
+                    TakeOverKey(old, copy, "USER");
+                    TakeOverKey(old, copy, "PASSWORD");
+                    TakeOverKey(old, copy, "URL");
                     // Also from old version of IniFile: Taverns ;TAVERN.SMART.XP_AVERAGE,TAVERN.SMART.GOLD_AVERAGE, TAVERN.SMART.QUEST_COUNT
-                    copy.AddKey("TAVERN.SMART.XP_AVERAGE").Value = old.GetKey("TAVERN.SMART.XP_AVERAGE").Value;
-                    copy.AddKey("TAVERN.SMART.GOLD_AVERAGE").Value = old.GetKey("TAVERN.SMART.GOLD_AVERAGE").Value;
-                    copy.AddKey("TAVERN.SMART.QUEST_COUNT").Value = old.GetKey("TAVERN.SMART.QUEST_COUNT").Value;
+                    TakeOverKey(old, copy, "TAVERN.SMART.XP_AVERAGE");
+                    TakeOverKey(old, copy, "TAVERN.SMART.GOLD_AVERAGE");
+                    TakeOverKey(old, copy, "TAVERN.SMART.QUEST_COUNT");
                     // we are a new account - so lose the session stuff:
                     copy.AddKey("LOGINCOUNT").Value = "";
                     copy.AddKey("CRYPID").Value = "";
@@ -507,6 +519,7 @@ namespace TorleLix.Common
                     copy.AddKey("SID").Value = "";
                 }
                 // add the copy to the ini class
+                copy = AttachCopy(copy, newSection);
                 _sections[newSection] = copy;
                 return copy;
             }
@@ -516,11 +529,38 @@ namespace TorleLix.Common
                 // create the file skeleton now so the copy will work
                 IniSection newS = new IniSection(this, section);
                 _sections[section] = newS;
-                newS = new IniSection(this, newSection);
-                _sections[newSection] = newS;
+                newS = AddSection(newSection);
                 // now return it. Copy has been done succesfully
                 return newS;
             }
+        }
+
+        private static void TakeOverKey(IniSection from, IniSection to, String key)
+        {
+            IniSection.IniKey oldKey = from.GetKey(key);
+            to.RemoveKey(key);
+            if (oldKey != null)
+            {
+                IniSection.IniKey newKey = to.AddKey(key);
+                if (oldKey.Value != null)
+                {
+                    newKey.Value = oldKey.Value;
+                }
+            }
+        }
+
+        private IniSection AttachCopy(IniSection from, String name)
+        {
+            IniSection target = new IniSection(this, name);
+            foreach (IniSection.IniKey key in from.Keys)
+            {
+                IniSection.IniKey newKey = target.AddKey(key.Name);
+                if (key.Value != null)
+                {
+                    newKey.Value = key.Value;
+                }
+            }
+            return target;
         }
 
         public bool RemoveSection(String section)
@@ -639,7 +679,14 @@ namespace TorleLix.Common
                 {
                     sect.RemoveKey(ikey);
                     // SetKeyValue creates the target section when it is missing.
-                    SetKeyValue(newSection, key, ikey.Value);
+                    if (ikey.Value == null)
+                    {
+                        AddSection(newSection.ToUpper()).AddKey(key.ToUpper());
+                    }
+                    else
+                    {
+                        SetKeyValue(newSection, key, ikey.Value);
+                    }
                 }
             }
         }
@@ -695,7 +742,12 @@ namespace TorleLix.Common
                 clone._keys = new Dictionary<String, IniKey>(clone._keys, StringComparer.InvariantCultureIgnoreCase);
                 foreach(String key in clone._keys.Keys.ToList())
                 {
-                    clone._keys[key] = clone._keys[key].clone();
+                    IniKey original = clone._keys[key];
+                    clone._keys[key] = new IniKey(clone, original.Name);
+                    if (original.Value != null)
+                    {
+                        clone._keys[key].Value = original.Value;
+                    }
                 }
                 return clone;
             }
