@@ -348,10 +348,10 @@ public sealed class ItemEvaluator
         double averageDamageImprovement = 0;
         if (itemToCheck is Weapon weapon)
         {
-            // This is a plain ratio, so equal damage gives 1, or 5 after scaling. A missing or
+            // This is the ratio minus one, so equal damage gives 0. A missing or
             // non-weapon current item gives 0.2, or 1 after scaling.
             averageDamageImprovement = (currentItem as Weapon)?.AverageDmg is { } d
-                ? weapon.AverageDmg / d
+                ? weapon.AverageDmg / d - 1
                 : 0.2;
 
             // lets multiply by 5 to get the same scale!
@@ -521,7 +521,7 @@ public sealed class ItemEvaluator
         }
 
         // EXCEPTED ONLY LUCK IS USEFUL?
-        if (itemToCheck is { Strength: 0, Dexterity: 0, Intelligence: 0 })
+        if (itemToCheck is { Strength: 0, Dexterity: 0, Intelligence: 0, Luck: 0 })
         {
             return true;
         }

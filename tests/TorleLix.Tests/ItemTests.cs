@@ -53,6 +53,10 @@ public class ItemTests
         var weaker = GameItems.Equip(ItemType.Shoes, ClassType.Warrior, 7, 50, 0, 5, 1, 1, 4, 2, 100);
         weaker[Item.RecSocket] = 1;
         lock (c) c.AddToBag(weaker);
+        // So does a weapon with the worn one's stats and half its damage.
+        var blunt = GameItems.Equip(ItemType.Weapon, ClassType.Warrior, 1, 10, 20, 30, 5, 5, 25, 10, 900);
+        blunt[Item.RecSocket] = 1;
+        lock (c) c.AddToBag(blunt);
         acc.update();
         acc.Taskers.Item.DoEquipping();
         Assert.Equal(2, Received("itemsequip", GameServer.Name<EquipCommand>()).Count);
