@@ -484,7 +484,7 @@ public sealed class ItemTasker : Tasker
                 }
                 int previousRuneSlot = Settings.ManequinRunePrio.IndexOf(oldRune.RuneType);
                 //New prio is lower than old one. We have prio ASP, ASP, others. Old item is ASP - OtherRune. New one is BSP. Only equip if ASP of old item is no longer needed (can be its Mannequin item)
-                if (previousRuneSlot < newPrio)
+                if (previousRuneSlot != -1 && previousRuneSlot < newPrio)
                 {
                     // The old item carries a higher-priority rune. It is only given up if that
                     // rune's total stays at or above its cap without this item, and this item is
