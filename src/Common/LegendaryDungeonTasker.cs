@@ -1030,7 +1030,7 @@ public sealed class LegendaryDungeonTasker : Tasker
             score += 200;
         }
 
-        if (door.Trap != null)
+        if (door.Trap != null && doorTypeScore != int.MinValue)
         {
             score -= 400;
         }
