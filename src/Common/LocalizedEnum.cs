@@ -41,6 +41,11 @@ namespace TorleLix.Common
             return _type.GetHashCode();
         }
 
+        public override string ToString()
+        {
+            return _type.ToString();
+        }
+
         /// <summary>
         /// v must not be null.
         /// </summary>
