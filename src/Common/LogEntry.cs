@@ -78,13 +78,16 @@ namespace TorleLix.Common
         {
             get
             {
-                if (!weightCache.TryGetValue((int)Weight, out string weightString))
+                lock (weightCache)
                 {
-                    weightString = rm.GetString(Weight.ToString()) ?? Weight.ToString();
-                    weightCache.Add((int)Weight, weightString);
-                }
+                    if (!weightCache.TryGetValue((int)Weight, out string weightString))
+                    {
+                        weightString = rm.GetString(Weight.ToString()) ?? Weight.ToString();
+                        weightCache.Add((int)Weight, weightString);
+                    }
 
-                return weightString;
+                    return weightString;
+                }
             }
         }
 
