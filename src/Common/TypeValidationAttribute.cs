@@ -24,10 +24,10 @@ public class TypeValidationAttribute : BaseValidationAttribute
     {
         _requiredType = requiredType;
         // Value types get their default as a string, for example "0" for Int32 or "False" for
-        // Boolean. Reference types get an empty default. This constructor never looks up a string
-        // constructor and leaves multiple values off, so validation always uses
-        // Convert.ChangeType.
+        // Boolean. Reference types get an empty default. This constructor looks up a string
+        // constructor when the type has one and leaves multiple values off.
         _defaultValue = _requiredType.IsValueType ? Activator.CreateInstance(_requiredType)!.ToString() : "";
+        _constructorFromString = _requiredType.GetConstructor([typeof(string)]);
     }
 
     /// <summary>
