@@ -300,8 +300,9 @@ namespace TorleLix.Remote.Data
         {
             if (_account == null)
                 return RemoteActionResult.Refused("Unknown account");
-            // Only these three buildings have an arm. Any other value makes the switch expression
-            // throw SwitchExpressionException.
+            // Only these three buildings have an arm. Any other value is refused before the switch.
+            if (type != GuildBuildingType.Treasure && type != GuildBuildingType.Instructor && type != GuildBuildingType.GuildPet)
+                return RemoteActionResult.Refused("This building can't be upgraded here");
             Response response = type switch
             {
                 GuildBuildingType.Treasure => Guild.UpgradeTreasureOfGold(_account),
