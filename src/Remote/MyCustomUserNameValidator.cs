@@ -35,6 +35,10 @@ namespace TorleLix.Remote
 
         private static readonly Dictionary<string, SessionInfo> _sessions = new();
 
+        private static readonly object _sessionLock = new();
+
+        private static readonly object _loginErrorsLock = new();
+
         public void Validate(string userName, string password)
         {
             this.Validate(userName, password, "", "");
@@ -51,27 +55,30 @@ namespace TorleLix.Remote
                 // The caller's IP is part of the key, so a session id only works from the IP it
                 // was issued to.
                 var sessionKey = ip + "_" + sessionId;
-                if (!_sessions.ContainsKey(sessionKey))
+                lock (_sessionLock)
                 {
-                    this.logLoginError(userName, ip, port);
-                    LoggerExtensionsWithOptionalParameters.writeLog(Log.GeneralLog, string.Format(Properties.Resources.remoteSessionError, ip), LogWeight.Warn, LogSource.Remoting);
-                    // An unknown session fails at once, with no fallback to username and password.
-                    throw new System.Security.SecurityException("Unknown Sessionid");
-                }
+                    if (!_sessions.ContainsKey(sessionKey))
+                    {
+                        this.logLoginError(userName, ip, port);
+                        LoggerExtensionsWithOptionalParameters.writeLog(Log.GeneralLog, string.Format(Properties.Resources.remoteSessionError, ip), LogWeight.Warn, LogSource.Remoting);
+                        // An unknown session fails at once, with no fallback to username and password.
+                        throw new System.Security.SecurityException("Unknown Sessionid");
+                    }
 
-                var session = _sessions[sessionKey];
+                    var session = _sessions[sessionKey];
 
-                // An expired session is removed only when it is presented again.
-                if (session.creationDate < DateTime.Now.AddHours(-SESSION_TIMEOUT_HOURS))
-                {
-                    this.logLoginError(userName, ip, port);
-                    LoggerExtensionsWithOptionalParameters.writeLog(Log.GeneralLog, string.Format(Properties.Resources.remoteSessionExpiredError, ip), LogWeight.Warn, LogSource.Remoting);
-                    _sessions.Remove(sessionKey);
-                    throw new System.Security.SecurityException("Expired Sessionid");
-                }
-                else
-                {
-                    validatedUserName = session.username;
+                    // An expired session is removed when it is presented again or when a new session is created.
+                    if (session.creationDate < DateTime.Now.AddHours(-SESSION_TIMEOUT_HOURS))
+                    {
+                        this.logLoginError(userName, ip, port);
+                        LoggerExtensionsWithOptionalParameters.writeLog(Log.GeneralLog, string.Format(Properties.Resources.remoteSessionExpiredError, ip), LogWeight.Warn, LogSource.Remoting);
+                        _sessions.Remove(sessionKey);
+                        throw new System.Security.SecurityException("Expired Sessionid");
+                    }
+                    else
+                    {
+                        validatedUserName = session.username;
+                    }
                 }
             }
 
@@ -112,15 +119,18 @@ namespace TorleLix.Remote
         private void logLoginError(string? username, string ip, string port)
         {
             var loginkey = username + "@" + ip;
-            if (!LoginErrors.ContainsKey(loginkey))
+            lock (_loginErrorsLock)
             {
-                LoginErrors.Add(loginkey, new RemoteLoginError { User = username, IP = ip, Port = port, TryCount = 1, LastTry = DateTime.Now });
-            }
-            else
-            {
-                var logging = LoginErrors[loginkey];
-                logging.LastTry = DateTime.Now;
-                logging.TryCount++;
+                if (!LoginErrors.ContainsKey(loginkey))
+                {
+                    LoginErrors.Add(loginkey, new RemoteLoginError { User = username, IP = ip, Port = port, TryCount = 1, LastTry = DateTime.Now });
+                }
+                else
+                {
+                    var logging = LoginErrors[loginkey];
+                    logging.LastTry = DateTime.Now;
+                    logging.TryCount++;
+                }
             }
         }
 
@@ -142,11 +152,20 @@ namespace TorleLix.Remote
                 var sessionId = $"SID:ANON:www.sessions.example:{GenerateSessionID()}-{Thread.CurrentThread.ManagedThreadId}";
 
                 var sessionKey = ip + "_" + sessionId;
-                _sessions[sessionKey] = new SessionInfo
+                lock (_sessionLock)
                 {
-                    username = RequestInformation.Username,
-                    creationDate = DateTime.Now,
-                };
+                    var expiredKeys = _sessions.Where(s => s.Value.creationDate < DateTime.Now.AddHours(-SESSION_TIMEOUT_HOURS)).Select(s => s.Key).ToList();
+                    foreach (var expiredKey in expiredKeys)
+                    {
+                        _sessions.Remove(expiredKey);
+                    }
+
+                    _sessions[sessionKey] = new SessionInfo
+                    {
+                        username = RequestInformation.Username,
+                        creationDate = DateTime.Now,
+                    };
+                }
                 ctx.Response.Headers.Add(HEADER_SESSION_ID, sessionId);
             }
         }
