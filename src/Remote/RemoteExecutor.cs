@@ -315,6 +315,7 @@ public class RemoteExecutor
     public RemoteExecutor CheckAuthorization()
     {
         if (!_authenticated) throw new UnauthorizedAccessException();
+        _allowedMethods = Enum.GetValues(typeof(HttpMethod)).Cast<HttpMethod>().Aggregate((a, b) => a | b);
         // check class attributes
         foreach (var attr in _targetOwner.GetType().GetCustomAttributes(true))
         {
@@ -439,7 +440,7 @@ public class RemoteExecutor
             if (info.Length == 1)
                 param = new[] { RemoteBaseClass.Deserialize(RequestInformation.Request, info[0].ParameterType) };
             // This is true only for a void return type.
-            if (_targetMethod.ReturnType.IsAssignableFrom(typeof(void)))
+            if (_targetMethod.ReturnType == typeof(void))
             {
                 _targetMethod.Invoke(_target, param);
                 _result = true;
