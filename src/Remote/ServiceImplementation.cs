@@ -143,9 +143,12 @@ public static class ServiceImplementation
                 ctx.Response.StatusCode = 500; // Internal Server Error
                 // The full exception is logged at most once per minute per message.
                 LogRemotingError(ex.Message, ex);
-                var responseText = Encoding.UTF8.GetBytes(
-                    RemoteBaseClass.Serialize(new RemoteException(ex), false, false));
-                ctx.Response.OutputStream.Write(responseText, 0, responseText.Length);
+                if (GlobalSettings.Settings.RemoteDebug)
+                {
+                    var responseText = Encoding.UTF8.GetBytes(
+                        RemoteBaseClass.Serialize(new RemoteException(ex), false, false));
+                    ctx.Response.OutputStream.Write(responseText, 0, responseText.Length);
+                }
             }
         }
 
