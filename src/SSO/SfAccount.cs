@@ -68,6 +68,8 @@ public class SfAccount
         var responseObject = JsonSerializer.Deserialize<SfAccountLoginResponse>(response, SFSerializerContext.Default.SfAccountLoginResponse);
         if (responseObject is not { Success: true })
         {
+            LoggedInInfo = null;
+            IsLoggedIn = false;
             return false;
         }
 
