@@ -646,7 +646,7 @@ namespace TorleLix.Remote.Data
 						methods.Add(m2);
 
 						// A void action has no returnType.
-						if (!method.ReturnType.IsAssignableFrom(typeof(void)))
+						if (method.ReturnType != typeof(void))
 						{
 							var p2 = new JsonObject();
 							m2["returnType"] = p2;
