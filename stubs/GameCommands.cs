@@ -14,7 +14,7 @@ public sealed partial class GameServer
     /// <summary>Request name (as the program derives it from the command type) to handler.</summary>
     private static readonly Dictionary<string, Handler> Handlers = new()
     {
-        // Tavern: quests, beer, city guard (J6, J7)
+        // Tavern: quests, beer, city guard
         [Name<StartQuestCommand>()] = StartQuest,
         [Name<FinishQuestCommand>()] = FinishQuest,
         [Name<StopQuestCommand>()] = (c, n, a) => { c.Alu += c.Action == ActionType.Quest ? c.Quests[c.ActiveQuest - 1].Seconds / 60.0 : 0; Idle(c); return null; },
@@ -24,20 +24,20 @@ public sealed partial class GameServer
         [Name<StopWorkCommand>()] = (c, n, a) => { Idle(c); return null; },
         [Name<UserSettingsUpdateCommand>()] = (c, n, a) => { if (n[0] == 6 && a.Length > 2) c.AdventurePreference = a[2]; return null; },
         [Name<SkillCommand>()] = Skill,
-        // Expeditions (J8, GameExpeditions.cs)
+        // Expeditions (GameExpeditions.cs)
         [Name<ExpeditionStartCommand>()] = ExpeditionStart,
         [Name<ExpeditionPickEncounterCommand>()] = ExpeditionPickEncounter,
         [Name<ExpeditionSkipWaitCommand>()] = ExpeditionSkipWait,
-        // Toilet (J9)
+        // Toilet
         [Name<PutWCCommand>()] = PutInToilet,
         [Name<ToiletFlushCommand>()] = FlushToilet,
-        // Dice game (J10)
+        // Dice game
         ["RollDice"] = RollDice,
-        // Mail (J12)
+        // Mail
         [Name<ViewMailCommand>()] = ViewMail,
         [Name<ReliveGuildFightCommand>()] = ReliveGuildFight,
         [Name<DeleteMailCommand>()] = (c, n, a) => c.Mails.RemoveAll(m => m.Id == n[0]) > 0 ? null : GameAnswer.Error("cannot do this right now"),
-        // Dungeons (J13)
+        // Dungeons
         [Name<EnterLightDungeonCommand>()] = (c, n, a) => n[0] == (long)DungeonType.Aberrations ? ClassPortalBattle(c)
             : Dungeon(c, c.LightProgress, (int)(n[0] - (long)DungeonType.Desecrated_Catacombs), n[1] != 0),
         [Name<EnterShadowDungeonCommand>()] = (c, n, a) => Dungeon(c, c.ShadowProgress, (int)(n[0] - (long)DungeonType.Shadow_Desecrated_Catacombs), n[1] != 0),
@@ -45,7 +45,7 @@ public sealed partial class GameServer
         [Name<EnterTowerCommand>()] = (c, n, a) => n[0] != c.LightProgress[DungeonType.Tower - DungeonType.Desecrated_Catacombs] + 1
             ? GameAnswer.Error("cannot do this right now") : Dungeon(c, c.LightProgress, DungeonType.Tower - DungeonType.Desecrated_Catacombs, n[1] != 0),
         [Name<PlayerPortalBattleCommand>()] = PortalBattle,
-        // Rewards (J11)
+        // Rewards
         [Name<WheelOfFortuneEnterCommand>()] = (c, n, a) => GameState.Write(c).Add("wheelsactive", GameState.WheelsActive(c)).Add("wheelsconfig", GameState.WheelsConfig(c)),
         [Name<WheelOfFortuneSpinCommand>()] = SpinWheel,
         [Name<OpenRewardsMail>()] = OpenRewardMail,
@@ -58,13 +58,13 @@ public sealed partial class GameServer
         },
         [Name<CollectDailyQuestReward>()] = (c, n, a) => OpenChest(c, c.DailyTasks, c.DailyChests, n[0]),
         [Name<CollectEventTaskReward>()] = (c, n, a) => OpenChest(c, c.EventTasks, c.EventChests, n[0]),
-        // Legendary dungeon (J14)
+        // Legendary dungeon
         [Name<LegendaryDungeonEnterCommand>()] = LegendaryDungeonEnter,
         [Name<LegendaryDungeonPickDoorCommand>()] = LegendaryDungeonPickDoor,
         ["IADungeonInteract"] = LegendaryDungeonInteract,
         [Name<LegendaryDungeonForcedContinueCommand>()] = LegendaryDungeonNextDoors,
         [Name<LegendaryDungeonRoomLeaveCommand>()] = LegendaryDungeonNextDoors,
-        // Items, shops, witch (J15)
+        // Items, shops, witch
         [Name<SellCommand>()] = Sell,
         [Name<BuyShopCommand>()] = BuyShop,
         [Name<EquipCommand>()] = Equip,
@@ -90,12 +90,12 @@ public sealed partial class GameServer
         },
         [Name<WitchDropCommand>()] = WitchDrop,
         [Name<WitchEnchantCommand>()] = WitchEnchant,
-        // Blacksmith (J16)
+        // Blacksmith
         [Name<BlacksmithCommand>()] = Blacksmith,
         [Name<ItemUpgradeCommand>()] = ItemUpgrade,
-        // Mount (J17)
+        // Mount
         [Name<LeaseMountCommand>()] = LeaseMount,
-        // World boss (J18)
+        // World boss
         [Name<WorldBossEnterCommand>()] = (c, n, a) =>
         {
             if (c.WbStart > Now || c.WbEnd < Now) return GameAnswer.Error("cannot do this right now");
@@ -111,7 +111,7 @@ public sealed partial class GameServer
             c.WbSegment = (int)n[0];
             return null;
         },
-        // Fortress (J19)
+        // Fortress
         [Name<FortressGatherCommand>()] = FortressGather,
         [Name<FortressBuildStartCommand>()] = FortressBuildStart,
         [Name<FortressBuildFinishCommand>()] = FortressBuildFinish,
@@ -122,13 +122,13 @@ public sealed partial class GameServer
         [Name<FortressGemStoneStartCommand>()] = (c, n, a) => c.GemSearchFinish != 0 ? GameAnswer.Error("cannot do this right now")
             : Pay(c, 1000_00L * ((int)FortressBuildingType.GroupBonus + 1), 100, 100) ?? Add(() => c.GemSearchFinish = Now + (n[0] != 0 ? 0 : 3600)),
         [Name<FortressGemStoneFinishCommand>()] = GemSearchFinish,
-        // Pets (J22)
+        // Pets
         [Name<FeedPetCommand>()] = FeedPet,
         [Name<PetPVPFightCommand>()] = PetArenaFight,
         [Name<ProduceJuiceCommand>()] = ProduceJuice,
         [Name<UnlockFeatureCommand>()] = UnlockFeature,
         [Name<PetDungeonFightCommand>()] = PetDungeonFight,
-        // Guild and underworld (J20, J21): GameGuild.cs and GameUnderworld.cs
+        // Guild and underworld: GameGuild.cs and GameUnderworld.cs
         [Name<GuildPortalBattleCommand>()] = GuildPortalBattle,
         [Name<StartRaidCommand>()] = StartRaid,
         [Name<AttackHydraCommand>()] = AttackHydra,

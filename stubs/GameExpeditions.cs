@@ -1,4 +1,4 @@
-// Stand-in for the game server (cmd.php): expeditions (J8). Two offers; a started expedition runs
+// Stand-in for the game server (cmd.php): expeditions. Two offers; a started expedition runs
 // ten floors: a crossroad of encounters on each floor, a boss on floors 5 and 10, the halftime
 // reward after the first boss and a wait after every step. The keys are written in the layouts
 // the program's ExpeditionsEvent parsers read.

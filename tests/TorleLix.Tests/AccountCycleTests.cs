@@ -6,7 +6,7 @@ using TorleLix.Stubs;
 namespace TorleLix.Tests;
 
 /// <summary>
-/// J2 (accounts from Acc.ini), J4 (SSO login), J5 (running an account) and the J3 rules on session
+/// Accounts from Acc.ini, SSO login, running an account and the rules on session
 /// errors and bad credentials.
 /// </summary>
 public class AccountCycleTests
@@ -57,7 +57,6 @@ public class AccountCycleTests
             return Harness.StandIn.Game.Received.Where(c => string.Equals(c.Character, character, StringComparison.OrdinalIgnoreCase)).ToArray();
     }
 
-    // J2
     [Fact]
     public void Load_adds_the_character_and_sso_sections_of_the_ini()
     {
@@ -77,7 +76,7 @@ public class AccountCycleTests
         Assert.Equal("t1load@example.com", sso.Credentials.Username);
     }
 
-    // J2 rules: a section without an address is no account; a section gone from the ini takes its account away.
+    // A section without an address is no account; a section gone from the ini takes its account away.
     [Fact]
     public void Load_skips_sections_without_address_and_drops_accounts_whose_section_is_gone()
     {
@@ -96,7 +95,7 @@ public class AccountCycleTests
         Assert.False(gone.IsLoggedIn);
     }
 
-    // J2 + J5: an account with AUTOLOGIN is started when it is loaded.
+    // An account with AUTOLOGIN is started when it is loaded.
     [Fact]
     public void Load_starts_an_autologin_account()
     {
@@ -113,7 +112,6 @@ public class AccountCycleTests
         acc.logout();
     }
 
-    // J4
     [Fact]
     public void Sso_account_logs_its_character_in_through_the_sso_server()
     {
@@ -136,7 +134,7 @@ public class AccountCycleTests
         acc.logout();
     }
 
-    // J4 rule: when the SSO server no longer takes the cached token, the relogin logs in at the SSO server again.
+    // When the SSO server no longer takes the cached token, the relogin logs in at the SSO server again.
     [Fact]
     public void Sso_relogin_with_an_expired_token_logs_in_at_the_sso_server_again()
     {
@@ -154,7 +152,7 @@ public class AccountCycleTests
         acc.logout();
     }
 
-    // J4 rule: a failed SSO login is an SSO link error, not a silent failure.
+    // A failed SSO login is an SSO link error, not a silent failure.
     [Fact]
     public void Sso_login_with_wrong_sso_password_raises_the_link_error()
     {
@@ -176,7 +174,6 @@ public class AccountCycleTests
         Assert.DoesNotContain(ReceivedFor("T1SsoBad"), c => c.Name == GameServer.Name<SFAccountCharLoginCommand>());
     }
 
-    // J5
     [Fact]
     public void Started_account_loads_its_data_runs_the_taskers_and_stops()
     {
@@ -212,7 +209,7 @@ public class AccountCycleTests
         acc.logout();
     }
 
-    // J5: cancelCurrentAction stops the running quest at the server; Pause keeps the cycle idle.
+    // cancelCurrentAction stops the running quest at the server; Pause keeps the cycle idle.
     [Fact]
     public void Cancel_stops_the_running_quest_and_pause_keeps_the_cycle_idle()
     {
@@ -236,7 +233,7 @@ public class AccountCycleTests
         acc.logout();
     }
 
-    // J3 rule: a session the server no longer knows gets a relogin and the command is sent again.
+    // A session the server no longer knows gets a relogin and the command is sent again.
     [Fact]
     public void Stale_session_is_renewed_by_a_relogin_and_the_command_resent()
     {
@@ -254,7 +251,7 @@ public class AccountCycleTests
         acc.logout();
     }
 
-    // J3 rule: wrong credentials fail the login with the credentials warning.
+    // Wrong credentials fail the login with the credentials warning.
     [Fact]
     public void Wrong_password_fails_the_login_with_the_credentials_warning()
     {

@@ -2,7 +2,7 @@ using TorleLix.Common;
 
 namespace TorleLix.Tests;
 
-/// <summary>J3: password login and logout of an account.</summary>
+/// <summary>Password login and logout of an account.</summary>
 public class AccountTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using TorleLix.Common;
 
 namespace TorleLix.Tests;
 
-/// <summary>J19 fortress, J20 underworld, J21 guild, J22 pets, and the fight simulator.</summary>
+/// <summary>Fortress, underworld, guild, pets, and the fight simulator.</summary>
 public class GuildFortressTests
 {
     private static IEnumerable<ReceivedCommandView> Sent(string user, string name) =>

@@ -5,7 +5,7 @@ using TorleLix.Stubs;
 
 namespace TorleLix.Tests;
 
-/// <summary>J15 items, J16 blacksmith, J17 mount, J18 world boss, J32 portrait.</summary>
+/// <summary>Items, blacksmith, mount, world boss and portrait.</summary>
 public class ItemTests
 {
     private static (Account Acc, GameCharacter Char) Login(string user, params (string Key, string Value)[] settings)

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace TorleLix.Tests;
 
-/// <summary>J1 and J2: the program run as its users run it, as a process of its own.</summary>
+/// <summary>The program run as its users run it, as a process of its own.</summary>
 public class ProgramStartTests
 {
     [Fact]

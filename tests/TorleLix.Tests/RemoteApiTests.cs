@@ -8,7 +8,7 @@ using Http = System.Net.Http.HttpMethod;
 
 namespace TorleLix.Tests;
 
-/// <summary>J23-J26: the remote API over HTTP, against the stand-in game server.</summary>
+/// <summary>The remote API over HTTP, against the stand-in game server.</summary>
 public class RemoteApiTests
 {
     private static HttpClient Client(string user, string password)
@@ -289,7 +289,7 @@ public class RemoteApiTests
         Assert.Equal(2, (await Ok(http, Http.Get, url))["response"]!["members"]!.AsArray().Count);
     }
 
-    // J13 and J22's pet dungeon: the account rates its open dungeons and enters a dungeon or a pet dungeon.
+    // The account rates its open dungeons and enters a dungeon or a pet dungeon.
     [Fact]
     public async Task Account_rates_its_dungeons_and_enters_a_dungeon_and_a_pet_dungeon_with_the_best_rated_pet()
     {

@@ -3,7 +3,7 @@ using TorleLix.Stubs;
 
 namespace TorleLix.Tests;
 
-/// <summary>J11 rewards, J12 mailbox, J13 dungeons and portals, J14 legendary dungeon.</summary>
+/// <summary>Rewards, mailbox, dungeons and portals, legendary dungeon.</summary>
 public class RewardMailDungeonTests
 {
     private static (Account Acc, GameCharacter Char) Login(string user)
@@ -16,7 +16,7 @@ public class RewardMailDungeonTests
         Harness.StandIn.Game.Received.ToArray().Any(c => c.Name == name && c.Character == user);
 
     [Fact]
-    public void J11_reward_tasker_spins_the_wheel_and_collects_reward_mail_advent_calendar_and_task_chests()
+    public void Reward_tasker_spins_the_wheel_and_collects_reward_mail_advent_calendar_and_task_chests()
     {
         var (acc, c) = Login("rwdcollect");
         var now = GameCharacter.Now;
@@ -49,7 +49,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J11_web_shop_tasker_claims_the_free_mushroom_of_the_character()
+    public void Web_shop_tasker_claims_the_free_mushroom_of_the_character()
     {
         var (acc, c) = Login("rwdshop");
         var hosts = Harness.StandIn.Hosts;
@@ -71,7 +71,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public async Task J11_web_shop_tasker_redeems_a_coupon_with_the_payment_string_of_the_character()
+    public async Task Web_shop_tasker_redeems_a_coupon_with_the_payment_string_of_the_character()
     {
         var (acc, _) = Login("rwdcoupon");
         Assert.NotNull(acc.PaymentString);
@@ -83,7 +83,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J11_rules_the_wheel_pays_with_lucky_coins_after_the_free_turn_and_stops_at_the_daily_limit()
+    public void The_wheel_pays_with_lucky_coins_after_the_free_turn_and_stops_at_the_daily_limit()
     {
         var (acc, c) = Login("rwdwheel");
         acc.Settings["LUCKYTURN.MAX_PER_DAY"] = "2";
@@ -110,7 +110,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J11_rules_claimed_and_expired_reward_mails_are_not_opened()
+    public void Claimed_and_expired_reward_mails_are_not_opened()
     {
         var (acc, c) = Login("rwdmails");
         var now = GameCharacter.Now;
@@ -130,7 +130,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J12_mailbox_reads_a_mail_and_deletes_it()
+    public void Mailbox_reads_a_mail_and_deletes_it()
     {
         var (acc, c) = Login("mailread");
         var mail = Assert.Single(acc.Mailbox.getMails(), m => m.Subject == "Welcome");
@@ -146,7 +146,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J12_a_guild_fight_mail_loads_the_replayed_fight_against_the_other_guild()
+    public void A_guild_fight_mail_loads_the_replayed_fight_against_the_other_guild()
     {
         var (acc, c) = Login("mailguild");
         Harness.StandIn.Game.AddGuild("MailGuildOwn", c);
@@ -166,7 +166,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J12_rules_deleting_read_mails_keeps_unread_ones_and_fight_logs_are_never_deleted()
+    public void Deleting_read_mails_keeps_unread_ones_and_fight_logs_are_never_deleted()
     {
         var (acc, c) = Login("mailrules");
         lock (c)
@@ -186,7 +186,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J13_entering_a_dungeon_and_the_portals_fights_them_at_the_stand_in()
+    public void Entering_a_dungeon_and_the_portals_fights_them_at_the_stand_in()
     {
         var (acc, c) = Login("dngenter");
         var xp = c.Experience;
@@ -206,7 +206,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J13_rules_a_dungeon_before_its_free_attempt_costs_a_mushroom_and_a_portal_is_fought_once_a_day()
+    public void A_dungeon_before_its_free_attempt_costs_a_mushroom_and_a_portal_is_fought_once_a_day()
     {
         var (acc, c) = Login("dngrules");
         lock (c) c.NextFreeDungeon = GameCharacter.Now + 3600;
@@ -228,7 +228,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J13_rules_the_tower_without_companion_data_is_entered_after_a_relog_at_its_next_floor()
+    public void The_tower_without_companion_data_is_entered_after_a_relog_at_its_next_floor()
     {
         var (acc, c) = Login("dngtower");
         lock (c) c.LightProgress[DungeonType.Tower - DungeonType.Desecrated_Catacombs] = 4;
@@ -244,7 +244,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J14_rules_the_legendary_dungeon_is_left_alone_without_a_running_event_or_when_switched_off()
+    public void The_legendary_dungeon_is_left_alone_without_a_running_event_or_when_switched_off()
     {
         var (acc, c) = Login("ldidle");
         acc.update();
@@ -263,7 +263,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J14_rules_a_monster_behind_the_door_is_fought_at_full_health()
+    public void A_monster_behind_the_door_is_fought_at_full_health()
     {
         var (acc, c) = Login("ldmonster");
         var now = GameCharacter.Now;
@@ -285,7 +285,7 @@ public class RewardMailDungeonTests
     }
 
     [Fact]
-    public void J14_legendary_dungeon_tasker_enters_the_event_dungeon_goes_through_a_door_and_uses_the_room()
+    public void Legendary_dungeon_tasker_enters_the_event_dungeon_goes_through_a_door_and_uses_the_room()
     {
         var (acc, c) = Login("ldrun");
         var now = GameCharacter.Now;

@@ -6,7 +6,7 @@ using TorleLix.Utilities;
 
 namespace TorleLix.Tests;
 
-/// <summary>J27-J31 (mail notifications, error reports, updates, bot status, event schedule) and J1's database.</summary>
+/// <summary>Mail notifications, error reports, updates, bot status, event schedule and the database.</summary>
 public class ServiceTests
 {
     private static Stubs.OtherHosts Hosts => Harness.StandIn.Hosts;
@@ -27,7 +27,7 @@ public class ServiceTests
         lock (list) return [.. list];
     }
 
-    // J27: the bot's own scheduler mails the account's log entries once NOTIFY.* asks for it.
+    // The bot's own scheduler mails the account's log entries once NOTIFY.* asks for it.
     [Fact]
     public async Task Log_mail_of_an_account_reaches_the_mail_api_through_the_bots_scheduler()
     {
@@ -65,7 +65,7 @@ public class ServiceTests
         public override DateTimeOffset GetUtcNow() => base.GetUtcNow() + Shift;
     }
 
-    // J27: the progress mail carries the gain against the database baseline and is sent once a day.
+    // The progress mail carries the gain against the database baseline and is sent once a day.
     [Fact]
     public async Task Progress_mail_reports_the_gain_since_the_stored_baseline_once()
     {
@@ -102,7 +102,7 @@ public class ServiceTests
         }
     }
 
-    // J28: an error entry is reported by itself (SEND_ERRORMESSAGES=YES), once; a refused command too.
+    // An error entry is reported by itself (SEND_ERRORMESSAGES=YES), once; a refused command too.
     [Fact]
     public async Task Error_entries_and_server_errors_reach_the_error_api()
     {
@@ -151,7 +151,7 @@ public class ServiceTests
         public void Exit(int code) => ExitCode = code;
     }
 
-    // J29: a newer offered build is downloaded as update{N}.<running file name>, and the installer starts it next time.
+    // A newer offered build is downloaded as update{N}.<running file name>, and the installer starts it next time.
     [Fact]
     public async Task Offered_update_is_downloaded_and_started_by_the_installer_at_the_next_start()
     {
@@ -205,7 +205,7 @@ public class ServiceTests
         }
     }
 
-    // J30: a new notice of a new version is shown once, news are merged and the version is stored.
+    // A new notice of a new version is shown once, news are merged and the version is stored.
     [Fact]
     public async Task Bot_status_shows_a_new_notice_once_and_merges_the_news()
     {
@@ -241,7 +241,7 @@ public class ServiceTests
         }
     }
 
-    // J31: the schedule is fetched from the event host and read by the tavern's gold-event check.
+    // The schedule is fetched from the event host and read by the tavern's gold-event check.
     [Fact]
     public async Task Event_schedule_gives_the_next_event_and_the_tavern_sees_a_near_gold_event()
     {
@@ -265,7 +265,7 @@ public class ServiceTests
         }
     }
 
-    // J1: what the database keeps survives a new context.
+    // What the database keeps survives a new context.
     [Fact]
     public void Database_keeps_runtime_info_guild_messages_dismantle_count_and_progress()
     {
@@ -302,7 +302,7 @@ public class ServiceTests
         catch (Exception e) { return e; }
     }
 
-    // J28 rules: no auto report unless YES; one failure is reported once whatever its text; NO silences server errors.
+    // No auto report unless YES; one failure is reported once whatever its text; NO silences server errors.
     [Fact]
     public void Error_reports_follow_the_send_setting_and_report_one_failure_once()
     {
@@ -334,7 +334,7 @@ public class ServiceTests
         }
     }
 
-    // J29 rules: no download of the running version, and none at all with UPDATE_CONSOLE=0.
+    // No download of the running version, and none at all with UPDATE_CONSOLE=0.
     [Fact]
     public async Task Update_check_downloads_nothing_for_the_running_version_or_when_console_updates_are_off()
     {
@@ -365,7 +365,7 @@ public class ServiceTests
         }
     }
 
-    // J31 rules: a running event is not the next one; of two coming events the earlier wins.
+    // A running event is not the next one; of two coming events the earlier wins.
     [Fact]
     public async Task Next_event_is_the_earliest_one_not_yet_started()
     {
@@ -389,7 +389,7 @@ public class ServiceTests
         }
     }
 
-    // J1 rules: a new snapshot seals the open one, and the baseline is the sealed one, not the newest values.
+    // A new snapshot seals the open one, and the baseline is the sealed one, not the newest values.
     [Fact]
     public void Progress_baseline_is_the_sealed_snapshot_before_the_day()
     {

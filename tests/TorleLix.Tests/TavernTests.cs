@@ -3,7 +3,7 @@ using TorleLix.Stubs;
 
 namespace TorleLix.Tests;
 
-/// <summary>J6-J10: tavern quests, city guard, expeditions, toilet and dice game of a running account.</summary>
+/// <summary>Tavern quests, city guard, expeditions, toilet and dice game of a running account.</summary>
 public class TavernTests
 {
     private static (Account Acc, GameCharacter Char) Login(string user)
