@@ -1,5 +1,0 @@
-using System.Text.Json.Serialization;
-
-namespace TorleLix.Common;
-
-internal partial class SFSerializerContext : JsonSerializerContext;
