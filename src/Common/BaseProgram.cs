@@ -175,32 +175,27 @@ public abstract class BaseProgram
     public static void InvokeEvent(System.ComponentModel.PropertyChangedEventHandler? handler, object? sender,
         System.ComponentModel.PropertyChangedEventArgs value)
     {
-        if (handler != null) InvokeEventInternal(ToAction<System.ComponentModel.PropertyChangedEventArgs>(handler), sender, value);
+        if (handler != null) InvokeEventInternal(handler, sender, value);
     }
 
     public static void InvokeEvent(EventHandler? handler, object? sender, EventArgs value)
     {
-        if (handler != null) InvokeEventInternal(ToAction<EventArgs>(handler), sender, value);
+        if (handler != null) InvokeEventInternal(handler, sender, value);
     }
 
     public static void InvokeEvent<T>(EventHandler<T>? handler, object? sender, T value)
     {
-        if (handler != null) InvokeEventInternal(ToAction<T>(handler), sender, value);
+        if (handler != null) InvokeEventInternal(handler, sender, value);
     }
 
-    private static Action<object?, T>? ToAction<T>(Delegate handler) =>
-        (Action<object?, T>?) Delegate.Combine(handler.GetInvocationList()
-            .Select(d => Delegate.CreateDelegate(typeof(Action<object?, T>), d.Target, d.Method)).ToArray());
-
-    private static void InvokeEventInternal<T>(Action<object?, T>? handler, object? sender, T value)
+    private static void InvokeEventInternal<T>(Delegate? handler, object? sender, T value)
     {
         if (handler == null) return;
 
         // Each subscriber is dispatched and guarded separately, so one throwing handler does not
         // stop the rest. Its exception is only logged at debug level.
-        foreach (var del in handler.GetInvocationList())
+        foreach (var currHandler in handler.GetInvocationList())
         {
-            var currHandler = (Action<object?, T>) del;
             var syncInvoke = currHandler.Target as System.ComponentModel.ISynchronizeInvoke;
 
             try
@@ -211,10 +206,10 @@ public abstract class BaseProgram
                 //Second Option, if we have an Invoker defined (mostly for WPF)
                 //Then we use this Invoker to Run the Action on the GUI
                 else if (syncInvoke == null && Instance.Invoker != null)
-                    Instance.Invoker.Invoke(() => currHandler.Invoke(sender, value));
+                    Instance.Invoker.Invoke(() => currHandler.DynamicInvoke(sender, value));
                 //Last Options, if the Action comes without a Target (Static Method) or a ISynchronizeInvoke we can't use
                 //Just hope this event is Synchronizable by nature
-                else currHandler.Invoke(sender, value);
+                else currHandler.DynamicInvoke(sender, value);
             }
             catch (Exception ex)
             {
