@@ -22,7 +22,8 @@ public class RemoteExecutor
 {
     private static readonly MyCustomUserNameValidator _validator = new MyCustomUserNameValidator();
     private readonly HttpListenerContext _ctx;
-    private HttpMethod _allowedMethods;
+    // An owner without a RemoteAccessAttribute allows every verb.
+    private HttpMethod _allowedMethods = HttpMethod.GET | HttpMethod.POST | HttpMethod.PUT | HttpMethod.DELETE | HttpMethod.OPTIONS;
     private bool _authenticated;
     private bool _authorized;
     private string _propertyIndex;
@@ -315,7 +316,6 @@ public class RemoteExecutor
     public RemoteExecutor CheckAuthorization()
     {
         if (!_authenticated) throw new UnauthorizedAccessException();
-        _allowedMethods = Enum.GetValues(typeof(HttpMethod)).Cast<HttpMethod>().Aggregate((a, b) => a | b);
         // check class attributes
         foreach (var attr in _targetOwner.GetType().GetCustomAttributes(true))
         {
