@@ -310,7 +310,7 @@ namespace TorleLix.Common
       if (workWindow.Contains(now))
       {
         var endDuration = now + desiredDuration > workWindow.End
-            ? TimeSpan.FromTicks((workWindow.End - now + OneDay).Ticks % OneDay.Ticks)
+            ? TimeWithinDay(workWindow.End - now)
             : desiredDuration;
         return endDuration;
       }
@@ -348,7 +348,7 @@ namespace TorleLix.Common
         workDuration = wasSleeping
             ? WrapIntoDay(sleepWindow.End - now)
             : TimeSpan.FromHours(
-                Math.Floor(TimeSpan.FromTicks((sleepWindow.Start - SleepBuffer - now + OneDay).Ticks % OneDay.Ticks).TotalHours));
+                Math.Floor(TimeWithinDay(sleepWindow.Start - SleepBuffer - now).TotalHours));
       }
 
       // While asleep, the duration is at least the time left until sleep ends. At 02:00 with sleep
@@ -358,6 +358,13 @@ namespace TorleLix.Common
 
       return workDuration;
     }
+
+    /// <summary>
+    /// Brings a difference between two times of day into 0 to 24 hours, so 40 minutes stays 40
+    /// minutes and -1 hour becomes 23 hours.
+    /// </summary>
+    private static TimeSpan TimeWithinDay(TimeSpan difference)
+      => TimeSpan.FromTicks((difference + OneDay).Ticks % OneDay.Ticks);
 
     /// <summary>
     /// Brings a difference that had a day added back into one day. Anything under one hour is
