@@ -496,8 +496,7 @@ namespace TorleLix.Common
             {
                 // copy a new IniSection class with the current data
                 IniSection copy = GetSection(section);
-                copy = copy.clone();
-                copy.Name = newSection;
+                copy = AttachCopy(copy, newSection);
 
                 // already existing? take over username and password!
                 if(_sections.ContainsKey(newSection))
@@ -519,7 +518,6 @@ namespace TorleLix.Common
                     copy.AddKey("SID").Value = "";
                 }
                 // add the copy to the ini class
-                copy = AttachCopy(copy, newSection);
                 _sections[newSection] = copy;
                 return copy;
             }
@@ -541,11 +539,7 @@ namespace TorleLix.Common
             to.RemoveKey(key);
             if (oldKey != null)
             {
-                IniSection.IniKey newKey = to.AddKey(key);
-                if (oldKey.Value != null)
-                {
-                    newKey.Value = oldKey.Value;
-                }
+                CopyKey(oldKey, to);
             }
         }
 
@@ -554,13 +548,19 @@ namespace TorleLix.Common
             IniSection target = new IniSection(this, name);
             foreach (IniSection.IniKey key in from.Keys)
             {
-                IniSection.IniKey newKey = target.AddKey(key.Name);
-                if (key.Value != null)
-                {
-                    newKey.Value = key.Value;
-                }
+                CopyKey(key, target);
             }
             return target;
+        }
+
+        // A flag key keeps its null value.
+        private static void CopyKey(IniSection.IniKey key, IniSection to)
+        {
+            IniSection.IniKey newKey = to.AddKey(key.Name);
+            if (key.Value != null)
+            {
+                newKey.Value = key.Value;
+            }
         }
 
         public bool RemoveSection(String section)
