@@ -34,6 +34,8 @@ namespace TorleLix.Common
 
         private StreamWriter _writer;
 
+        private bool _reportingHeaderError;
+
         static Log()
         {
             _logObjectsLock = new Object();
@@ -373,7 +375,12 @@ namespace TorleLix.Common
             }
             catch (Exception ex)
             {
+                // A log that writes directly to disk saves this entry at once, which comes back here;
+                // a failure while reporting a failure is not reported again.
+                if (_reportingHeaderError) return;
+                _reportingHeaderError = true;
                 writeLog(string.Format(Properties.Resources.WriteLogFileError, ex.Message), LogWeight.Error, LogSource.Core, null, false);
+                _reportingHeaderError = false;
             }
         }
 

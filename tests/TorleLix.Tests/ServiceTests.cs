@@ -334,6 +334,18 @@ public class ServiceTests
         }
     }
 
+    // A log that writes straight to disk and cannot open its file keeps the one error in memory.
+    [Fact]
+    public void A_direct_log_whose_file_cannot_be_opened_keeps_the_error_once()
+    {
+        var name = "unopenable" + Guid.NewGuid().ToString("N");
+        Directory.CreateDirectory(Path.Combine("logs", name + ".log"));
+
+        var log = new Log(name, notify: false, writeDirectlyToDisk: true);
+
+        Assert.StartsWith(string.Format(TorleLix.Properties.Resources.WriteLogFileError, ""), Assert.Single(log.GetEntries()).Entry);
+    }
+
     // No download of the running version, and none at all with UPDATE_CONSOLE=0.
     [Fact]
     public async Task Update_check_downloads_nothing_for_the_running_version_or_when_console_updates_are_off()
