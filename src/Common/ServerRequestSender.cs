@@ -105,10 +105,7 @@ public class ServerRequestSender : IDisposable
     {
         if (!disposedValue)
         {
-            if (disposing)
-            {
-                HttpClient.Dispose();
-            }
+            // The static client belongs to every instance, so one instance does not dispose it.
             disposedValue = true;
         }
     }

@@ -8,6 +8,8 @@ public class AccountTests
     [Fact]
     public void Login_sets_the_session_of_the_stand_in_and_logout_ends_it()
     {
+        // A sender that is given up leaves the one client of every other sender working.
+        new ServerRequestSender("https://other.game.example").Dispose();
         var acc = Harness.LoginNewAccount("loginuser");
 
         Assert.True(acc.IsLoggedIn);
