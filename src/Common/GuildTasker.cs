@@ -130,7 +130,7 @@ public sealed class GuildTasker : Tasker
 
 			var serverTime = adx.Server.CurrentTime;
 
-			if (serverTime.Date != (serverTime + delay).Date)
+			if (serverTime.Date == (serverTime + delay).Date)
 			{
 				var fightDelayed = DelayedJoinUntil;
 

@@ -72,6 +72,7 @@ public class GuildFortressTests
         acc.Settings["FORTRESS.ATTACK.TYPE"] = nameof(FortressAttackType.Normal);
         acc.Settings["FORTRESS.ATTACK.MIN_START_SOLDIERS"] = "0";
         acc.Settings["FORTRESS.ATTACK.MAX_SOLDIERS"] = "100";
+        acc.Settings["FORTRESS.ATTACK.LOOSE_WITH_ONE.MIN"] = "10"; // its feature is off, so the limit does not hold
 
         acc.Taskers.Fortress.DoAttack();
 
@@ -406,10 +407,13 @@ public class GuildFortressTests
         acc.Settings["GUILD.RAID"] = "1";
         acc.Settings["GUILD.RAID.TIME"] = DateTime.Now.AddMinutes(-1).ToString("s");
         acc.Settings["GUILD.PORTAL"] = "1";
+        acc.Settings["GUILD.MIN_WAIT"] = "0";
         acc.Settings["GUILD.MAX_WAIT"] = "0";
 
         acc.Taskers.Guild.StartGuildAttacks();
+        // The first call draws the wait, which ends within the server day; the next call fights.
         acc.Taskers.Guild.FightGuildPortal();
+        Assert.Empty(Sent("guildraid", "GuildPortalBattle"));
         acc.Taskers.Guild.FightGuildPortal();
 
         Assert.Single(Sent("guildraid", "StartRaid"));
