@@ -28,8 +28,8 @@ public sealed class FortressTasker(Account adc) : Tasker(adc, LogSource.Account)
         if (Soldiers.Count == 0)
             return;
 
-        if (Settings.FortressAttackLooseWith1SoldierMinSoldiers >=
-            Soldiers.Count)
+        if (Settings.FortressAttackLooseWith1Soldier &&
+            Settings.FortressAttackLooseWith1SoldierMinSoldiers >= Soldiers.Count)
             return;
 
         if (Soldiers.Count <
