@@ -315,4 +315,21 @@ public class RemoteApiTests
         Assert.Equal(2, acc.PetCollection.Dungeons[DungeonType.Pet_Shadow].Progress);
         Assert.True(acc.NextFreePetDungeon > DateTime.Now);
     }
+
+    // A request body keyed by an enum, as Serialize writes it, reads back with its numbers under any culture.
+    [Fact]
+    public void Request_bodies_read_enum_keys_and_invariant_numbers_under_a_comma_culture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new("de-DE");
+        try
+        {
+            var read = TorleLix.Remote.Data.RemoteBaseClass.Deserialize<Dictionary<Skilltype, decimal>>("""[{"Strength": 1.5}]""");
+            Assert.Equal(1.5m, read![Skilltype.Strength]);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
 }

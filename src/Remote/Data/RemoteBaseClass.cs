@@ -1,5 +1,6 @@
 using TorleLix.Common;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.ServiceModel;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -348,7 +349,7 @@ namespace TorleLix.Remote.Data
 						foreach (var subvalue in str)
 						{
 							var keyvalue = subvalue!.AsObject().First();
-							buffer.Add(Convert.ChangeType(keyvalue.Key, subTargetIndex), DeserializeInternal(keyvalue.Value!, subTargetValue));
+							buffer.Add((subTargetIndex.IsEnum ? ParseEnum(keyvalue.Key, subTargetIndex) : ConvertValue(keyvalue.Key, subTargetIndex))!, DeserializeInternal(keyvalue.Value!, subTargetValue));
 						}
 
 						var result = (System.Collections.IDictionary)Activator.CreateInstance(target)!;
@@ -389,7 +390,7 @@ namespace TorleLix.Remote.Data
 		{
 			try
 			{
-				return Convert.ChangeType(text, target);
+				return Convert.ChangeType(text, target, CultureInfo.InvariantCulture);
 			}
 			catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException)
 			{
