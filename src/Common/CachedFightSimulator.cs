@@ -116,9 +116,13 @@ public class CachedFightSimulator : IFightSimulator
             return [];
         }
 
+        // The result also depends on the foes, both boni, the position and the simulation type.
+        static string boniString((DSkillJar, DSkillJar) boni) => string.Join("/", new[] { boni.Item1, boni.Item2 }
+            .Select(j => $"{j.Strength},{j.Dexterity},{j.Intelligence},{j.Endurance},{j.Luck}"));
+        var simString = $"-{string.Join("/", simFoes.Select(getStatsString))}-{boniString(charBoni)}-{boniString(foeBoni)}-{position}-{simType}";
         var itemHash =
-            HashGen.GetHashCodeInt64($"{simItems.old!.ToShortString()}-{simItems.@new?.ToShortString()}-{gem?.GemType}-{gem?.Value}");
-        var itemString = $"{simItems.old!.ToShortString()}-{simItems.@new?.ToShortString()}-{gem?.GemType}-{gem?.Value}";
+            HashGen.GetHashCodeInt64($"{simItems.old!.ToShortString()}-{simItems.@new?.ToShortString()}-{gem?.GemType}-{gem?.Value}{simString}");
+        var itemString = $"{simItems.old!.ToShortString()}-{simItems.@new?.ToShortString()}-{gem?.GemType}-{gem?.Value}{simString}";
         hasCollision = hasCollision || CheckCollisionHash(itemHash, itemString, "ItemComp");
         var charItemHash = new Tuple<long, long>(charHash, itemHash);
 
@@ -224,7 +228,7 @@ public class CachedFightSimulator : IFightSimulator
         }
     }
 
-    private string getStatsString(IEquippableFighter target)
+    private string getStatsString(IFighter target)
     {
         return $"{target.getLevel()}-{target.getPortalDamageModifier()}-" +
                $"{target.getLife()}-{target.getMaxDamage()}" +
