@@ -273,6 +273,10 @@ public abstract class EquippableFighter : BaseClass, IEquippableFighter
         var clonedObject = (EquippableFighter)MemberwiseClone();
         clonedObject.PropertyChanged = null;
         clonedObject.Equipment = Equipment.Clone();
+        // getSkills writes the computed boni into Skills, so the copy gets skills of its own.
+        clonedObject.skills = new(default, default, 0, 0, 0, 0, 0);
+        clonedObject.skills.mergeCharacterSkills(Skills);
+        clonedObject.skills.mergePetSkills(Skills);
         clonedObject.IsSimulation = isSimulation;
         return clonedObject;
     }
