@@ -119,10 +119,9 @@ public class CachedFightSimulator : IFightSimulator
         // The result also depends on the foes, both boni, the position and the simulation type.
         static string boniString((DSkillJar, DSkillJar) boni) => string.Join("/", new[] { boni.Item1, boni.Item2 }
             .Select(j => $"{j.Strength},{j.Dexterity},{j.Intelligence},{j.Endurance},{j.Luck}"));
-        var simString = $"-{string.Join("/", simFoes.Select(getStatsString))}-{boniString(charBoni)}-{boniString(foeBoni)}-{position}-{simType}";
-        var itemHash =
-            HashGen.GetHashCodeInt64($"{simItems.old!.ToShortString()}-{simItems.@new?.ToShortString()}-{gem?.GemType}-{gem?.Value}{simString}");
-        var itemString = $"{simItems.old!.ToShortString()}-{simItems.@new?.ToShortString()}-{gem?.GemType}-{gem?.Value}{simString}";
+        var itemString = $"{simItems.old!.ToShortString()}-{simItems.@new?.ToShortString()}-{gem?.GemType}-{gem?.Value}" +
+                         $"-{string.Join("/", simFoes.Select(getStatsString))}-{boniString(charBoni)}-{boniString(foeBoni)}-{position}-{simType}";
+        var itemHash = HashGen.GetHashCodeInt64(itemString);
         hasCollision = hasCollision || CheckCollisionHash(itemHash, itemString, "ItemComp");
         var charItemHash = new Tuple<long, long>(charHash, itemHash);
 
