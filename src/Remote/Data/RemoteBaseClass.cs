@@ -349,7 +349,7 @@ namespace TorleLix.Remote.Data
 						foreach (var subvalue in str)
 						{
 							var keyvalue = subvalue!.AsObject().First();
-							buffer.Add((subTargetIndex.IsEnum ? ParseEnum(keyvalue.Key, subTargetIndex) : ConvertValue(keyvalue.Key, subTargetIndex))!, DeserializeInternal(keyvalue.Value!, subTargetValue));
+							buffer.Add(DeserializeInternal(JsonValue.Create(keyvalue.Key), subTargetIndex)!, DeserializeInternal(keyvalue.Value!, subTargetValue));
 						}
 
 						var result = (System.Collections.IDictionary)Activator.CreateInstance(target)!;
