@@ -739,15 +739,10 @@ namespace TorleLix.Common
                 clone._iniFile = null; // this is not copieable.
                 // Each key is cloned as well, so changing a value on the copy leaves the original
                 // unchanged.
-                clone._keys = new Dictionary<String, IniKey>(clone._keys, StringComparer.InvariantCultureIgnoreCase);
-                foreach(String key in clone._keys.Keys.ToList())
+                clone._keys = new Dictionary<String, IniKey>(StringComparer.InvariantCultureIgnoreCase);
+                foreach(IniKey key in _keys.Values)
                 {
-                    IniKey original = clone._keys[key];
-                    clone._keys[key] = new IniKey(clone, original.Name);
-                    if (original.Value != null)
-                    {
-                        clone._keys[key].Value = original.Value;
-                    }
+                    CopyKey(key, clone);
                 }
                 return clone;
             }
