@@ -193,7 +193,7 @@ public static class ServiceImplementation
                 }
                 catch (Exception ex)
                 {
-                    // A listener that Stop closed is no failure.
+                    // A listener that Stop closed (and cleared) is no failure.
                     if (_listener is { IsListening: true })
                         GeneralLog.writeLog(
                             "Couldn't start Remote Control Server. Reason: " + ex.Message +
@@ -226,8 +226,10 @@ public static class ServiceImplementation
     {
         // Does nothing unless the accept thread is active.
         if (!Running) return;
-        _listener.Stop();
+        // The field is cleared first, so the accept thread that the stop wakes sees a stopped listener.
+        var listener = _listener;
         _listener = null;
+        listener.Stop();
         _httpServer = null;
     }
 }
