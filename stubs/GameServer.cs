@@ -21,7 +21,8 @@ public sealed partial class GameServer
     public ConcurrentDictionary<string, GameCharacter> Characters { get; } = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>Every command received, oldest first.</summary>
-    public List<ReceivedCommand> Received { get; } = [];
+    // A queue, so the tests can read it while the program's requests still arrive.
+    public ConcurrentQueue<ReceivedCommand> Received { get; } = new();
 
     /// <summary>
     /// Makes a character with a password (a first password login of an unknown name makes one too).
@@ -62,7 +63,7 @@ public sealed partial class GameServer
             c = Characters.Values.FirstOrDefault(ch => ch.SessionId != null && ch.SessionId == session);
             answer = c is null ? GameAnswer.Error("sessionid invalid") : Handle(c, name, args);
         }
-        lock (Received) Received.Add(new ReceivedCommand(name, args, c?.Name));
+        Received.Enqueue(new ReceivedCommand(name, args, c?.Name));
         return answer;
     }
 

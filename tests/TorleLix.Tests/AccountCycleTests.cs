@@ -53,8 +53,7 @@ public class AccountCycleTests
 
     private static ReceivedCommand[] ReceivedFor(string character)
     {
-        lock (Harness.StandIn.Game.Received)
-            return Harness.StandIn.Game.Received.Where(c => string.Equals(c.Character, character, StringComparison.OrdinalIgnoreCase)).ToArray();
+        return Harness.StandIn.Game.Received.Where(c => string.Equals(c.Character, character, StringComparison.OrdinalIgnoreCase)).ToArray();
     }
 
     [Fact]

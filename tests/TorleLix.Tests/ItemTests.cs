@@ -18,8 +18,7 @@ public class ItemTests
 
     private static List<ReceivedCommand> Received(string user, string name)
     {
-        lock (Harness.StandIn.Game.Received)
-            return Harness.StandIn.Game.Received.Where(c => c.Character == user && c.Name == name).ToList();
+        return Harness.StandIn.Game.Received.Where(c => c.Character == user && c.Name == name).ToList();
     }
 
     /// <summary>From level 25 the program wears only socketed items: bag and shop items get an empty socket.</summary>

@@ -14,8 +14,7 @@ public class TavernTests
 
     private static List<ReceivedCommand> Received(string user)
     {
-        lock (Harness.StandIn.Game.Received)
-            return Harness.StandIn.Game.Received.Where(c => c.Character == user).ToList();
+        return Harness.StandIn.Game.Received.Where(c => c.Character == user).ToList();
     }
 
     [Fact]
